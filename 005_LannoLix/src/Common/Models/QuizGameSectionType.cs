@@ -1,0 +1,11 @@
+namespace LannoLix.Common.Models
+{
+    /// <summary>
+    /// Row kinds in a quiz game list: headers and sections.
+    /// </summary>
+    public enum QuizGameSectionType
+    {
+        Header,
+        Section,
+    }
+}

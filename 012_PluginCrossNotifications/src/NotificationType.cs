@@ -1,0 +1,15 @@
+namespace Plugin.CrossNotifications
+{
+    /// <summary>
+    /// The enum name forms part of the persistence key, so renaming a member orphans saved
+    /// notifications.
+    /// </summary>
+    public enum NotificationType
+    {
+        Default=0,
+        Push=1,
+        Geofence=2,
+        Beacon=3,
+        Debug=4,
+    }
+}
