@@ -34,7 +34,8 @@ namespace Forum.Positioning
             // If the three points are collinear this norm is zero and ey, and with it the result,
             // becomes NaN.
             DenseVector ey = (P3-P1-i*ex) / (P3-P1-i*ex).Norm(2);
-            DenseVector ez = ExtensionsDoubleArray.Product(ex,ey,false);
+            // ez = ex x ey (cross product)
+            DenseVector ez = new DenseVector(new[] { ex[1]*ey[2]-ex[2]*ey[1], ex[2]*ey[0]-ex[0]*ey[2], ex[0]*ey[1]-ex[1]*ey[0] });
             var d = (P2-P1).Norm(2);
             var j = ey.DotProduct(P3-P1);
 
