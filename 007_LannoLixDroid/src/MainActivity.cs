@@ -7,7 +7,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Com.Android.DeskClock;
 using LannoLix.Common.Droid;
 using LannoLix.Portable;
 using Plugin.Permissions;

@@ -24,7 +24,7 @@ using Uri = System.Uri;
 namespace LannoLix.Droid
 {
 	[Application]
-	public class MainApplication : Application, Application.IActivityLifecycleCallbacks
+	public class MainApplication : Application, Application.IActivityLifecycleCallbacks, IBootstrapNotifier
 	{
 		public MainApplication ()
 		{
@@ -36,6 +36,7 @@ namespace LannoLix.Droid
 
 		private bool haveDetectedBeaconsSinceBoot = false;
 		private Region backgroundRegion;
+		private RegionBootstrap regionBootstrap;
 
 		public static Context AppContext;
 
@@ -97,6 +98,8 @@ namespace LannoLix.Droid
 			if (!string.IsNullOrWhiteSpace(id) && !string.IsNullOrWhiteSpace(uuid)) {
 				// Null second and third identifiers make the region match any major and minor.
 				backgroundRegion = new Region(id, Identifier.Parse(uuid), null, null);
+				regionBootstrap?.Disable();
+				regionBootstrap = new RegionBootstrap(this, backgroundRegion);
 			}
 		}
 

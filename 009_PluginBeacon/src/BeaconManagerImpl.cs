@@ -106,9 +106,7 @@ namespace Plugin.Beacon
         {
             InitEventHandlers();
 
-            // Both paths return NotAuthorized, so callers cannot tell from the result whether
-            // connection succeeded.
-            if (isConnected) return BeaconInitStatus.NotAuthorized;
+            if (isConnected) return InitStatus();
 
             await Connect();
 
@@ -118,7 +116,18 @@ namespace Plugin.Beacon
                 StartMonitoringNative(region);
             }
 
-            return BeaconInitStatus.NotAuthorized;
+            return InitStatus();
+        }
+
+        /// <summary>
+        /// NotAuthorized without the fine location permission BLE scans need, else whether
+        /// Bluetooth LE is available.
+        /// </summary>
+        BeaconInitStatus InitStatus()
+        {
+            if (Android.App.Application.Context.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
+                return BeaconInitStatus.NotAuthorized;
+            return IsBluetoothLeAvailable() ? BeaconInitStatus.StatusInitialized : BeaconInitStatus.StatusBluetoothDisabled;
         }
 
         protected virtual async Task Connect()

@@ -7,6 +7,9 @@ namespace Plugin.Beacon
     public enum BeaconManagerErrors
     {
         NoBeaconsRangedInRegion = 0,
-        NoBeaoconsMonitored = 1
+        NoBeaoconsMonitored = 1,
+        RangingError = 2,
+        MonitoredRegionCount = 3,
+        DidEnterRegion = 4
     }
 }

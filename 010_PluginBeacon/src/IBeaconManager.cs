@@ -14,7 +14,14 @@ namespace Plugin.Beacon
         InvalidOperatingSystem,
         LocationServicesDisabled,
         Success,
-		RequireBetterLocationPermission
+		RequireBetterLocationPermission,
+        NotAuthorized,
+        StatusLocationPermissionsDenied,
+        StatusNoLocationAccessOrUserInteractionRequired,
+        StatusBluetoothDisabled,
+        StatusNoBluetooth,
+        StatusPowerSaveMode,
+        StatusInitialized
     }
 
 

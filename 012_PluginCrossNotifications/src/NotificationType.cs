@@ -11,5 +11,9 @@ namespace Plugin.CrossNotifications
         Geofence=2,
         Beacon=3,
         Debug=4,
+        Error=5,
+        Silent=6,
+        CheckedIn=7,
+        Geotag=8,
     }
 }

@@ -54,6 +54,8 @@ namespace StandIn
 
         public static double BatteryLevel { get; set; } = 1.0;
 
+        public static bool IsPowerSaveModeOn { get; set; }
+
         /// <summary>Folder where the app's files and settings are kept between runs.</summary>
         public static string DataFolder { get; set; } =
             Environment.GetEnvironmentVariable("LANNOLIX_DATA") ??

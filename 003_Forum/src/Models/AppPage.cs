@@ -6,6 +6,10 @@ namespace Forum.Models
     public enum AppPage
     {
         GuideContentPage = 1,
-        ExhibitionItemContentPage = 2
+        ExhibitionItemContentPage = 2,
+
+        // Other names the app uses for the same pages.
+        Guide = GuideContentPage,
+        GuideDetails = ExhibitionItemContentPage
     }
 }

@@ -9,6 +9,13 @@ namespace Forum.Models
         Html = 1,
         Video = 2,
         Audio = 3,
-        Video_360 = 4
+        Video_360 = 4,
+        Image = 5,
+        VIDEO_URL = 6,
+        IFRAME_VIDEO_URL = 7,
+
+        // Other names the app uses for the same kinds.
+        Text = Html,
+        Video360 = Video_360
     }
 }

@@ -9,5 +9,9 @@ namespace Forum.Models
         TileUrl = 2,
         Street = 3,
         Aerial = 4,
+        ImageBackgroundWithTiles = 5,
+
+        // Another name the app uses for aerial maps.
+        Satellite = Aerial
     }
 }

@@ -33,6 +33,7 @@ using Constants = LannoLix.Common.Helpers.Constants;
 using BeaconHelpers = LannoLix.Common.BeaconGuide.Helpers;
 using Services = LannoLix.Common.Services;
 using Settings = LannoLix.Util.Helpers.Settings;
+using DisplayType = LannoLix.Models.DisplayType;
 
 namespace LannoLix.BeaconGuide
 {
@@ -204,28 +205,28 @@ namespace LannoLix.BeaconGuide
                 {
                     switch (mapAction.Type)
                     {
-                        case MapActionType.Map_Clicked:
+                        case MapActionType.MapClicked:
                             if (mapAction.Args is Xamarin.Forms.Maps.Position clickPosition)
                                 LannoLixImpl.ShowDebugMessage(
                                     $"Clicked map on {clickPosition.Latitude},{clickPosition.Longitude}",
                                     Constants.DEBUG_FLAGS.BGUIDE_MAP);
                             break;
 
-                        case MapActionType.Map_Long_Clicked:
+                        case MapActionType.MapLongPress:
                             if (mapAction.Args is Xamarin.Forms.Maps.Position pressPosition)
                                 LannoLixImpl.ShowDebugMessage(
                                     $"Long Press map on {pressPosition.Latitude},{pressPosition.Longitude}",
                                     Constants.DEBUG_FLAGS.BGUIDE_MAP);
                             break;
 
-                        case MapActionType.Marker_Info_Clicked:
+                        case MapActionType.MarkerPopupInfoClicked:
                             if (mapAction.Args is MapMarker infoMarker)
                                 LannoLixImpl.ShowDebugMessage(
                                     "Marker PopupInfo Clicked for ID: " + infoMarker.ID,
                                     Constants.DEBUG_FLAGS.BGUIDE_MAP);
                             break;
 
-                        case MapActionType.Marker_Clicked:
+                        case MapActionType.MarkerClicked:
                             // Only markers whose ID parses to a positive int are handled. A click
                             // on the marker whose dialog is already being handled is ignored;
                             // ScreenGuideDisplay is reset at the end so the same marker can be
@@ -1621,6 +1622,7 @@ namespace LannoLix.BeaconGuide
 
         private void PositionManager_NearbyBeaconRangeChanged(object sender, Services.NearbyBeaconRangeChangedEventArgs e)
         {
+            GuidePagerViewModel.NearbyBeaconsIds = e.NearbyBeaconMinors;
         }
 
         /// <summary>

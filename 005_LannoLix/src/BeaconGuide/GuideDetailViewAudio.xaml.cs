@@ -139,7 +139,7 @@ namespace LannoLix.BeaconGuide
 			}
 		}
 
-		void SetPlaybackButtonState(int state)
+		void SetPlaybackButtonState(PlaybackState state)
 		{
 			// Without display content there is nothing to play, so state changes are ignored.
 			if (guideContent?.GetContent() == null)

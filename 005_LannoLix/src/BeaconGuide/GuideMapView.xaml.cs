@@ -216,7 +216,7 @@ namespace LannoLix.BeaconGuide
                 }
                 else // first marker position is center position
                 {
-                    mapOptions.MapCenter = TKMapHelper.GetMapSpanFromMapOptionsData(mapOptions, TKMapHelper.MapCenterType.First);
+                    mapOptions.MapCenter = TKMapHelper.GetMapSpanFromMapOptionsData(mapOptions, TKMapHelper.MapCenterType.Markers);
                 }
             }
 

@@ -200,7 +200,7 @@ namespace LannoLix.Portable
                                 TapAction tapPageAction = ViewModel.TapPageActions[i];
                                 if (tapPageAction != null && tapPageAction.IsVisible)
                                 {
-                                    View pageActionLayout = FindByName<View>($"PageAction{i}");
+                                    View pageActionLayout = this.FindByName<View>($"PageAction{i}");
                                     if (pageActionLayout != null)
                                     {
                                         if (tapPageAction.Animate)

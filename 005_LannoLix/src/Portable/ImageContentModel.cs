@@ -11,6 +11,18 @@ namespace LannoLix.Portable
 {
     public class ImageContentModel : BaseModel
     {
+        public ImageContentModel()
+        {
+        }
+
+        /// <summary>
+        /// A card whose display image is the given url sized for the given screen size.
+        /// </summary>
+        public ImageContentModel(double imageSize, string imageUrl)
+        {
+            SetDisplayImageSizeParams(imageSize, imageUrl);
+        }
+
         public ImageSource DisplayImage { get; set; }
         public ImageSource ErrorImage { get; set; }
         public ImageSource ContentIcon { get; set; }

@@ -357,14 +357,14 @@ namespace LannoLix.Portable
                         LoadingStaticMenuPagesTask.Token.ThrowIfCancellationRequested();
 
                         var request = new StaticHtmlPageRequest(Settings.DeviceLanguageSelectedId, AppConfig?.Id);
-                        var response = await LannoLixImpl.CallWebApiRequest<ICollection<Guide.Page>>(
+                        var response = await LannoLixImpl.CallWebApiRequest<ICollection<Forum.Models.Guide.Page>>(
                             request.ToApiRequest(),
                             LoadingStaticMenuPagesTask.Token
                         );
 
                         if (response.Success)
                         {
-                            if (response.Data is ICollection<Guide.Page> pages)
+                            if (response.Data is ICollection<Forum.Models.Guide.Page> pages)
                             {
                                 LoadingStaticMenuPagesTask.Token.ThrowIfCancellationRequested();
 

@@ -9,6 +9,15 @@ namespace Plugin.CrossNotifications.Abstractions
         Dismiss=1,
         Destructive=2,
         Custom=3, //Any other custom key you want to use
-        NA=4
+        NA=4,
+        Foreground=5,
+        Clear=6,
+        Input=7,
+        Tapped=8,
+        Unknown=9,
+        Completed=10,
+        ActionTaken1=11,
+        ActionTaken2=12,
+        ResponseNone=13
     }
 }

@@ -24,14 +24,15 @@ namespace Popups.Pages
             if (plvm == null)
                 return result;
 
-            await PopupNavigation.Instance.PushAsync(new ListViewPopupPage(plvm));
+            var page = new ListViewPopupPage(plvm);
+            await PopupNavigation.Instance.PushAsync(page);
 
             try
             {
                 result = await plvm.GetResult();
 
-                if (PopupNavigation.Instance?.PopupStack != null && PopupNavigation.Instance.PopupStack.Count > 0)
-                    await PopupNavigation.Instance.PopAsync();
+                if (PopupNavigation.Instance?.PopupStack != null && PopupNavigation.Instance.PopupStack.Contains(page))
+                    await PopupNavigation.Instance.RemovePageAsync(page);
             }
             catch (OperationCanceledException)
             {

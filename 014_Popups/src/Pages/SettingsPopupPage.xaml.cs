@@ -87,7 +87,7 @@ namespace Popups.Pages
                 // The push is not awaited, so failures after it starts are not caught here. The
                 // child page gets the tapped item's children and title, plus this page's template
                 // selector.
-                Navigation.PushAsync(new SettingsPopupPage(new SettingsViewModel(activatedItem.Items) { Title = activatedItem.Title }, ItemsDataTemplate), true);
+                PopupNavigation.Instance.PushAsync(new SettingsPopupPage(new SettingsViewModel(activatedItem.Items) { Title = activatedItem.Title }, ItemsDataTemplate), true);
             }
             catch (Exception) { }
         }

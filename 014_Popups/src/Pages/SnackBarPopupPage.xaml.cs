@@ -25,15 +25,16 @@ namespace Popups.Pages
             if (plvm == null)
                 return result;
 
-            await PopupNavigation.Instance.PushAsync(new SnackBarPopupPage(plvm), true);
+            var page = new SnackBarPopupPage(plvm);
+            await PopupNavigation.Instance.PushAsync(page, true);
 
 
             try
             {
                 result = await plvm.GetResult();
-                // Pops whatever popup is on top, which is this one only if nothing was pushed
-                // above it meanwhile.
-                await PopupNavigation.Instance.PopAsync(true);
+                // Removes this bar if the action has not removed it already.
+                if (PopupNavigation.Instance.PopupStack.Contains(page))
+                    await PopupNavigation.Instance.RemovePageAsync(page, true);
             }
            catch (OperationCanceledException opc)
             {

@@ -9,7 +9,15 @@ namespace Forum.Models.AppConfig {
         /// </summary>
         Primary = 0,
         Secondary,
-        Other
+        Other,
+
+        // Other names the app uses for the same priorities.
+        High = Primary,
+        Medium = Secondary,
+        Low = Other,
+        Top = Primary,
+        Middel = Secondary,
+        Bottom = Other
     }
 
     public enum SocialSiteType {

@@ -333,7 +333,7 @@ namespace LannoLix.Common.Helpers
                     IsPopupListGameSelectionDisplayed = true;
                     // Get user selection
                     var game = games.FirstOrDefault();
-                    var dialog = DialogUtils.CreateAlertDialog(title: TextRes.Dialog_Games_TITLE, message: game.Description, positiveButton: TextRes.Label_Action_Start, negativeButton: TextRes.Notification_Action_Later, neutralButton: "", subtitle: game.LongTitle, Icon: EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_GAMES), image: GuideContentHelper.ReplaceUrlParameters(game.Symbol?.Url, Constants.PARAM_LIST_IMAGE_SIZE));
+                    var dialog = DialogUtils.CreateAlertDialog(title: TextRes.Dialog_Games_TITLE, message: game.Description, positivButton: TextRes.Label_Action_Start, negativeButton: TextRes.Notification_Action_Later, neuteralButton: "", subtitle: game.LongTitle, icon: EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_GAMES), image: GuideContentHelper.ReplaceUrlParameters(game.Symbol?.Url, Constants.PARAM_LIST_IMAGE_SIZE));
                     var result = await DialogUtils.DisplayAlert(dialog).ConfigureAwait(true);
                     // The flag is cleared after the await. If the dialog throws, the flag stays
                     // set and no further selection dialog opens.
@@ -466,10 +466,10 @@ namespace LannoLix.Common.Helpers
             var cancelDialog = DialogUtils.CreateAlertDialog(
                 title: TextRes.game_task_warning_dialog_title,
                 message: TextRes.game_task_warning_dialog_message,
-                positiveButton: TextRes.Label_Action_Item_Later,
+                positivButton: TextRes.Label_Action_Item_Later,
                 negativeButton: TextRes.Label_Action_Item_Pause,
-                neutralButton: TextRes.Label_Action_Item_Complete,
-                Icon: EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_HINT));
+                neuteralButton: TextRes.Label_Action_Item_Complete,
+                icon: EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_HINT));
             var cancelResult = await DialogUtils.DisplayAlert(cancelDialog);
             return cancelResult;
         }
@@ -486,7 +486,7 @@ namespace LannoLix.Common.Helpers
             var message = $"{bestResult}{result}\n\n{game.Description}\n\n{TextRes.game_completed_dialog_help_text}";
             var doneButton = TextRes.Label_Action_Item_Done;
             var image = GuideContentHelper.ReplaceUrlParameters(game.Symbol?.Url, Constants.PARAM_LIST_IMAGE_SIZE);
-            var completedDialog = DialogUtils.CreateAlertDialog(title, message, doneButton, subtitle: subtitle, Icon: icon, image: image);
+            var completedDialog = DialogUtils.CreateAlertDialog(title, message, doneButton, subtitle: subtitle, icon: icon, image: image);
             var completedResult = await DialogUtils.DisplayAlert(completedDialog);
             return completedResult;
         }

@@ -7,7 +7,7 @@ namespace LannoLix.Common.Models
     {
         public string Identifier { get; set; }
         public LatLngPosition Center { get; set; }
-        public Units.DistanceConvertion Radius { get; set; }
+        public DistanceConvertion Radius { get; set; }
         public DateTimeOffset Timestamp { get; set; }
         public double Accuracy { get; set; }
 

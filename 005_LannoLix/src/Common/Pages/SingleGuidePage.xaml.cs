@@ -218,7 +218,7 @@ namespace LannoLix.Common.Pages
                     TextRes.Label_Action_Item_Back,
                     GetEmbeddedImage(SHARED_ICON_NAV_BACK),
                     "TapActionCloseGuidePage",
-                    GridLength.Star, autoIconColorize: true)
+                    GridLength.Star)
                     .SetIconMargin(4);
 
                 // Slot 0 is the close button. Setting the flag afterwards moves audience to slot 1
@@ -236,7 +236,7 @@ namespace LannoLix.Common.Pages
                     TextRes.Label_Action_Audiences,
                     actionAudiences,
                     "TapActionAudienceDialog",
-                    GridLength.Star, autoIconColorize: true)
+                    GridLength.Star)
                     .SetIconMargin(4);
                 // When language is unavailable and the page is not modal, audience sits alone in
                 // slot 2.
@@ -250,7 +250,7 @@ namespace LannoLix.Common.Pages
                     TextRes.Label_Action_Languages,
                     actionLanguages,
                     "TapActionLanguageDialog",
-                    GridLength.Star, autoIconColorize: true)
+                    GridLength.Star)
                     .SetIconMargin(4);
                 vd.SetContentAction(2, btnGuideSelectLanguage);
             }

@@ -79,14 +79,14 @@ namespace LannoLix.Common.Pages
 						// venue can be tapped again. On success they stay set.
 						if (!LannoLixImpl.ChangeAppConfig(venue.Id))
 						{
-							((ListView)sender).SelectedItem = null;
+							((Xamarin.Forms.ListView)sender).SelectedItem = null;
 							IsBusy = false; 
 							venue.IsBusy = false;
 						}
 					}
 					catch (Exception)
 					{
-						((ListView)sender).SelectedItem = null;
+						((Xamarin.Forms.ListView)sender).SelectedItem = null;
 					}
 				});
 			}

@@ -19,6 +19,7 @@ using LannoLix.Portable.Helpers;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Beacon = Forum.Models.Guide.Beacon;
+using DisplayType = Forum.Models.DisplayType;
 
 namespace LannoLix.Common.Services
 {
@@ -838,7 +839,7 @@ namespace LannoLix.Common.Services
 
         public bool IsBluetoothEnabled()
         {
-            if (DependencyService.Get<IAppDependencyService>().IsBluetoothEnabled())
+            if (DependencyService.Get<IAppDependencyService>().IsBluetoothEnabled(false))
             {
                 OnStatusChanged(PositionManagerStatusType.StatusBluetoothEnabled, "IsBluetoothEnabled");
                 return true;
@@ -862,7 +863,7 @@ namespace LannoLix.Common.Services
 
         public bool IsGPSLocationEnabled()
         {
-            if(DependencyService.Get<IAppDependencyService>().IsGPSLocationEnabled())
+            if(DependencyService.Get<IAppDependencyService>().IsGPSLocationEnabled(false))
             {
                 OnStatusChanged(PositionManagerStatusType.GeolocationGpsProviderEnabled, "IsGPSLocationEnabled");
                 return true;

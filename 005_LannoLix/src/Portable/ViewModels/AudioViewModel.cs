@@ -9,6 +9,12 @@ namespace LannoLix.Portable.ViewModels
 {
     public class AudioViewModel : BaseViewModel
     {
+        public AudioViewModel(AudioPlayer audioPlayer, ICommand playbackButtonCommand)
+        {
+            AudioPlayer = audioPlayer;
+            PlaybackButtonCommand = playbackButtonCommand;
+        }
+
         public AudioPlayer AudioPlayer { get; private set; }
 
         public bool IsStopped { get; internal set; }

@@ -75,11 +75,11 @@ namespace LannoLix.Portable.ViewModels
 
             try
             {
-                // The scan runs only after the beacon manager reports Success. Any other status is
+                // The scan runs only after the beacon manager reports StatusInitialized. Any other status is
                 // shown to the user, including the status value.
                 var status = await CrossBeaconManager.Instance.Initialize(true);
 
-                if (status != BeaconInitStatus.Success)
+                if (status != BeaconInitStatus.StatusInitialized)
                 {
                     await DialogUtils.DisplayAlert(TextRes.Dialog_Alert_TITLE, $"{TextRes.Dialog_Alert_Missing_Beacon_Manager_MESSAGE} {status}", TextRes.Label_OK);
                 }

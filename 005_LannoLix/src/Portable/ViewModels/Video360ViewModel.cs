@@ -13,6 +13,42 @@ namespace LannoLix.Portable.ViewModels
 {
     public class Video360ViewModel : BaseViewModel
     {
+        /// <summary>
+        /// Takes the settings of the content's Video360Content. With initWebContent the player
+        /// page for its Url is built: a video element whose play, pause, end and error events are
+        /// reported through doOnDevice (6003, 6004, 6005, 400), with startPlayback() and
+        /// pausePlayback() for the app to call.
+        /// </summary>
+        public Video360ViewModel(bool initWebContent, GuideDisplayContent displayContent, ICommand pageCallback, ICommand buttonCommand, ICommand remoteJSCallback)
+        {
+            DisplayContent = displayContent;
+            PageCallBackDelegate = pageCallback;
+            ButtonCommand = buttonCommand;
+            RemoteJSCallBackDelegate = remoteJSCallback;
+
+            RequireEarphones = displayContent?.RequireEarphones ?? false;
+            CoverImage = displayContent?.DisplayImage;
+            ShowCoverImage = CoverImage != null;
+            HasFloatingNavigationButtons = true;
+            BlockContentImage = EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_IMAGE_CONNECT_HEADPHONES);
+            BlockContenText = TextRes.Guide_ConnectEarPhones;
+
+            if (displayContent?.GetContent() is Forum.Models.Guide.Video360Content video)
+            {
+                AutoStart = video.AutoStart;
+                Title = video.Title;
+                Description = video.LongDescription;
+                ShowBigPlaybackButton = !AutoStart;
+                if (initWebContent)
+                    Video360HtmlContent = Common.Helpers.HtmlHelper.PrepareForView(
+                        "<video id=\"v\" src=\"" + System.Net.WebUtility.HtmlEncode(video.Url) + "\" playsinline style=\"width:100%;height:100%\"></video><script>" +
+                        "var v=document.getElementById('v');function cb(c){doOnDevice(JSON.stringify({StatusCode:c}));}" +
+                        "v.onplaying=function(){cb(6003)};v.onpause=function(){cb(6004)};v.onended=function(){cb(6005)};v.onerror=function(){cb(400)};" +
+                        "v.onwaiting=function(){cb(100)};v.oncanplay=function(){cb(200)};" +
+                        "function startPlayback(){v.play();}function pausePlayback(){v.pause();}function requestSensorPermission(){}function doOnWebClient(c,d){}</script>");
+            }
+        }
+
         public string Video360HtmlContent { get; private set; }
         public GuideDisplayContent DisplayContent { get; private set; }
 

@@ -292,20 +292,20 @@ namespace LannoLix.Portable.Views
             // Each sample cancels its own id before showing, so a repeated tap replaces that
             // notification instead of stacking it. The ids 100, 101 and 102 are each paired with
             // one notification type.
-            CrossPlatformNotifications.Current.Cancel(100, notificationType: NotificationType.CheckedIn);
-            CrossPlatformNotifications.Current.Show(new Plugin.CrossNotifications.BaseNotification(num: 100, notificationType: NotificationType.CheckedIn)
+            CrossPlatformNotifications.Current.Cancel(100, type: NotificationType.CheckedIn);
+            CrossPlatformNotifications.Current.Show(new Plugin.CrossNotifications.BaseNotification(id: 100, type: NotificationType.CheckedIn)
                 .SetTitle("Test App Notification")
                 .SetBody("Notification App Text")
                 .SetIcon(LannoLixImpl.GetNotificationIcon(NotificationType.CheckedIn)));
 
-            CrossPlatformNotifications.Current.Cancel(101, notificationType: NotificationType.Geotag);
-            CrossPlatformNotifications.Current.Show(new Plugin.CrossNotifications.BaseNotification(num: 101, notificationType: NotificationType.Geotag)
+            CrossPlatformNotifications.Current.Cancel(101, type: NotificationType.Geotag);
+            CrossPlatformNotifications.Current.Show(new Plugin.CrossNotifications.BaseNotification(id: 101, type: NotificationType.Geotag)
                 .SetTitle("Test Beacon Notification")
                 .SetBody("Notification Beacon Text")
                 .SetIcon(LannoLixImpl.GetNotificationIcon(NotificationType.Geotag)));
 
-            CrossPlatformNotifications.Current.Cancel(102, notificationType: NotificationType.Geofence);
-            CrossPlatformNotifications.Current.Show(new Plugin.CrossNotifications.BaseNotification(num: 102, notificationType: NotificationType.Geofence)
+            CrossPlatformNotifications.Current.Cancel(102, type: NotificationType.Geofence);
+            CrossPlatformNotifications.Current.Show(new Plugin.CrossNotifications.BaseNotification(id: 102, type: NotificationType.Geofence)
                 .SetTitle("Test Geofence Notification")
                 .SetBody("Notification Geofence Text")
                 .SetIcon(LannoLixImpl.GetNotificationIcon(NotificationType.Geofence)));

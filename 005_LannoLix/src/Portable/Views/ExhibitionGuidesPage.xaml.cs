@@ -77,7 +77,7 @@ namespace LannoLix.Portable.Views
                             await Navigation.PopModalAsync();
 
                         await Navigation.PushModalAsync(SingleGuidePage.CreateGuideLandingPage(
-                            startLabelButton, guideItem.PageInfo, guideItem.RouteExhibition, modalPage: true));
+                            startLabelButton, guideItem.PageInfo, guideItem.RouteExhibition, isModulPage: true));
                     }
                     else
                     {
@@ -102,7 +102,7 @@ namespace LannoLix.Portable.Views
 
             // Runs for every tap; clearing the selection lets the same row be tapped again.
             Settings.CanNavigateBack = true;
-            ((ListView)sender).SelectedItem = null;
+            ((Xamarin.Forms.ListView)sender).SelectedItem = null;
         }
 
         public ExhibitionGuidePageItem CreateExhibitionGuidePageItem(

@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 using LannoLix.Util.Helpers;
 using LannoLix.Common;
 using LannoLix.Common.Resources;
-using static Forum.Models.AppConfig;
+using Forum.Models.AppConfig;
 using LannoLix.Models;
 using LannoLix.Common.Template.CardTemplates;
 using Forum.Positioning;

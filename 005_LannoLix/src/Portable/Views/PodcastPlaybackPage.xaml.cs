@@ -57,21 +57,21 @@ namespace LannoLix.Portable.Views
 
         void TogglePlaybackbuttonState ()
         {
-            // Each tap moves state 0 to 1, and 1 or 2 to 0; any other value leaves the icon, label
-            // and player unchanged.
+            // Each tap moves Play to Pause, and Pause or Stop to Play; the button then offers the
+            // other action.
             switch (player.PlaybackState) 
             {
-                case 0:
+                case PlaybackState.Play:
                     PlaybackButtonImage.Source = EmbeddedResources.GetEmbeddedImage (EmbeddedResources.SHARED_ICON_PLAY);
                     ButtonState.Text = TextRes.Label_Action_Item_Play;
-                    player.PlaybackState = 1;
+                    player.PlaybackState = PlaybackState.Pause;
                     break;
     
-                case 1:
-                case 2:
+                case PlaybackState.Pause:
+                case PlaybackState.Stop:
                     PlaybackButtonImage.Source = EmbeddedResources.GetEmbeddedImage (EmbeddedResources.SHARED_ICON_PAUSE);
                     ButtonState.Text = TextRes.Label_Action_Item_Pause;
-                    player.PlaybackState = 0;
+                    player.PlaybackState = PlaybackState.Play;
                     break;
             }
         }

@@ -276,10 +276,10 @@ namespace LannoLix.Portable.Views
                             {
                                 var onboardingConfig = OnboardingConfigHelper.GetOnboardingConfigFromIntroConfig(item.PageInfo?.ContentConfig);
                                 if (!Pages.ContainsKey(item.Id))
-                                    Pages.Add(item.Id, new OnboardingPage(onboardingConfig, showMenuButton: true));
+                                    Pages.Add(item.Id, new OnboardingPage(onboardingConfig, embedded: true));
                                 else if (CurrentPageId != item.Id)
                                 {
-                                    Pages[item.Id] = new OnboardingPage(onboardingConfig, showMenuButton: true);
+                                    Pages[item.Id] = new OnboardingPage(onboardingConfig, embedded: true);
                                 }
                             }
                             break;
@@ -435,7 +435,7 @@ namespace LannoLix.Portable.Views
 
                 // BackgroundImage
                 PageBackgroundImage = localizedPageInfo?.PageInfoHeroImage,
-                ShowPageBackgroundImageFilter = true,
+                ShowPageBackgroundImageFilterColor = true,
                 PageBackgroundImageFilterColor = Color.Black.MultiplyAlpha(0.8d),
 
                 ContentBoxBackgroundColor = Color.Black.MultiplyAlpha(0.0d),

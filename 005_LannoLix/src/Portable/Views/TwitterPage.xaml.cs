@@ -26,7 +26,7 @@ namespace LannoLix.Portable.Views
 
         TwitterViewModel ViewModel => BindingContext as TwitterViewModel;
 
-        public TwitterPage(AppConfig.PageConfig item)
+        public TwitterPage(Forum.Models.AppConfig.PageConfig item)
         {
             InitializeComponent();
 

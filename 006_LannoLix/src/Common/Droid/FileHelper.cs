@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(LannoLix.Common.Droid.FileHelper))]
 namespace LannoLix.Common.Droid
 {
     /// <summary>

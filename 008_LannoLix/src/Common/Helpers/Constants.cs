@@ -72,6 +72,8 @@ namespace LannoLix.Common.Helpers
         public const string SETTINGS_KEY_GUIDE_BACKGROUND_PLAYBACK = "GuideBackgroundPlaybackKey";
         public const string SETTINGS_KEY_LANGUAGE_SELECTED_ID = "LanguageSelectedIdKey";
         public const string SETTINGS_KEY_AUDIENCE_SELECTED_ID = "AudienceSelectedIdKey";
+        public const string LANGUAGE_SELECTED_ID_KEY = SETTINGS_KEY_LANGUAGE_SELECTED_ID;
+        public const string AUDIENCE_SELECTED_ID_KEY = SETTINGS_KEY_AUDIENCE_SELECTED_ID;
         public const string SETTINGS_KEY_SET_TEST_MODE_TOGGLED = "TestModeToggledKey";
         /// <summary>
         /// The spelling inside these values is part of the stored key and must be kept as it is.
@@ -228,6 +230,14 @@ namespace LannoLix.Common.Helpers
         public static readonly string ICON_MAP_GEOFENCE_MARKER = "ic_map_marker_green.png";
         public static readonly string ICON_MAP_USER_MARKER = "ic_map_user_marker.png";
         public static readonly string ICON_MAP_USER_DIRECTION_MARKER = "ic_map_user_direction_marker.png";
+        // Zones created by guests are drawn purple.
+        public static readonly string ICON_MAP_GUEST_MARKER = "ic_map_marker_purple.png";
+
+        // Page action slot of the map page's follow-user button (the middle one).
+        public const int TAP_ACTION_INDEX_TOGGLE_MAP_FOLLOW_USER = 2;
+
+        // Days small icons (language, audience) stay in the image cache when preloaded.
+        public const int FFIMAGE_LOAD_MAX_RETRY_SHORT = 1;
 
         //Other image size constants
         public const double SmallScreenSizeLimit = 640d;
@@ -322,9 +332,29 @@ namespace LannoLix.Common.Helpers
             NOTIFICATION = 1 << 11,
             NETWORK = 1 << 12,
             VENUE = 1 << 13,
+            VIEW = 1 << 14,
+            WARNING = 1 << 15,
             All = GEOFENCE | BEACON | NETWORK | WEBVIEW_JS | VENUE |
             ANALYTICS | GUIDE | CONFIG | EXCEPTION | LIFECYCLE |
-            NOTIFICATION | MAP | NATIVE
+            NOTIFICATION | MAP | NATIVE | VIEW | WARNING,
+
+            // Other names the callers use for the flags above.
+            Geofence = GEOFENCE,
+            API = NETWORK,
+            APP_CONFIG = CONFIG,
+            APP_ERROR = EXCEPTION,
+            ERROR = EXCEPTION,
+            LOG_LEVEL_ERROR = EXCEPTION,
+            DEBUG_FLAGS_EXCEPTIONS = EXCEPTION,
+            DEBUG_RELEASE = EXCEPTION,
+            ALERTS = NATIVE,
+            BGUIDE_MAP = MAP,
+            BGUIDE_CURRENT_DISPLAY = GUIDE,
+            DEBUG_WEBVIEW = WEBVIEW_JS,
+            DEBUG_CALLBACTION = WEBVIEW_JS,
+            DEBUG_FLAGS_VIEW = VIEW,
+            TRACE_VPCARD = VIEW,
+            Test_ALL = All
         }
 
 

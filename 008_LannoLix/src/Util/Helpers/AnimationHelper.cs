@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Forum.Models;
-using Forum.Models.Config;
 using Xamarin.Forms;
 
 namespace LannoLix.Util.Helpers
@@ -117,6 +116,27 @@ namespace LannoLix.Util.Helpers
                             break;
                         case AnimationType.SlideUpOut:
                             await view.TranslateTo(translateXOffset, -(translateYOffset + view.Height), time, Easing.SinOut);
+                            await Task.WhenAll(
+                                view.FadeTo(0, 0),
+                                view.TranslateTo(translateXOffset, translateYOffset, 0)
+                            );
+                            view.InputTransparent = true;
+                            break;
+                        // The view starts invisible one width left of its target, then slides
+                        // right into place.
+                        case AnimationType.SlideInLeft:
+                            await Task.WhenAll(
+                                view.FadeTo(0, 0),
+                                view.TranslateTo(translateXOffset - view.Width, translateYOffset, 0)
+                            );
+                            await Task.WhenAll(
+                                view.FadeTo(1, time),
+                                view.TranslateTo(translateXOffset, translateYOffset, time, Easing.SinIn)
+                            );
+                            view.InputTransparent = false;
+                            break;
+                        case AnimationType.SlideOutLeft:
+                            await view.TranslateTo(translateXOffset - view.Width, translateYOffset, time, Easing.SinOut);
                             await Task.WhenAll(
                                 view.FadeTo(0, 0),
                                 view.TranslateTo(translateXOffset, translateYOffset, 0)

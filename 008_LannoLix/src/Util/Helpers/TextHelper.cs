@@ -122,6 +122,17 @@ namespace LannoLix.Util.Helpers
         SlideDownIn = 6,
         SlideDownOut = 7,
         SlideUpIn = 8,
-        SlideUpOut = 9
+        SlideUpOut = 9,
+        SlideInLeft = 10,
+        SlideOutLeft = 11,
+
+        // Other names the callers use for the animations above.
+        NORMAL = Blink,
+        RIGHT = NodRight,
+        Show = FadeIn,
+        Hide = FadeOut,
+        SlideInBottom = SlideUpIn,
+        SlideOutBottom = SlideDownOut,
+        LEFT_FADEIN = SlideInLeft
     }
 }

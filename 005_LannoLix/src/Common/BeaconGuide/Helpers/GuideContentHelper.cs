@@ -26,6 +26,8 @@ using Xamarin.Forms.Maps;
 using static Plugin.Geolocator.Abstractions.GeolocatorUtils;
 using Constants = LannoLix.Common.Helpers.Constants;
 using Position = Xamarin.Forms.Maps.Position;
+using DisplayType = Forum.Models.DisplayType;
+using Beacon = Forum.Models.Guide.Beacon;
 
 namespace LannoLix.Common.BeaconGuide.Helpers
 {

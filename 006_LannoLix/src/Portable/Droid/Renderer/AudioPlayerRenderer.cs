@@ -14,6 +14,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Timer = System.Timers.Timer;
 
+[assembly: ExportRenderer(typeof(AudioPlayer), typeof(AudioPlayerRenderer))]
 namespace LannoLix.Portable.Droid.Renderer
 {
     /// <summary>

@@ -1,0 +1,62 @@
+// Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: the activity that hosts the
+// Forms application; it makes the app current, starts it and shows its main page on the screen.
+using System.ComponentModel;
+using Android.App;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public class FormsAppCompatActivity : Activity
+    {
+        Page shownPage;
+
+        public static int ToolbarResource { get; set; }
+
+        public static int TabLayoutResource { get; set; }
+
+        Xamarin.Forms.Application formsApplication;
+
+        protected void LoadApplication(Xamarin.Forms.Application application)
+        {
+            formsApplication = application;
+            Xamarin.Forms.Application.Current = application;
+            application.PropertyChanged += OnApplicationPropertyChanged;
+            application.SendStart();
+            ShowMainPage();
+        }
+
+        /// <summary>The back button goes to the Forms page first; the activity closes only when no page handles it.</summary>
+        public override void OnBackPressed()
+        {
+            if (formsApplication?.MainPage?.SendBackButtonPressed() != true)
+            {
+                base.OnBackPressed();
+            }
+        }
+
+        void OnApplicationPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage))
+            {
+                ShowMainPage();
+            }
+        }
+
+        /// <summary>Lays the main page out on the whole screen and lets it appear, as the platform does when it attaches a page.</summary>
+        void ShowMainPage()
+        {
+            var page = formsApplication.MainPage;
+            if (page == shownPage)
+            {
+                return;
+            }
+            shownPage?.SendDisappearing();
+            shownPage = page;
+            if (page != null)
+            {
+                HeadlessPlatform.Attach(page);
+                page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+                page.SendAppearing();
+            }
+        }
+    }
+}

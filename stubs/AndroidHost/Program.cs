@@ -1,0 +1,104 @@
+// The launcher's command loop: starts the app (MainApplication, and MainActivity unless --background),
+// then reads a person's commands from standard input on the main thread and prints the screen after each.
+using System;
+using System.Globalization;
+using System.Linq;
+using AltBeaconOrg.BoundBeacon;
+using Android.App;
+
+namespace AndroidHost
+{
+    public static class Program
+    {
+        const string Help = "commands: screen | tap <text> | type <field> <text> | back | pause | resume | beacon <uuid> <major> <minor> <rssi> | nobeacon | location <lat> <lon> | notifications | tap-notification <id> | js <json> | wait <ms> | quit";
+
+        public static int Main(string[] args)
+        {
+            var host = Host.Start(args.Contains("--background"));
+            Console.WriteLine(Screen.Show(host));
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0)
+                    continue;
+                var space = line.IndexOf(' ');
+                var command = space < 0 ? line : line.Substring(0, space);
+                var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+                var parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                var inv = CultureInfo.InvariantCulture;
+                Console.WriteLine("> " + line);
+                try
+                {
+                    switch (command)
+                    {
+                        case "quit":
+                            return 0;
+                        case "screen":
+                            host.Settle();
+                            break;
+                        case "tap":
+                            host.Do(() => { if (!Screen.Tap(rest)) Console.WriteLine($"(nothing on screen says \"{rest}\")"); });
+                            break;
+                        case "type":
+                            var split = rest.IndexOf(' ');
+                            var field = split < 0 ? rest : rest.Substring(0, split);
+                            var value = split < 0 ? "" : rest.Substring(split + 1);
+                            host.Do(() => { if (!Screen.Type(field, value)) Console.WriteLine($"(no field \"{field}\")"); });
+                            break;
+                        case "back":
+                            host.Back();
+                            break;
+                        case "pause":
+                            host.Pause();
+                            break;
+                        case "resume":
+                            host.Resume();
+                            break;
+                        case "beacon":
+                            host.Do(() => BeaconsInRange.Put(parts[0], int.Parse(parts[1], inv), int.Parse(parts[2], inv), int.Parse(parts[3], inv)));
+                            break;
+                        case "nobeacon":
+                            host.Do(BeaconsInRange.Clear);
+                            break;
+                        case "location":
+                            host.Do(() => StandIn.DeviceState.SetLocation(double.Parse(parts[0], inv), double.Parse(parts[1], inv)));
+                            break;
+                        case "notifications":
+                            host.Settle();
+                            break;
+                        case "tap-notification":
+                            host.Do(() => { if (!NotificationManager.Tap(int.Parse(parts[0], inv))) Console.WriteLine($"(no notification {parts[0]} in the tray)"); });
+                            break;
+                        case "js":
+                            host.Do(() => { if (!Screen.Script(rest)) Console.WriteLine("(no web view on screen)"); });
+                            break;
+                        case "wait":
+                            host.Wait(int.Parse(parts[0], inv));
+                            break;
+                        default:
+                            Console.WriteLine(Help);
+                            continue;
+                    }
+                }
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+                {
+                    Console.WriteLine($"({e.Message}) " + Help);
+                }
+                if (command == "notifications")
+                    Console.WriteLine(Tray());
+                Console.WriteLine(Screen.Show(host));
+            }
+            return 0;
+        }
+
+        /// <summary>The notification tray: id, tag, title and text of each entry.</summary>
+        public static string Tray()
+        {
+            var tray = NotificationManager.ActiveNotifications;
+            return tray.Count == 0
+                ? "(the tray is empty)"
+                : string.Join(Environment.NewLine, tray.Select(n => $"notification {n.Id} [{n.Tag}] \"{n.Notification.Title}\": {n.Notification.Text}"));
+        }
+    }
+}

@@ -1,0 +1,342 @@
+// The launcher's eyes and hands: prints what the screen shows (the page on top with its title,
+// toolbar items, texts, buttons, list rows, images and fields, any popup, alert or action sheet over
+// it, and the phone's own screens) and finds what a tap or a typed text reaches.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace AndroidHost
+{
+    public static class Screen
+    {
+        /// <summary>Something the person can tap: its text and what tapping does.</summary>
+        sealed class Target
+        {
+            public string Text;
+            public Action Tap;
+        }
+
+        static readonly ConditionalWeakTable<object, View> itemViews = new ConditionalWeakTable<object, View>();
+
+        /// <summary>The page the person sees: the top modal page, the current page of navigation, tabs and flyout detail.</summary>
+        public static Page TopPage(Page page)
+        {
+            if (page == null)
+                return null;
+            var modal = page.Navigation.ModalStack.LastOrDefault();
+            if (modal != null && modal != page)
+                return TopPage(modal);
+            switch (page)
+            {
+                case FlyoutPage flyout:
+                    return flyout.IsPresented ? flyout.Flyout : TopPage(flyout.Detail);
+                case NavigationPage navigation:
+                    return navigation.CurrentPage == null ? page : TopPage(navigation.CurrentPage);
+                case TabbedPage tabs:
+                    return tabs.CurrentPage == null ? page : TopPage(tabs.CurrentPage);
+                case CarouselPage carousel:
+                    return carousel.CurrentPage == null ? page : TopPage(carousel.CurrentPage);
+                case Shell shell:
+                    return shell.CurrentPage ?? page;
+            }
+            return page;
+        }
+
+        public static string Show(Host host)
+        {
+            var text = new StringBuilder();
+            if (host.Activity == null)
+            {
+                text.AppendLine("(no activity: the app runs in the background)");
+                return text.ToString();
+            }
+            if (host.IsPaused)
+            {
+                text.AppendLine("(the app is paused: the phone's home screen shows)");
+                return text.ToString();
+            }
+            if (host.LastSystemScreen != null)
+                text.AppendLine($"(the phone shows its screen for {host.LastSystemScreen}; back returns)");
+            var page = TopPage(Application.Current?.MainPage);
+            if (page == null)
+            {
+                text.AppendLine("(no page)");
+                return text.ToString();
+            }
+            WritePage(text, "page", page);
+            foreach (var popup in PopupNavigation.Instance.PopupStack)
+                WritePage(text, "popup", popup);
+            foreach (var alert in HeadlessPlatform.Alerts.ToList())
+                text.AppendLine($"== alert \"{alert.Title}\": {alert.Message} [{alert.Accept}]" + (alert.Cancel == null ? "" : $" [{alert.Cancel}]"));
+            foreach (var sheet in HeadlessPlatform.ActionSheets.ToList())
+                text.AppendLine($"== action sheet \"{sheet.Title}\": " + string.Join(" ", SheetButtons(sheet).Select(b => $"[{b}]")));
+            return text.ToString();
+        }
+
+        static IEnumerable<string> SheetButtons(Xamarin.Forms.Internals.ActionSheetArguments sheet)
+        {
+            return (sheet.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { sheet.Destruction, sheet.Cancel }).Where(b => b != null);
+        }
+
+        static void WritePage(StringBuilder text, string kind, Page page)
+        {
+            text.AppendLine($"== {kind} {page.GetType().Name}" + (string.IsNullOrEmpty(page.Title) ? "" : $" \"{page.Title}\""));
+            var toolbar = ToolbarItems(page).Select(t => $"[{t.Text}]").ToList();
+            if (toolbar.Count > 0)
+                text.AppendLine("toolbar: " + string.Join(" ", toolbar));
+            var lines = new List<string>();
+            Describe(page, 0, lines);
+            foreach (var line in lines)
+                text.AppendLine(line);
+        }
+
+        static IEnumerable<ToolbarItem> ToolbarItems(Page page)
+        {
+            var items = new List<ToolbarItem>();
+            for (Element e = page; e != null; e = e.Parent)
+            {
+                if (e is Page p)
+                    items.AddRange(p.ToolbarItems);
+            }
+            return items.Distinct();
+        }
+
+        static IEnumerable<Element> Children(Element element) => ((IElementController)element).LogicalChildren;
+
+        static string ImageText(ImageSource source)
+        {
+            switch (source)
+            {
+                case FileImageSource file: return file.File;
+                case UriImageSource uri: return uri.Uri?.ToString();
+                case FontImageSource font: return "glyph " + font.Glyph;
+                case null: return "(none)";
+                default: return "(" + source.GetType().Name + ")";
+            }
+        }
+
+        /// <summary>The view an item of a collection shows, made from its template once per item.</summary>
+        static View ItemView(ItemsView items, object item)
+        {
+            if (itemViews.TryGetValue(item, out var view))
+                return view;
+            var template = items.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, items) : items.ItemTemplate;
+            var content = template?.CreateContent();
+            view = content as View ?? (content as ViewCell)?.View ?? new Label { Text = item?.ToString() };
+            view.BindingContext = item;
+            view.Parent = items;
+            itemViews.Add(item, view);
+            return view;
+        }
+
+        /// <summary>The texts an element shows, in order, joined.</summary>
+        static string Texts(Element element)
+        {
+            var lines = new List<string>();
+            Describe(element, 0, lines);
+            return string.Join(" | ", lines.Select(l => l.Trim()));
+        }
+
+        static string CellText(Cell cell)
+        {
+            switch (cell)
+            {
+                case TextCell text: return text.Text + (string.IsNullOrEmpty(text.Detail) ? "" : " / " + text.Detail);
+                case ViewCell view: return view.View == null ? "" : Texts(view.View);
+                case SwitchCell sw: return $"{sw.Text}: {(sw.On ? "on" : "off")}";
+                case EntryCell entry: return $"{entry.Label}: {entry.Text}";
+                default: return cell?.ToString();
+            }
+        }
+
+        static void Describe(Element element, int depth, List<string> lines)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                return;
+            var pad = new string(' ', depth * 2);
+            switch (element)
+            {
+                case Label label:
+                    var text = label.FormattedText?.ToString() ?? label.Text;
+                    if (!string.IsNullOrWhiteSpace(text))
+                        lines.Add(pad + text.Trim());
+                    return;
+                case Button button:
+                    lines.Add(pad + $"[{(string.IsNullOrEmpty(button.Text) ? ImageText(button.ImageSource) : button.Text)}]");
+                    return;
+                case ImageButton imageButton:
+                    lines.Add(pad + $"[image {ImageText(imageButton.Source)}]");
+                    return;
+                case Image image:
+                    lines.Add(pad + $"image: {ImageText(image.Source)}");
+                    return;
+                case Entry entry:
+                    lines.Add(pad + $"field \"{entry.Placeholder}\": {entry.Text}");
+                    return;
+                case Editor editor:
+                    lines.Add(pad + $"field \"{editor.Placeholder}\": {editor.Text}");
+                    return;
+                case SearchBar search:
+                    lines.Add(pad + $"search \"{search.Placeholder}\": {search.Text}");
+                    return;
+                case Switch sw:
+                    lines.Add(pad + $"switch: {(sw.IsToggled ? "on" : "off")}");
+                    return;
+                case WebView web:
+                    lines.Add(pad + $"web: {(web.Source as UrlWebViewSource)?.Url ?? (web.Source as HtmlWebViewSource)?.Html?.Length + " chars of html"}");
+                    return;
+                case ListView list:
+                    var index = 0;
+                    foreach (var cell in ((ITemplatedItemsView<Cell>)list).TemplatedItems)
+                        lines.Add(pad + $"row {++index}: {CellText(cell)}");
+                    return;
+                case ItemsView items:
+                    var n = 0;
+                    foreach (var item in items.ItemsSource ?? new object[0])
+                        lines.Add(pad + $"row {++n}: {Texts(ItemView(items, item))}");
+                    return;
+            }
+            var source = element.GetType().GetProperty("Source");
+            if (element is View && source != null && typeof(ImageSource).IsAssignableFrom(source.PropertyType))
+            {
+                lines.Add(pad + $"image: {ImageText((ImageSource)source.GetValue(element))}");
+                return;
+            }
+            if (element is View && source != null && source.PropertyType == typeof(string))
+            {
+                lines.Add(pad + $"{element.GetType().Name}: {source.GetValue(element)}");
+                return;
+            }
+            foreach (var child in Children(element))
+                Describe(child, element is Page ? depth : depth + 1, lines);
+        }
+
+        static void Collect(Element element, List<Target> targets)
+        {
+            if (element is VisualElement visual && (!visual.IsVisible || !visual.IsEnabled))
+                return;
+            switch (element)
+            {
+                case Button button:
+                    targets.Add(new Target { Text = button.Text ?? "", Tap = () => ((IButtonController)button).SendClicked() });
+                    return;
+                case ImageButton imageButton:
+                    targets.Add(new Target { Text = ImageText(imageButton.Source), Tap = () => ((IButtonController)imageButton).SendClicked() });
+                    return;
+                case ListView list:
+                    var index = 0;
+                    foreach (var cell in ((ITemplatedItemsView<Cell>)list).TemplatedItems.ToList())
+                    {
+                        var i = index++;
+                        targets.Add(new Target { Text = CellText(cell), Tap = () => list.NotifyRowTapped(i, cell) });
+                        if (cell is ViewCell viewCell && viewCell.View != null)
+                            Collect(viewCell.View, targets);
+                    }
+                    return;
+                case SelectableItemsView items:
+                    foreach (var item in items.ItemsSource ?? new object[0])
+                    {
+                        var view = ItemView(items, item);
+                        var before = targets.Count;
+                        Collect(view, targets);
+                        if (targets.Count == before)
+                            targets.Add(new Target { Text = Texts(view), Tap = () => items.SelectedItem = item });
+                    }
+                    return;
+                case ItemsView items:
+                    foreach (var item in items.ItemsSource ?? new object[0])
+                        Collect(ItemView(items, item), targets);
+                    return;
+            }
+            if (element is View tappable)
+            {
+                foreach (var tap in tappable.GestureRecognizers.OfType<TapGestureRecognizer>())
+                    targets.Add(new Target { Text = Texts(tappable), Tap = () => tap.SendTapped(tappable) });
+            }
+            foreach (var child in Children(element))
+                Collect(child, targets);
+        }
+
+        static List<Target> Targets()
+        {
+            var targets = new List<Target>();
+            foreach (var alert in HeadlessPlatform.Alerts.ToList())
+            {
+                targets.Add(new Target { Text = alert.Accept, Tap = () => { HeadlessPlatform.Alerts.Remove(alert); alert.SetResult(true); } });
+                if (alert.Cancel != null)
+                    targets.Add(new Target { Text = alert.Cancel, Tap = () => { HeadlessPlatform.Alerts.Remove(alert); alert.SetResult(false); } });
+            }
+            foreach (var sheet in HeadlessPlatform.ActionSheets.ToList())
+            {
+                foreach (var button in SheetButtons(sheet))
+                    targets.Add(new Target { Text = button, Tap = () => { HeadlessPlatform.ActionSheets.Remove(sheet); sheet.SetResult(button); } });
+            }
+            if (targets.Count > 0)
+                return targets;
+            var popups = PopupNavigation.Instance.PopupStack;
+            if (popups.Count > 0)
+            {
+                Collect(popups[popups.Count - 1], targets);
+                return targets;
+            }
+            var page = TopPage(Application.Current?.MainPage);
+            if (page == null)
+                return targets;
+            foreach (var item in ToolbarItems(page))
+                targets.Add(new Target { Text = item.Text ?? "", Tap = () => ((IMenuItemController)item).Activate() });
+            Collect(page, targets);
+            return targets;
+        }
+
+        /// <summary>Taps the first thing on screen whose text contains the given text; false when nothing does.</summary>
+        public static bool Tap(string text)
+        {
+            var target = Targets().FirstOrDefault(t => t.Text != null && t.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+            target?.Tap();
+            return target != null;
+        }
+
+        /// <summary>Types into the field whose placeholder, automation id or name contains the field text, then completes it.</summary>
+        public static bool Type(string field, string value)
+        {
+            var page = PopupNavigation.Instance.PopupStack.LastOrDefault() ?? TopPage(Application.Current?.MainPage);
+            if (page == null)
+                return false;
+            bool Matches(VisualElement e, string placeholder) =>
+                new[] { placeholder, e.AutomationId, e.StyleId }.Any(s => s != null && s.IndexOf(field, StringComparison.OrdinalIgnoreCase) >= 0);
+            foreach (var element in new[] { (Element)page }.Concat(page.Descendants()))
+            {
+                switch (element)
+                {
+                    case Entry entry when entry.IsVisible && Matches(entry, entry.Placeholder):
+                        entry.Text = value;
+                        ((IEntryController)entry).SendCompleted();
+                        return true;
+                    case Editor editor when editor.IsVisible && Matches(editor, editor.Placeholder):
+                        editor.Text = value;
+                        return true;
+                    case SearchBar search when search.IsVisible && Matches(search, search.Placeholder):
+                        search.Text = value;
+                        ((ISearchBarController)search).OnSearchButtonPressed();
+                        return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>The web view on screen calls the app with the JSON message (its HandleScriptReceived); false without a web view.</summary>
+        public static bool Script(string json)
+        {
+            var page = PopupNavigation.Instance.PopupStack.LastOrDefault() ?? TopPage(Application.Current?.MainPage);
+            var web = page?.Descendants().FirstOrDefault(e => e.GetType().GetMethod("HandleScriptReceived", new[] { typeof(string) }) != null);
+            web?.GetType().GetMethod("HandleScriptReceived", new[] { typeof(string) }).Invoke(web, new object[] { json });
+            return web != null;
+        }
+    }
+}
