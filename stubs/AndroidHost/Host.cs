@@ -30,7 +30,10 @@ namespace AndroidHost
         /// <summary>What the phone itself was asked to show (settings pages, choosers), for the screen.</summary>
         public string LastSystemScreen { get; private set; }
 
-        /// <summary>Starts the process: MainApplication.OnCreate, then (unless background) MainActivity's OnCreate(null), OnStart, OnResume.</summary>
+        /// <summary>
+        /// Starts the process: MainApplication.OnCreate, then (unless background) MainActivity's
+        /// OnCreate(null), OnStart, OnResume; the caller lets it settle.
+        /// </summary>
         public static Host Start(bool background)
         {
             if (Current != null)
@@ -46,7 +49,6 @@ namespace AndroidHost
                     host.StartActivity();
                 }
             });
-            host.Settle();
             return host;
         }
 
@@ -62,7 +64,7 @@ namespace AndroidHost
 
         void OnActivityStartRequested(object sender, Intent intent)
         {
-            if (intent.Component != null && typeof(Activity).IsAssignableFrom(intent.Component))
+            if (intent.Component != null && typeof(Android.App.Activity).IsAssignableFrom(intent.Component))
             {
                 if (Activity == null)
                     StartActivity();
@@ -136,12 +138,12 @@ namespace AndroidHost
             Settle();
         }
 
-        /// <summary>Runs the main thread until nothing has run for 300 ms (at most 5 s).</summary>
+        /// <summary>Runs the main thread until nothing has run for 500 ms (at most 8 s).</summary>
         public void Settle()
         {
             var clock = Stopwatch.StartNew();
             var lastWork = 0L;
-            while (clock.ElapsedMilliseconds - lastWork < 300 && clock.ElapsedMilliseconds < 5000)
+            while (clock.ElapsedMilliseconds - lastWork < 500 && clock.ElapsedMilliseconds < 8000)
             {
                 if (RunPending() > 0)
                     lastWork = clock.ElapsedMilliseconds;

@@ -15,7 +15,14 @@ namespace AndroidHost
         public static int Main(string[] args)
         {
             var host = Host.Start(args.Contains("--background"));
-            Console.WriteLine(Screen.Show(host));
+            if (host.Activity != null)
+                Console.WriteLine($"(MainActivity started with theme {host.Activity.Resources.GetResourceEntryName(host.Activity.ThemeResId)})");
+            var first = Screen.Show(host);
+            Console.WriteLine(first);
+            host.Settle();
+            var settled = Screen.Show(host);
+            if (settled != first)
+                Console.WriteLine(settled);
             string line;
             while ((line = Console.ReadLine()) != null)
             {

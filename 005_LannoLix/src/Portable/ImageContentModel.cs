@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using LannoLix.Common.BeaconGuide.Helpers;
 using LannoLix.Common.Resources;
 using LannoLix.Util.Helpers;
-using LannoLix.Util.Config;
 using FFImageLoading.Work;
 using FFImageLoading.Transformations;
 using Xamarin.Forms;

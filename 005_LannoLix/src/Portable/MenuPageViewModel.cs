@@ -4,7 +4,6 @@ using LannoLix.Common;
 using LannoLix.Portable;
 using LannoLix.Common.Data.Queries;
 using LannoLix.Common.Helpers;
-using LannoLix.Common.Login;
 using LannoLix.Common.Resources;
 using LannoLix.Util.Helpers;
 using System;

@@ -23,8 +23,7 @@ namespace LannoLix.Portable
                 ViewModel.TapCommand = new Command(OnTapped);
 
             Title = ViewModel.Title;
-            if (!string.IsNullOrWhiteSpace(ViewModel.Icon))
-                IconImageSource = ViewModel.Icon;
+            IconImageSource = ViewModel.Icon;
             BackgroundColor = ViewModel.PageBackgroundColor;
             BindingContext = ViewModel;
 

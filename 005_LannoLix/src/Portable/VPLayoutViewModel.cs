@@ -43,6 +43,11 @@ namespace LannoLix.Portable
 
         public int Id { get; set; }
 
+        /// <summary>
+        /// The page icon (tab or menu), as an image source.
+        /// </summary>
+        public new ImageSource Icon { get; set; }
+
         #region Commands
 
         public ICommand TapCommand { get; set; }

@@ -133,7 +133,7 @@ namespace Popups.Pages
         {
             // Returning true consumes the back press and keeps the popup open; returning false
             // lets the page close, so the flag becomes false.
-            IsDialogeShown = !IsPersistent;
+            IsDialogeShown = IsPersistent;
             return IsPersistent;
         }
     }

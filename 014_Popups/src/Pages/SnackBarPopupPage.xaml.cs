@@ -114,6 +114,12 @@ namespace Popups.Pages
                 await PopupNavigation.Instance.RemovePageAsync(this, true);
         }
 
+        protected override void OnDisappearing()
+        {
+            ViewModel?.CleanUp();
+            base.OnDisappearing();
+        }
+
         double width;
         double height;
 

@@ -149,6 +149,16 @@ namespace Popups.ViewModels
             return CallBackTaskCompletionSource.Task;
         }
 
+        /// <summary>
+        /// Ends a pending GetResult as canceled when the bar goes away without its action (time
+        /// out or background tap).
+        /// </summary>
+        public void CleanUp()
+        {
+            CallBackTaskCompletionSource?.TrySetCanceled();
+            CallBackTaskCompletionSource = null;
+        }
+
         public TaskCompletedCallBack CallBackDelegate
         {
             get { return taskCompletedCallBack; }

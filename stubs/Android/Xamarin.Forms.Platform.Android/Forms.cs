@@ -2,7 +2,9 @@
 // headless host (platform services, screen, idiom, system styles).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Android.Content;
 using Android.OS;
 using Xamarin.Forms.Internals;
@@ -28,6 +30,7 @@ namespace Xamarin.Forms
         /// Sets the platform services, the screen and the idiom, loads the app's assemblies (so
         /// DependencyService finds their [assembly: Dependency] types) and registers the system styles.
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Init(Context activity, Bundle bundle)
         {
             Context = activity;
@@ -36,6 +39,7 @@ namespace Xamarin.Forms
             {
                 LoadReferences(activity.GetType().Assembly);
             }
+            RegisterDependencies();
             if (IsInitialized)
             {
                 return;
@@ -46,6 +50,19 @@ namespace Xamarin.Forms
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             HeadlessPlatform.Start();
             IsInitialized = true;
+        }
+
+        /// <summary>Registers the [assembly: Dependency] types of every loaded assembly, also when DependencyService has searched before they were loaded.</summary>
+        static void RegisterDependencies()
+        {
+            var register = typeof(DependencyService).GetMethods().First(m => m.Name == nameof(DependencyService.Register) && m.GetGenericArguments().Length == 1 && m.GetParameters().Length == 0);
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                foreach (var dependency in assembly.GetCustomAttributesData().Where(a => a.AttributeType == typeof(DependencyAttribute)))
+                {
+                    register.MakeGenericMethod((Type)dependency.ConstructorArguments[0].Value).Invoke(null, null);
+                }
+            }
         }
 
         static void LoadReferences(Assembly assembly)

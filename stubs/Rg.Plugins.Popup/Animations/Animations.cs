@@ -69,7 +69,7 @@ namespace Rg.Plugins.Popup.Animations.Base
         public override void Preparing(View content, PopupPage page)
         {
             background = page.BackgroundColor;
-            if (HasBackgroundAnimation)
+            if (HasBackgroundAnimation && !background.IsDefault)
             {
                 page.BackgroundColor = background.MultiplyAlpha(0);
             }
@@ -91,8 +91,12 @@ namespace Rg.Plugins.Popup.Animations.Base
 
         Task Fade(PopupPage page, double from, double to, uint length, Easing easing)
         {
-            var done = new TaskCompletionSource<bool>();
             var color = background;
+            if (color.IsDefault)
+            {
+                return Task.CompletedTask;
+            }
+            var done = new TaskCompletionSource<bool>();
             page.Animate(nameof(FadeBackgroundAnimation), v => page.BackgroundColor = color.MultiplyAlpha(v), from, to,
                 length: length, easing: easing, finished: (v, cancelled) => done.TrySetResult(cancelled));
             return done.Task;

@@ -18,6 +18,10 @@ namespace LannoLix.Tests.Popups
         public PopupTests()
         {
             Forms.Init(null, null);
+            foreach (var left in PopupNavigation.Instance.PopupStack)
+            {
+                MainLoop.Wait(MainLoop.Invoke(() => PopupNavigation.Instance.RemovePageAsync(left, false)));
+            }
         }
 
         /// <summary>The popup on top, once it has finished moving in.</summary>
@@ -40,6 +44,7 @@ namespace LannoLix.Tests.Popups
             var result = MainLoop.Invoke(() => DialogPopupPage.ShowPopupDialog(vm));
             var page = Shown();
             Assert.Contains(page.Descendants().OfType<Label>(), l => l.Text == "Start the game?");
+            Assert.Equal(new[] { "Cancel", "Later", "Play" }, page.Descendants().OfType<Button>().Where(b => b.IsVisible).Select(b => b.Text));
 
             Tap(page, "Later");
 
@@ -50,12 +55,12 @@ namespace LannoLix.Tests.Popups
         [Fact]
         public void ListReturnsTheTappedRow()
         {
-            var english = new ListItemModel { Id = 2, Title = "English", Selectable = true };
+            var english = new ListItemModel { Id = 2, Title = "English" };
             var vm = new PopupListViewModel
             {
                 Title = "Language",
                 LabelNegativeButton = "Cancel",
-                ListItems = new ObservableCollection<ListItemModel> { new ListItemModel { Id = 1, Title = "Deutsch", Selectable = true }, english },
+                ListItems = new ObservableCollection<ListItemModel> { new ListItemModel { Id = 1, Title = "Deutsch" }, english },
             };
             var result = MainLoop.Invoke(() => ListViewPopupPage.ShowPopupList(vm));
             var page = Shown();
@@ -79,6 +84,16 @@ namespace LannoLix.Tests.Popups
 
             Assert.Equal("undo", MainLoop.Wait(result));
             Assert.True(Closes(page));
+        }
+
+        [Fact]
+        public void SnackbarThatTimesOutReturnsNoAction()
+        {
+            var vm = new PopupSnackBarViewModel { Message = "Saved", ActionId = "undo", LabelActionButton = "Undo", DismissTimeInMilli = 500 };
+            var result = MainLoop.Invoke(() => SnackBarPopupPage.ShowSnackbar(vm));
+
+            Assert.Equal("", MainLoop.Wait(result));
+            Assert.Empty(PopupNavigation.Instance.PopupStack);
         }
 
         [Fact]

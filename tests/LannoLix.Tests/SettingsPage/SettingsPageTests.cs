@@ -36,9 +36,11 @@ namespace LannoLix.Tests.SettingsPage
             MainLoop.Invoke(() => page.SendAppearing());
         }
 
-        /// <summary>The control of a row as the list shows it.</summary>
-        T Control<T>(int row) where T : View =>
-            ((ViewCell)page.GetSettingsListView().TemplatedItems.GetGroup(0)[row]).View.Descendants().OfType<T>().Single();
+        /// <summary>The control of a row of the first section as the page's list shows it.</summary>
+        static T Control<T>(SettingsContentPage page, int row) where T : View =>
+            ((ViewCell)((ITemplatedItemsView<Cell>)page.GetSettingsListView()).TemplatedItems.GetGroup(0)[row]).View.Descendants().OfType<T>().Single();
+
+        T Control<T>(int row) where T : View => Control<T>(page, row);
 
         [Fact]
         public void ShowsTheStoredValues()
@@ -56,6 +58,25 @@ namespace LannoLix.Tests.SettingsPage
 
             Assert.False(CrossSettings.Current.GetValueOrDefault("SoundKey", true));
             Assert.Equal("Bob", CrossSettings.Current.GetValueOrDefault("NameKey", ""));
+        }
+
+        [Fact]
+        public void EnableCellUnlocksAfterTheRequiredQuickTaps()
+        {
+            var unlock = new SettingsEnableItem(CrossSettings.Current, "UnlockKey", false) { Title = "Version", NumberOfTapsRequired = 3, ToleranceInMs = 5000 };
+            var section = new SettingsSection { LongName = "About" };
+            section.Add(unlock);
+            var about = new SettingsContentPage(new SettingsViewModel(new ObservableCollection<SettingsSection> { section }));
+            var box = Control<BoxView>(about, 0);
+            var tap = box.GestureRecognizers.OfType<TapGestureRecognizer>().Single();
+
+            MainLoop.Invoke(() => tap.SendTapped(box));
+            MainLoop.Invoke(() => tap.SendTapped(box));
+            Assert.False(CrossSettings.Current.GetValueOrDefault("UnlockKey", false));
+            MainLoop.Invoke(() => tap.SendTapped(box));
+
+            Assert.True(CrossSettings.Current.GetValueOrDefault("UnlockKey", false));
+            Assert.False(box.IsVisible);
         }
 
         [Fact]

@@ -3,7 +3,6 @@ using LannoLix.Common.BeaconGuide.Helpers;
 using LannoLix.Common.Data;
 using LannoLix.Common.Pages;
 using LannoLix.Common.Resources;
-using LannoLix.Common.Utils;
 using LannoLix.Portable;
 using LannoLix.Util.Helpers;
 using Group = Popups.Models.ListItemGroupModel;
@@ -532,7 +531,7 @@ namespace LannoLix.Common.Helpers
         /// </summary>
         /// <param name="DisplayedContent"></param>
         /// <returns></returns>
-        public static bool CheckIfDisplayHasActiveGameTask(Models.GuideDisplayContent DisplayedContent)
+        public static bool CheckIfDisplayHasActiveGameTask(LannoLix.Models.GuideDisplayContent DisplayedContent)
         {
             // Only venues with a Games page can show game tasks. Any other config returns false.
             if(LannoLixImpl.CurrentAppConfig is VenueConfiguration venue && venue?.VenueLocalization?.GamesPage != null)
@@ -574,7 +573,7 @@ namespace LannoLix.Common.Helpers
             var requesExhibitionItem = await GuideContentHelper.GetGuideDisplayExhibitionItem(displayId, LannoLixImpl.ContentLanguage?.Id, LannoLixImpl.ContentAudience?.Id); 
             if (requesExhibitionItem.Success && requesExhibitionItem.Data is Forum.Models.Guide.ExhibitionItem exhibitionItem)
             {
-                var guideContent = new Models.GuideDisplayContent(exhibitionItem, LannoLixImpl.ContentLanguage, LannoLixImpl.ContentAudience);
+                var guideContent = new LannoLix.Models.GuideDisplayContent(exhibitionItem, LannoLixImpl.ContentLanguage, LannoLixImpl.ContentAudience);
                 await LannoLixImpl.NavigateToPageAsync(parentNavPage, new ContentTabbedPage(guideContent, pageCallback), null, true, true, true);
                 return true;
             }

@@ -47,7 +47,7 @@ namespace LannoLix.Common.Models
 
             // Tinting runs only for embedded icon sources. A failure is swallowed, leaving the
             // icon untinted.
-            if (ImageHelper.IsEmbeddedIconSource(Icon))
+            if (ImageHelper.IsEmbeddedIconSource(TaskIcon))
             {
                 try
                 {

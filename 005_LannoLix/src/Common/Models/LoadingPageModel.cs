@@ -1,5 +1,4 @@
 using LannoLix.Util.Helpers;
-using LannoLix.Util.ViewModels;
 using Xamarin.Forms;
 
 namespace LannoLix.Common.Models

@@ -10,8 +10,6 @@ using FFImageLoading.Forms;
 using LannoLix.Common.BeaconGuide;
 using LannoLix.Common.BeaconGuide.Helpers;
 using LannoLix.Common.Controls;
-using LannoLix.Common.Controls.Views;
-using LannoLix.Common.CrossPlatform;
 using LannoLix.Common.Helpers;
 using LannoLix.Common.Models;
 using LannoLix.Common.Pages;

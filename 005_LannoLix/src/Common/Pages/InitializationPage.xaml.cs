@@ -1,5 +1,4 @@
 using System;
-using Forum.Beacons;
 using Forum.Models;
 using Forum.Models.AppConfig;
 using FFImageLoading.Forms;
@@ -10,7 +9,6 @@ using LannoLix.Common.Pages;
 using LannoLix.Common.Resources;
 using LannoLix.Common.Views;
 using LannoLix.Portable;
-using LannoLix.Portable.Extensions;
 using LannoLix.Portable.Pages;
 using LannoLix.Util.Helpers;
 using Lottie.Forms;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Forum.Models.Common;
 
 using LannoLix.Portable.Views;
 using LannoLix.Common.Models;
@@ -14,10 +13,8 @@ using Forum.Models;
 using LannoLix.Portable.ViewModels;
 using Xamarin.Essentials;
 using Plugin.Compass;
-using LannoLix.Portable.Views.MasterDetail;
 using System.Collections.Generic;
 using LannoLix.Portable.Helpers;
-using LannoLix.Common.Views.Map;
 
 namespace LannoLix.Portable.Pages
 {

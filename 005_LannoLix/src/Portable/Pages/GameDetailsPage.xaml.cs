@@ -5,7 +5,6 @@ using Forum.Models.AppConfig;
 using Forum.Models.GameApi;
 using LannoLix.Common;
 using LannoLix.Common.Helpers;
-using LannoLix.Common.Language;
 using LannoLix.Common.Models;
 using LannoLix.Common.Resources;
 using LannoLix.Common.ViewModels;

@@ -15,7 +15,6 @@ using LannoLix.Common.Helpers;
 using LannoLix.Common.Models;
 using LannoLix.Common.Resources;
 
-using Forum.Models.BeaconGuide;
 
 using LannoLix.Util.Helpers;
 

@@ -9,7 +9,6 @@ using LannoLix.Common;
 using LannoLix.Common.Resources;
 using Forum.Models.AppConfig;
 using LannoLix.Models;
-using LannoLix.Common.Template.CardTemplates;
 using Forum.Positioning;
 using LannoLix.Common.Data;
 using Forum.Models.Guide;

@@ -11,7 +11,6 @@ using LannoLix.Common.Pages;
 using LannoLix.Common.Resources;
 using LannoLix.Models;
 using LannoLix.Portable.Controls;
-using LannoLix.Portable.Interfaces;
 using LannoLix.Portable.ViewModels;
 using LannoLix.Util.Helpers;
 using FFImageLoading.Forms;

@@ -1,6 +1,5 @@
 using Forum.Models;
 using LannoLix.Common;
-using LannoLix.Common.Logging;
 using LannoLix.Common.Resources;
 using LannoLix.Portable.DataTemplates;
 using LannoLix.Portable.ViewCells;

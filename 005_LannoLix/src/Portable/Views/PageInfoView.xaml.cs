@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using LannoLix.Portable.Config;
 
 namespace LannoLix.Portable.Views
 {

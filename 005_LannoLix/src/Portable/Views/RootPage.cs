@@ -4,7 +4,6 @@ using Forum.Models.Guide;
 using LannoLix.BeaconGuide;
 using LannoLix.Common;
 using LannoLix.Common.BeaconGuide;
-using LannoLix.Common.Controls.ViewModels;
 using LannoLix.Common.Helpers;
 using LannoLix.Common.Pages;
 using LannoLix.Common.Resources;
@@ -13,7 +12,6 @@ using LannoLix.Models;
 using LannoLix.Portable.Controls;
 using LannoLix.Portable.Pages;
 using LannoLix.Util.Helpers;
-using LannoLix.Views.Content;
 using Plugin.Beacon;
 using Plugin.Onboarding;
 using System;
@@ -22,6 +20,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Page = Xamarin.Forms.Page;
 
 
 namespace LannoLix.Portable.Views

@@ -5,12 +5,9 @@ using System.Net.Http;
 using Forum.Models;
 using Xamarin.Forms;
 using LannoLix.Common;
-using LannoLix.Common.Application;
 using LannoLix.Common.Helpers;
 using LannoLix.Common.Models;
 using LannoLix.Common.ViewModels;
-using Forum.ViewModels;
-using LannoLix.Common.Utils;
 using LannoLix.Portable.Views;
 using Rg.Plugins.Popup.Extensions;
 

@@ -3,7 +3,6 @@ using LannoLix.Common;
 using LannoLix.Common.Resources;
 using LannoLix.Common.Helpers;
 using Forum.Models;
-using LannoLix.Common.Resources.Styles;
 using  Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xam.Plugin.WebView.Abstractions.Delegates;

@@ -51,14 +51,14 @@ namespace LannoLix.Util.Helpers
         }
 
         //Minimum level of opaque color based on rendering platform
-        public static Color ColorValidateHexColorAndAlpha(string colorHexString, Color defaultColor,
+        public static Color ColorValidateHexColorAndAlpha(this string colorHexString, Color defaultColor,
             double supportedAlphaThreshold = 0.7)
         {
             return Color.FromHex(HexValidateHexColorAndAlpha(colorHexString, defaultColor, supportedAlphaThreshold));
         }
 
         //Minimum level of opaque color based on rendering platform
-        public static string HexValidateHexColorAndAlpha(string colorHexString, Color defaultColor,
+        public static string HexValidateHexColorAndAlpha(this string colorHexString, Color defaultColor,
             double supportedAlphaThreshold = 0.7)
         {
             // A null or blank string falls back to defaultColor.

@@ -25,7 +25,7 @@ namespace LannoLix.Util.Helpers
 
         #region Boolean
 
-        public static bool GetBoolValue(string key, bool defaultValue = false)
+        public static bool GetBoolValue(this string key, bool defaultValue = false)
         {
 
             return AppSettings.GetValueOrDefault(key, defaultValue);

@@ -28,6 +28,7 @@ using Constants = LannoLix.Common.Helpers.Constants;
 using Position = Xamarin.Forms.Maps.Position;
 using DisplayType = Forum.Models.DisplayType;
 using Beacon = Forum.Models.Guide.Beacon;
+using Page = Xamarin.Forms.Page;
 
 namespace LannoLix.Common.BeaconGuide.Helpers
 {
