@@ -34,6 +34,7 @@ using BeaconHelpers = LannoLix.Common.BeaconGuide.Helpers;
 using Services = LannoLix.Common.Services;
 using Settings = LannoLix.Util.Helpers.Settings;
 using DisplayType = LannoLix.Models.DisplayType;
+using Page = Xamarin.Forms.Page;
 
 namespace LannoLix.BeaconGuide
 {
@@ -1392,7 +1393,7 @@ namespace LannoLix.BeaconGuide
                                 }
                             }
                             else if (GuidePagerViewModel.GuideGameplay.Task.IsSolved && GuidePagerViewModel.GuideGameplay.Action == GameActionType.GameTaskPageSolved && !GuidePagerViewModel.GuideGameplay.CompletedByUser ||
-                                GuidePagerViewModel.GuideGameplay.TaskResult is GameTaskResult taskResult && GuidePagerViewModel.GuideGameplay.Action == GameActionType.GameCompleted && taskResult.GameTasksCount == taskResult.GameSolvedTasksCount)
+                                GuidePagerViewModel.GuideGameplay.TaskResult is Forum.Models.GameApi.GameTaskResult taskResult && GuidePagerViewModel.GuideGameplay.Action == GameActionType.GameCompleted && taskResult.GameTasksCount == taskResult.GameSolvedTasksCount)
                             {
                                 RestartDelayContentChangeTimer(10000);
 

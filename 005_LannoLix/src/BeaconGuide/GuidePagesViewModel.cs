@@ -12,6 +12,7 @@ using Forum.Models.GameApi;
 using Forum.Models;
 using Forum.Models.AppConfig;
 using LannoLix.Portable;
+using LannoLix.Common;
 using LannoLix.Common.Helpers;
 using LannoLix.Common.Resources;
 using LannoLix.Common.BeaconGuide.Helpers;

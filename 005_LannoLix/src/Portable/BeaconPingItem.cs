@@ -58,5 +58,12 @@ namespace LannoLix.Portable
             // "X_1_2". Other fields take no part in it.
             return $"{Uuid}_{Major}_{Minor}";
         }
+
+        /// <summary>
+        /// Two pings are of the same beacon when their identity keys (see ToString) are equal.
+        /// </summary>
+        public override bool Equals(object obj) => obj is BeaconPingItem other && other.ToString() == ToString();
+
+        public override int GetHashCode() => ToString().GetHashCode();
 	}
 }

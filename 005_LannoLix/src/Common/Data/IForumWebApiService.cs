@@ -1,5 +1,6 @@
 using Forum.Models.Guide;
 using LannoLix.Common.Data.Queries;
+using BeaconContentQuery = LannoLix.Common.Data.Queries.BeaconContentQuery;
 using LannoLix.Common.Services;
 using LannoLix.Models;
 using System;

@@ -20,7 +20,7 @@ namespace LannoLix.Common.Helpers
 		/// Reads only the first occurrence. The value plus ';' must fit in the 10 characters after
 		/// the tag, for example " #FF0000;". Named colours and errors give white.
 		/// </summary>
-		public static Color ExtractHtmlColor(string htmlContent, string colorTag = "background-color:")
+		public static Color ExtractHtmlColor(this string htmlContent, string colorTag = "background-color:")
 		{
 			try
 			{

@@ -15,7 +15,7 @@ using Xamarin.Forms.Xaml;
 using static LannoLix.Portable.EmbeddedResources;
 
 using static LannoLix.Common.Helpers.Constants;
-using static LannoLix.Common.Helpers.LannoLixImpl;
+using static LannoLix.Common.LannoLixImpl;
 
 namespace LannoLix.Common.Pages
 {

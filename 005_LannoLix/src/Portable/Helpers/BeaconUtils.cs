@@ -62,7 +62,7 @@ namespace LannoLix.Portable.Helpers
 
         /// <summary>
         /// Returns false and removes the item when the beacon is out of proximity, and true when an
-        /// item was added or inserted. Remove and IndexOf match through BeaconPingItem's own
+        /// item was added or replaced. Remove and IndexOf match through BeaconPingItem's own
         /// equality, because newBeacon is always a new object.
         /// </summary>
         public static bool UpdateBeaconList(IBeacon beacon, ObservableCollection<BeaconPingItem> beaconPingItems)
@@ -84,7 +84,7 @@ namespace LannoLix.Portable.Helpers
             }
             else
             {
-                beaconPingItems.Insert(index, newBeacon);
+                beaconPingItems[index] = newBeacon;
             }
             return true;
         }

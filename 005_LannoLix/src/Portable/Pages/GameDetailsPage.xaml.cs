@@ -45,7 +45,7 @@ namespace LannoLix.Portable.Pages
 
             BindingContext = new GameDetailsViewModel(pageInfo, new Command(PageCallback), game, callback, canSolveTasks);
 
-            Xamarin.Forms.PlatformConfiguration.AndroidSpecific.ListView.SetIsFastScrollEnabled(mListView.On<Android>(), false);
+            Xamarin.Forms.PlatformConfiguration.AndroidSpecific.ListView.SetIsFastScrollEnabled(mListView.On<Xamarin.Forms.PlatformConfiguration.Android>(), false);
 
             // Kept so CheckEmptyList can put the empty view back after it has set Footer to null.
             mFooter = mListView.Footer;

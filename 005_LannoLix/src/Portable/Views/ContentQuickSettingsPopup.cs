@@ -9,6 +9,7 @@ using Plugin.SettingsPage.Views;
 using Xamarin.Forms;
 using Popups.Pages;
 
+using LannoLix.Common;
 using LannoLix.Common.Helpers;
 using LannoLix.Common.Models;
 using LannoLix.Common.Resources;

@@ -23,6 +23,7 @@ using Xam.Plugin.WebView.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 
 
 namespace LannoLix.Portable.Views

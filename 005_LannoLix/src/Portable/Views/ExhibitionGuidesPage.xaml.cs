@@ -45,7 +45,7 @@ namespace LannoLix.Portable.Views
             Config = config;
 
             var listView = GetListView();
-            listView.On<Android>().SetIsFastScrollEnabled(false);
+            listView.On<Xamarin.Forms.PlatformConfiguration.Android>().SetIsFastScrollEnabled(false);
 
             listView.ItemTapped += Handle_ItemTapped;
 

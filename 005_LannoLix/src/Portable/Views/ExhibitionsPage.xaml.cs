@@ -49,7 +49,7 @@ namespace LannoLix.Portable.Views
 
 			ListView listView = GetListView();
 
-			Xamarin.Forms.PlatformConfiguration.AndroidSpecific.ListView.SetIsFastScrollEnabled(listView.On<Android>(), false);
+			Xamarin.Forms.PlatformConfiguration.AndroidSpecific.ListView.SetIsFastScrollEnabled(listView.On<Xamarin.Forms.PlatformConfiguration.Android>(), false);
 
 			listView.ItemTapped += Handle_ItemTapped;
 

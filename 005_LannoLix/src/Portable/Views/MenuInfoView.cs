@@ -14,7 +14,7 @@ namespace LannoLix.Portable.Views
 
         public MenuInfoView()
         {
-            SetBinding(BackgroundColorProperty, nameof(MenuHeader.ListHeaderColor));
+            this.SetBinding(BackgroundColorProperty, nameof(MenuHeader.ListHeaderColor));
             menuIcon.SetBinding(IsVisibleProperty, nameof(MenuHeader.MenuIconIsVisible));
 
             var title = new Label { FontSize = AppConfigResources.LargeFontSize, FontAttributes = FontAttributes.Bold };

@@ -13,7 +13,7 @@ namespace LannoLix.Util.Helpers
         /// <summary>
         /// Light backgrounds get black text and all other backgrounds get white.
         /// </summary>
-        public static Color GetThemeBasedForegroundColor(Color backgroundColor)
+        public static Color GetThemeBasedForegroundColor(this Color backgroundColor)
         {
             return IsLightColor(backgroundColor) ? Color.Black : Color.White;
         }
@@ -27,7 +27,7 @@ namespace LannoLix.Util.Helpers
         /// Channels from 0 to 1 are scaled to 255 and truncated, so 0.5 gives 127, written as 7F.
         /// With alpha, the output order is #AARRGGBB.
         /// </summary>
-        public static string GetHexColorString(Color color, bool includeAlpha = true)
+        public static string GetHexColorString(this Color color, bool includeAlpha = true)
         {
             int r = (int) (color.R * 255);
             int g = (int) (color.G * 255);

@@ -9,7 +9,7 @@ namespace LannoLix.Util.Helpers
         /// File and stream sources count as bundled. Null, URI and any other source type return
         /// false.
         /// </summary>
-        public static bool IsEmbeddedIconSource(ImageSource source)
+        public static bool IsEmbeddedIconSource(this ImageSource source)
         {
             if (source == null)
             {

@@ -42,7 +42,7 @@ namespace LannoLix.Util.Helpers
         /// to a comma, appending "." or "...". With maxExtended of 0 or less the cut is exact and
         /// no ellipsis is added.
         /// </summary>
-        public static string ShortenText(string text, int maxLength, int maxExtended = 30, bool trimLineBreaks = false)
+        public static string ShortenText(this string text, int maxLength, int maxExtended = 30, bool trimLineBreaks = false)
         {
             if (!string.IsNullOrWhiteSpace(text) && trimLineBreaks)
                 text = text.Replace("\n", " ");

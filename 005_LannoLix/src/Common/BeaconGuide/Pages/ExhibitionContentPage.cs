@@ -35,7 +35,7 @@ namespace LannoLix.Common.BeaconGuide.Pages
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            UpdateGuideState(BeaconGuide.GuideDetailState.Shown);
+            UpdateGuideState(LannoLix.BeaconGuide.GuideDetailState.Shown);
             
 
             if (Device.RuntimePlatform.Equals(Device.iOS))
@@ -54,7 +54,7 @@ namespace LannoLix.Common.BeaconGuide.Pages
             {
                 // The background flag may change off the UI thread, so the state update is posted
                 // to the main thread.
-                Device.BeginInvokeOnMainThread(() => UpdateGuideState(BeaconGuide.GuideDetailState.Hidden));
+                Device.BeginInvokeOnMainThread(() => UpdateGuideState(LannoLix.BeaconGuide.GuideDetailState.Hidden));
             }
         }
 
@@ -65,9 +65,9 @@ namespace LannoLix.Common.BeaconGuide.Pages
 
             // On iOS, leaving a video item reports Closed instead of Hidden.
             if (Device.RuntimePlatform.Equals(Device.iOS) && GuideViewItem?.ContentType == Forum.Models.ContentType.Video)
-                UpdateGuideState(BeaconGuide.GuideDetailState.Closed);
+                UpdateGuideState(LannoLix.BeaconGuide.GuideDetailState.Closed);
             else
-            	UpdateGuideState(BeaconGuide.GuideDetailState.Hidden);
+            	UpdateGuideState(LannoLix.BeaconGuide.GuideDetailState.Hidden);
 
             // Unsubscribing is unconditional. Removing a handler that was never added has no
             // effect on other platforms.
