@@ -98,6 +98,8 @@ namespace LannoLix.Droid
 			if (!string.IsNullOrWhiteSpace(id) && !string.IsNullOrWhiteSpace(uuid)) {
 				// Null second and third identifiers make the region match any major and minor.
 				backgroundRegion = new Region(id, Identifier.Parse(uuid), null, null);
+				// The plugin's manager registers the iBeacon layout the bootstrap needs to hear the region.
+				var beaconManager = Plugin.Beacon.CrossBeaconManager.Instance;
 				regionBootstrap?.Disable();
 				regionBootstrap = new RegionBootstrap(this, backgroundRegion);
 			}

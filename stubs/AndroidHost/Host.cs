@@ -156,8 +156,15 @@ namespace AndroidHost
         {
             var count = MainLoop.RunPending() + MainLoop.Invoke(() => Looper.DispatchDue());
             var page = Xamarin.Forms.Application.Current?.MainPage;
-            if (page != null && Activity != null)
-                MainLoop.Invoke(() => RendererHost.AttachRenderers(page, Activity));
+            if (page != null && Activity != null && !IsPaused)
+            {
+                MainLoop.Invoke(() =>
+                {
+                    RendererHost.Show(page, Activity);
+                    foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack)
+                        RendererHost.AttachRenderers(popup, Activity);
+                });
+            }
             return count;
         }
     }

@@ -1,6 +1,7 @@
 // The launcher's command loop: starts the app (MainApplication, and MainActivity unless --background),
 // then reads a person's commands from standard input on the main thread and prints the screen after each.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using AltBeaconOrg.BoundBeacon;
@@ -78,7 +79,7 @@ namespace AndroidHost
                             host.Do(() => { if (!NotificationManager.Tap(int.Parse(parts[0], inv))) Console.WriteLine($"(no notification {parts[0]} in the tray)"); });
                             break;
                         case "js":
-                            host.Do(() => { if (!Screen.Script(rest)) Console.WriteLine("(no web view on screen)"); });
+                            host.Do(() => { if (!Screen.Script(rest)) Console.WriteLine("(no web view on screen, or no callback of that name)"); });
                             break;
                         case "wait":
                             host.Wait(int.Parse(parts[0], inv));
@@ -88,7 +89,7 @@ namespace AndroidHost
                             continue;
                     }
                 }
-                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException || e is System.Text.Json.JsonException || e is KeyNotFoundException)
                 {
                     Console.WriteLine($"({e.Message}) " + Help);
                 }

@@ -7,6 +7,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.Json;
+using Xam.Plugin.WebView.Abstractions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -48,6 +50,14 @@ namespace AndroidHost
             return page;
         }
 
+        /// <summary>The side menu of the flyout page shown, when it is closed (one swipe away), else null.</summary>
+        static Page Flyout(Page page)
+        {
+            var modal = page?.Navigation.ModalStack.LastOrDefault();
+            var shown = modal ?? page;
+            return shown is FlyoutPage flyout && !flyout.IsPresented ? flyout.Flyout : null;
+        }
+
         public static string Show(Host host)
         {
             var text = new StringBuilder();
@@ -58,7 +68,7 @@ namespace AndroidHost
             }
             if (host.IsPaused)
             {
-                text.AppendLine("(the app is paused: the phone's home screen shows)");
+                text.AppendLine($"(the app is paused: the phone's home screen shows; the app is {(LannoLix.Common.LannoLixImpl.AppIsInBackground ? "in the background" : "in the foreground")})");
                 return text.ToString();
             }
             if (host.LastSystemScreen != null)
@@ -70,6 +80,9 @@ namespace AndroidHost
                 return text.ToString();
             }
             WritePage(text, "page", page);
+            var flyout = Flyout(Application.Current.MainPage);
+            if (flyout != null && flyout != page)
+                WritePage(text, "menu", flyout);
             foreach (var popup in PopupNavigation.Instance.PopupStack)
                 WritePage(text, "popup", popup);
             foreach (var alert in HeadlessPlatform.Alerts.ToList())
@@ -113,7 +126,7 @@ namespace AndroidHost
         {
             switch (source)
             {
-                case FileImageSource file: return file.File;
+                case FileImageSource file: return string.IsNullOrEmpty(file.File) ? "(none)" : file.File;
                 case UriImageSource uri: return uri.Uri?.ToString();
                 case FontImageSource font: return "glyph " + font.Glyph;
                 case null: return "(none)";
@@ -159,7 +172,7 @@ namespace AndroidHost
         {
             if (element is VisualElement visual && !visual.IsVisible)
                 return;
-            var pad = new string(' ', depth * 2);
+            var pad = depth == 0 ? "" : "  ";
             switch (element)
             {
                 case Label label:
@@ -214,7 +227,7 @@ namespace AndroidHost
                 return;
             }
             foreach (var child in Children(element))
-                Describe(child, element is Page ? depth : depth + 1, lines);
+                Describe(child, depth + 1, lines);
         }
 
         static void Collect(Element element, List<Target> targets)
@@ -291,6 +304,9 @@ namespace AndroidHost
             foreach (var item in ToolbarItems(page))
                 targets.Add(new Target { Text = item.Text ?? "", Tap = () => ((IMenuItemController)item).Activate() });
             Collect(page, targets);
+            var flyout = Flyout(Application.Current.MainPage);
+            if (flyout != null && flyout != page)
+                Collect(flyout, targets);
             return targets;
         }
 
@@ -330,13 +346,22 @@ namespace AndroidHost
             return false;
         }
 
-        /// <summary>The web view on screen calls the app with the JSON message (its HandleScriptReceived); false without a web view.</summary>
+        /// <summary>
+        /// The web view on screen calls the app, as its page script does, with {"action": callback name, "data": ...};
+        /// false without a web view or a callback of that name.
+        /// </summary>
         public static bool Script(string json)
         {
             var page = PopupNavigation.Instance.PopupStack.LastOrDefault() ?? TopPage(Application.Current?.MainPage);
-            var web = page?.Descendants().FirstOrDefault(e => e.GetType().GetMethod("HandleScriptReceived", new[] { typeof(string) }) != null);
-            web?.GetType().GetMethod("HandleScriptReceived", new[] { typeof(string) }).Invoke(web, new object[] { json });
-            return web != null;
+            var web = page?.Descendants().OfType<FormsWebView>().FirstOrDefault(w => w.IsVisible);
+            if (web == null)
+                return false;
+            using (var message = JsonDocument.Parse(json))
+            {
+                var root = message.RootElement;
+                var data = root.TryGetProperty("data", out var d) ? (d.ValueKind == JsonValueKind.String ? d.GetString() : d.GetRawText()) : null;
+                return web.CallLocalCallback(root.GetProperty("action").GetString(), data);
+            }
         }
     }
 }

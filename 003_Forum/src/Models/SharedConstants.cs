@@ -13,6 +13,14 @@ namespace Forum.Models {
         public const string RequestPostStopGame = "api/Client/StopGame";
         public const string RequestPostStartGame = "api/Client/StartGame";
         public const string RequestPostUseGameTaskHint = "api/Client/UseGameTaskHint";        
+        public const string RequestGetAppConfiguration = "api/Client/GetAppConfiguration";
+        public const string RequestGetGuideConfiguration = "api/Client/GetGuideConfiguration";
+        public const string RequestGetExhibitions = "api/Client/GetExhibitions";
+        public const string RequestGetExhibitionItem = "api/Client/GetExhibitionItem";
+        public const string RequestGetBeacons = "api/Client/GetBeacons";
+        public const string RequestGetMaps = "api/Client/GetMaps";
+        public const string RequestPostReportClientLocation = "api/Client/ReportClientLocation";
+        public const string RequestPostReportBatteryStatus = "api/Client/ReportBatteryStatus";
         
         public const string InstallAppUrlSegment = "installapp";
 

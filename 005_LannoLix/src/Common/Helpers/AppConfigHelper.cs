@@ -1032,7 +1032,7 @@ namespace LannoLix.Common.Helpers
         #endregion
 
         #region CONSTANTS AND ENUM SETTINGS
-        public static string GetSocialIconByType(SocialSiteType socialSiteType)
+        public static string GetSocialIconByType(this SocialSiteType socialSiteType)
         {
             switch (socialSiteType)
             {

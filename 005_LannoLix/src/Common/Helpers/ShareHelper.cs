@@ -107,13 +107,12 @@ namespace LannoLix.Common.Helpers
                     shareAppPickerTitle += " " + guideContent?.Title.Trim();
                 
                 if (response.Success && response.Data != null) {
-                    // The response has no fixed type, so the id is read dynamically. A missing id
-                    // gives an empty query value.
-                    var result = response.Data as dynamic;
+                    // The response is a JSON object; a missing id gives an empty query value.
+                    var result = response.Data as Newtonsoft.Json.Linq.JObject;
                     return await CrossShare.Current.Share(
                         new ShareMessage {
                             Text = string.Format(TextRes.Text_Action_Share_Content, appName),
-                            Url = string.Format("{0}{1}", baseurl, string.Format("api/Client/GetSharedContent?id={0}", result?.id))
+                            Url = string.Format("{0}{1}", baseurl, string.Format("api/Client/GetSharedContent?id={0}", result?["id"]))
                         },
                         new ShareOptions {
                             ChooserTitle = shareAppPickerTitle,

@@ -105,12 +105,52 @@ namespace Xamarin.Forms.Platform.Android
     }
 
     /// <summary>
-    /// Host: creates, for the elements on screen whose type (or a base type) an assembly exports a
-    /// renderer for, that renderer (once per element), as the platform does when it shows them.
+    /// Host: what the page renderers do for the pages on screen. Show lets every page shown appear
+    /// (a flyout page shows its flyout and detail, a navigation or tabbed page its current page, a
+    /// modal page covers the pages under it) and those no longer shown disappear; AttachRenderers
+    /// creates, for the elements whose type (or a base type) an assembly exports a renderer for,
+    /// that renderer (once per element).
     /// </summary>
     public static class RendererHost
     {
         static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+        static List<Page> shownPages = new List<Page>();
+
+        public static void Show(Page mainPage, Context context)
+        {
+            var shown = new List<Page>();
+            void Visit(Page page)
+            {
+                if (page == null || shown.Contains(page))
+                    return;
+                shown.Add(page);
+                switch (page)
+                {
+                    case FlyoutPage flyout:
+                        Visit(flyout.Flyout);
+                        Visit(flyout.Detail);
+                        break;
+                    case NavigationPage navigation:
+                        Visit(navigation.CurrentPage);
+                        break;
+                    case TabbedPage tabs:
+                        Visit(tabs.CurrentPage);
+                        break;
+                    case CarouselPage carousel:
+                        Visit(carousel.CurrentPage);
+                        break;
+                }
+            }
+            Visit(mainPage?.Navigation.ModalStack.LastOrDefault() ?? mainPage);
+            foreach (var page in shownPages.Where(p => !shown.Contains(p)).Reverse())
+                page.SendDisappearing();
+            shownPages = shown;
+            foreach (var page in shown)
+            {
+                page.SendAppearing();
+                AttachRenderers(page, context);
+            }
+        }
 
         public static IVisualElementRenderer GetRenderer(VisualElement element) => renderers.TryGetValue(element, out var renderer) ? renderer : null;
 

@@ -759,7 +759,7 @@ namespace LannoLix.Common.BeaconGuide.Helpers
         /// Rewrites the Url of the passed Resource in place, so the caller's object is changed as
         /// well as returned.
         /// </summary>
-        public static Resource SetSymbolParameters(Resource image, string param)
+        public static Resource SetSymbolParameters(this Resource image, string param)
         {
             if (image != null)
             {

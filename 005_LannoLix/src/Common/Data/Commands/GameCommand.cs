@@ -7,6 +7,11 @@ namespace LannoLix.Common.Data.Commands
 {
 	public class GameCommand : GameQuery
 	{
+		/// <summary>
+		/// The task whose hint is used (UseGameTaskHint only).
+		/// </summary>
+		public int? TaskId { get; set; }
+
 		public HttpContent ToHttpContent ()
 		{
 			// Null properties are left out, the same as the shared-content command.

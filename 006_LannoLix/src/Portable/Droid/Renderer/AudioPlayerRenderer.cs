@@ -8,8 +8,6 @@ using Android.Runtime;
 using LannoLix.Portable.Droid.Renderer;
 using LannoLix.Portable.Helpers;
 using Rox;
-using Rox.Hardware;
-using Rox.Media;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Timer = System.Timers.Timer;

@@ -53,6 +53,9 @@ namespace Android.OS
 
         public static Looper MyLooper() => MainLooper;
 
+        /// <summary>Host: told how long until a message just queued is due, so the host's main-thread loop can dispatch it then.</summary>
+        public static Action<TimeSpan> Wakeup { get; set; }
+
         internal static void Enqueue(Message message)
         {
             lock (queue)
@@ -60,6 +63,8 @@ namespace Android.OS
                 var i = queue.FindLastIndex(m => m.When <= message.When);
                 queue.Insert(i + 1, message);
             }
+            var delay = message.When - DateTime.UtcNow;
+            Wakeup?.Invoke(delay < TimeSpan.Zero ? TimeSpan.Zero : delay);
         }
 
         internal static void Remove(Predicate<Message> match)
