@@ -68,8 +68,8 @@ namespace AndroidHost
             {
                 if (Activity == null)
                     StartActivity();
-                else if (IsPaused)
-                    Resume();
+                else
+                    ResumeActivity();
                 return;
             }
             LastSystemScreen = intent.Action;
@@ -87,7 +87,9 @@ namespace AndroidHost
         });
 
         /// <summary>The app comes back on screen: OnStart, OnResume.</summary>
-        public void Resume() => Do(() =>
+        public void Resume() => Do(ResumeActivity);
+
+        void ResumeActivity()
         {
             if (Activity == null || !IsPaused)
                 return;
@@ -96,7 +98,7 @@ namespace AndroidHost
             Activity.PerformResume();
             Activity.OnWindowFocusChanged(true);
             IsPaused = false;
-        });
+        }
 
         /// <summary>The back button; an activity that finishes is paused, stopped and destroyed.</summary>
         public void Back() => Do(() =>
@@ -123,6 +125,7 @@ namespace AndroidHost
         public void Do(Action action)
         {
             MainLoop.Invoke(action);
+            shownMainPage = null;
             Settle();
         }
 
@@ -152,12 +155,16 @@ namespace AndroidHost
             }
         }
 
+        Xamarin.Forms.Page shownMainPage;
+
+        /// <summary>Runs what is due on the main thread; the pages shown then appear and get their renderers.</summary>
         int RunPending()
         {
             var count = MainLoop.RunPending() + MainLoop.Invoke(() => Looper.DispatchDue());
             var page = Xamarin.Forms.Application.Current?.MainPage;
-            if (page != null && Activity != null && !IsPaused)
+            if (page != null && Activity != null && !IsPaused && (count > 0 || page != shownMainPage))
             {
+                shownMainPage = page;
                 MainLoop.Invoke(() =>
                 {
                     RendererHost.Show(page, Activity);

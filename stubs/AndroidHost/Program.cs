@@ -15,6 +15,11 @@ namespace AndroidHost
 
         public static int Main(string[] args)
         {
+            // --server <port>: the device's network takes the app's requests to the guide server on
+            // that port of this machine, whatever address the configuration names.
+            var server = Array.IndexOf(args, "--server");
+            if (server >= 0)
+                System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy("http://127.0.0.1:" + args[server + 1]);
             var host = Host.Start(args.Contains("--background"));
             if (host.Activity != null)
                 Console.WriteLine($"(MainActivity started with theme {host.Activity.Resources.GetResourceEntryName(host.Activity.ThemeResId)})");

@@ -63,7 +63,8 @@ namespace AndroidHost
             var text = new StringBuilder();
             if (host.Activity == null)
             {
-                text.AppendLine("(no activity: the app runs in the background)");
+                text.AppendLine("(no activity: the app runs in the background; the tray shows)");
+                text.AppendLine(Program.Tray());
                 return text.ToString();
             }
             if (host.IsPaused)

@@ -97,10 +97,6 @@ namespace AltBeaconOrg.BoundBeacon
 
         public bool BackgroundMode { get; set; }
 
-        public IReadOnlyCollection<Region> RangedRegions => rangedRegions.ToList();
-
-        public IReadOnlyCollection<Region> MonitoredRegions => monitoredRegions.Keys.ToList();
-
         public void AddRangeNotifier(IRangeNotifier notifier)
         {
             if (!rangeNotifiers.Contains(notifier))
@@ -134,8 +130,6 @@ namespace AltBeaconOrg.BoundBeacon
                 consumers.Add(consumer);
             consumer.OnBeaconServiceConnect();
         }
-
-        public void Unbind(IBeaconConsumer consumer) => consumers.Remove(consumer);
 
         public void StartRangingBeaconsInRegion(Region region)
         {

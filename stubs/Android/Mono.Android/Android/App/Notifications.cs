@@ -259,15 +259,6 @@ namespace Android.App
 
         internal bool Matches(PendingIntent other) => other != null && kind == other.kind && requestCode == other.requestCode && Intent.FilterEquals(other.Intent);
 
-        public void Cancel()
-        {
-            cancelled = true;
-            lock (live)
-            {
-                live.Remove(this);
-            }
-        }
-
         public void Send()
         {
             if (cancelled)
@@ -301,12 +292,6 @@ namespace Android.App
         static readonly Handler handler = new Handler(Looper.MainLooper);
         static readonly DateTime boot = DateTime.UtcNow;
         static readonly List<Tuple<PendingIntent, System.Action>> alarms = new List<Tuple<PendingIntent, System.Action>>();
-
-        /// <summary>Host: the alarms set and not yet gone off.</summary>
-        public static int PendingAlarmCount
-        {
-            get { lock (alarms) return alarms.Count; }
-        }
 
         public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
         {

@@ -34,8 +34,6 @@ namespace Android.Bluetooth
 
         public bool IsEnabled => StandIn.DeviceState.IsBluetoothOn;
 
-        public State State => IsEnabled ? State.On : State.Off;
-
         public ProfileState GetProfileConnectionState(ProfileType profile) => ProfileState.Disconnected;
     }
 

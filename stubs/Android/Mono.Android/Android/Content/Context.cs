@@ -215,16 +215,10 @@ namespace Android.Content
     {
         internal readonly List<string> Actions = new List<string>();
 
-        public IntentFilter()
-        {
-        }
-
         public IntentFilter(string action)
         {
             Actions.Add(action);
         }
-
-        public void AddAction(string action) => Actions.Add(action);
     }
 
     public class ComponentName : Java.Lang.Object

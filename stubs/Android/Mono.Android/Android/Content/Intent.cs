@@ -43,8 +43,6 @@ namespace Android.Content
 
         public ActivityFlags Flags { get; set; }
 
-        public ICollection<string> Categories => categories;
-
         public Intent SetAction(string action)
         {
             Action = action;
@@ -73,8 +71,6 @@ namespace Android.Content
 
         public Intent PutExtra(string name, int value) => Put(name, value);
 
-        public Intent PutExtra(string name, bool value) => Put(name, value);
-
         Intent Put(string name, object value)
         {
             extras[name] = value;
@@ -86,8 +82,6 @@ namespace Android.Content
         public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
 
         public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
-
-        public bool GetBooleanExtra(string name, bool defaultValue) => extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
 
         internal void ReplaceExtras(Intent other)
         {

@@ -16,8 +16,6 @@ namespace Android.Content
     {
         string GetString(string key, string defValue);
 
-        bool Contains(string key);
-
         ISharedPreferencesEditor Edit();
     }
 
@@ -28,8 +26,6 @@ namespace Android.Content
         ISharedPreferencesEditor Remove(string key);
 
         bool Commit();
-
-        void Apply();
     }
 
     class SharedPreferences : ISharedPreferences, ISharedPreferencesEditor
@@ -57,14 +53,6 @@ namespace Android.Content
             lock (gate)
             {
                 return Load().TryGetValue(key, out var value) ? value : defValue;
-            }
-        }
-
-        public bool Contains(string key)
-        {
-            lock (gate)
-            {
-                return Load().ContainsKey(key);
             }
         }
 
@@ -100,7 +88,5 @@ namespace Android.Content
                 return true;
             }
         }
-
-        public void Apply() => Commit();
     }
 }

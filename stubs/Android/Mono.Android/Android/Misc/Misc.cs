@@ -8,7 +8,6 @@ namespace Android.Locations
     public class LocationManager : Java.Lang.Object
     {
         public const string GpsProvider = "gps";
-        public const string NetworkProvider = "network";
 
         public bool IsProviderEnabled(string provider) => StandIn.DeviceState.IsLocationServiceOn;
     }
@@ -85,9 +84,6 @@ namespace Android
         public static class Permission
         {
             public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
-            public const string Bluetooth = "android.permission.BLUETOOTH";
-            public const string BluetoothAdmin = "android.permission.BLUETOOTH_ADMIN";
         }
     }
 

@@ -8,16 +8,9 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
-        JellyBean = 16,
-        JellyBeanMr1 = 17,
         Kitkat = 19,
-        Lollipop = 21,
-        LollipopMr1 = 22,
-        M = 23,
-        N = 24,
         NMr1 = 25,
-        O = 26,
-        P = 28
+        O = 26
     }
 
     public static class Build
@@ -51,8 +44,6 @@ namespace Android.OS
 
         public static Looper MainLooper { get; } = new Looper();
 
-        public static Looper MyLooper() => MainLooper;
-
         /// <summary>Host: told how long until a message just queued is due, so the host's main-thread loop can dispatch it then.</summary>
         public static Action<TimeSpan> Wakeup { get; set; }
 
@@ -72,14 +63,6 @@ namespace Android.OS
             lock (queue)
             {
                 queue.RemoveAll(match);
-            }
-        }
-
-        internal static bool Has(Predicate<Message> match)
-        {
-            lock (queue)
-            {
-                return queue.Exists(match);
             }
         }
 
@@ -130,8 +113,6 @@ namespace Android.OS
 
         internal void DispatchMessage(Message msg) => HandleMessage(msg);
 
-        public bool SendEmptyMessage(int what) => SendEmptyMessageDelayed(what, 0);
-
         public bool SendEmptyMessageDelayed(int what, long delayMillis)
         {
             Looper.Enqueue(new Message { What = what, Target = this, When = DateTime.UtcNow.AddMilliseconds(delayMillis) });
@@ -139,8 +120,6 @@ namespace Android.OS
         }
 
         public void RemoveMessages(int what) => Looper.Remove(m => m.Target == this && m.Callback == null && m.What == what);
-
-        public bool HasMessages(int what) => Looper.Has(m => m.Target == this && m.Callback == null && m.What == what);
 
         public bool Post(Action action) => PostDelayed(action, 0);
 

@@ -17,8 +17,6 @@ namespace Android.Views
     [Flags]
     public enum SystemUiFlags
     {
-        Visible = 0,
-        LowProfile = 0x1,
         HideNavigation = 0x2,
         Fullscreen = 0x4,
         LayoutStable = 0x100,
