@@ -269,6 +269,9 @@ namespace LannoLix.Droid
 		public async void HandleBackgroundBeaconRegionResult (Region region, bool entering)
 		{
 			try {
+				// A process started for the region has no activity, so Forms is not started yet;
+				// the shared code needs it.
+				Forms.Init (this, null);
 				var id = region.UniqueId;
 				var uuid = region.Id1 == null ? null : region.Id1.ToUuid ().ToString ();
 

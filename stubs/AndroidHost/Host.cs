@@ -40,6 +40,9 @@ namespace AndroidHost
                 Context.ActivityStartRequested -= Current.OnActivityStartRequested;
             var host = Current = new Host();
             Context.ActivityStartRequested += host.OnActivityStartRequested;
+            // The app's own files folder (LocalApplicationData on Android) is in the phone's data folder.
+            var files = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(StandIn.DeviceState.DataFolder, "files")).FullName;
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", files);
             MainLoop.Invoke(() =>
             {
                 host.Application = new MainApplication();

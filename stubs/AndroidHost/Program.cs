@@ -11,7 +11,7 @@ namespace AndroidHost
 {
     public static class Program
     {
-        const string Help = "commands: screen | tap <text> | type <field> <text> | back | pause | resume | beacon <uuid> <major> <minor> <rssi> | nobeacon | location <lat> <lon> | notifications | tap-notification <id> | js <json> | wait <ms> | quit";
+        const string Help = "commands: screen | tap <text> (a switch: tap toggle <its row text>) | taps <n> <text> (quickly) | type <field> <text> | back | pause | resume | beacon <uuid> <major> <minor> <rssi> | nobeacon | location <lat> <lon> | headset on|off | notifications | tap-notification <id> | js <json> | wait <ms> | quit";
 
         public static int Main(string[] args)
         {
@@ -53,6 +53,10 @@ namespace AndroidHost
                         case "tap":
                             host.Do(() => { if (!Screen.Tap(rest)) Console.WriteLine($"(nothing on screen says \"{rest}\")"); });
                             break;
+                        case "taps":
+                            var what = rest.Substring(parts[0].Length).Trim();
+                            host.Do(() => { for (var i = int.Parse(parts[0], inv); i > 0; i--) if (!Screen.Tap(what)) Console.WriteLine($"(nothing on screen says \"{what}\")"); });
+                            break;
                         case "type":
                             var split = rest.IndexOf(' ');
                             var field = split < 0 ? rest : rest.Substring(0, split);
@@ -76,6 +80,9 @@ namespace AndroidHost
                             break;
                         case "location":
                             host.Do(() => StandIn.DeviceState.SetLocation(double.Parse(parts[0], inv), double.Parse(parts[1], inv)));
+                            break;
+                        case "headset":
+                            host.Do(() => StandIn.DeviceState.SetHeadset(parts[0] == "on"));
                             break;
                         case "notifications":
                             host.Settle();

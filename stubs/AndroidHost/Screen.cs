@@ -1,6 +1,6 @@
 // The launcher's eyes and hands: prints what the screen shows (the page on top with its title,
 // toolbar items, texts, buttons, list rows, images and fields, any popup, alert or action sheet over
-// it, and the phone's own screens) and finds what a tap or a typed text reaches.
+// it, and the phone's own screens, a map with its markers, zones and lines) and finds what a tap or a typed text reaches.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -58,6 +58,12 @@ namespace AndroidHost
             return shown is FlyoutPage flyout && !flyout.IsPresented ? flyout.Flyout : null;
         }
 
+        /// <summary>How many of the scripts sent to each web view the screen has shown.</summary>
+        static readonly ConditionalWeakTable<FormsWebView, object> scriptsShown = new ConditionalWeakTable<FormsWebView, object>();
+
+        /// <summary>How many of the addresses opened in the browser the screen has shown.</summary>
+        static int browserShown;
+
         public static string Show(Host host)
         {
             var text = new StringBuilder();
@@ -74,6 +80,9 @@ namespace AndroidHost
             }
             if (host.LastSystemScreen != null)
                 text.AppendLine($"(the phone shows its screen for {host.LastSystemScreen}; back returns)");
+            foreach (var uri in Xamarin.Essentials.Browser.OpenedUris.Skip(browserShown).ToList())
+                text.AppendLine($"(the browser opens {uri})");
+            browserShown = Xamarin.Essentials.Browser.OpenedUris.Count;
             var page = TopPage(Application.Current?.MainPage);
             if (page == null)
             {
@@ -81,6 +90,13 @@ namespace AndroidHost
                 return text.ToString();
             }
             WritePage(text, "page", page);
+            foreach (var web in page.Descendants().OfType<FormsWebView>())
+            {
+                scriptsShown.TryGetValue(web, out var shown);
+                foreach (var script in web.InjectedJavascript.Skip(shown as int? ?? 0).ToList())
+                    text.AppendLine($"(the web page is sent: {script})");
+                scriptsShown.AddOrUpdate(web, web.InjectedJavascript.Count);
+            }
             var flyout = Flyout(Application.Current.MainPage);
             if (flyout != null && flyout != page)
                 WritePage(text, "menu", flyout);
@@ -104,6 +120,8 @@ namespace AndroidHost
             var toolbar = ToolbarItems(page).Select(t => $"[{t.Text}]").ToList();
             if (toolbar.Count > 0)
                 text.AppendLine("toolbar: " + string.Join(" ", toolbar));
+            if (page.Parent is TabbedPage tabs)
+                text.AppendLine("tabs: " + string.Join(" ", tabs.Children.Select(t => t == page ? $"[{t.Title}]*" : $"[tab {t.Title}]")));
             var lines = new List<string>();
             Describe(page, 0, lines);
             foreach (var line in lines)
@@ -134,6 +152,13 @@ namespace AndroidHost
                 default: return "(" + source.GetType().Name + ")";
             }
         }
+
+        static string Place(Xamarin.Forms.Maps.Position? position) =>
+            position == null ? "(none)" : FormattableString.Invariant($"{position.Value.Latitude:0.00000}, {position.Value.Longitude:0.00000}");
+
+        /// <summary>A map marker: its title (or id) and place, the way it is turned, and its icon.</summary>
+        static string PinText(TK.CustomMap.TKCustomMapPin pin) =>
+            $"{pin.Title ?? pin.ID} at {Place(pin.Position)}" + (pin.Rotation != 0 ? $", turned {pin.Rotation:0}°" : "") + $", icon {ImageText(pin.Image)}";
 
         /// <summary>The view an item of a collection shows, made from its template once per item.</summary>
         static View ItemView(ItemsView items, object item)
@@ -169,6 +194,29 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>The rows of a list (grouped: each group's header, then its rows) and what tapping each does.</summary>
+        static IEnumerable<(Cell Cell, Action Tap)> Rows(ListView list)
+        {
+            var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            for (var i = 0; i < rows.Count; i++)
+            {
+                var row = i;
+                if (!list.IsGroupingEnabled)
+                {
+                    var cell = rows[row];
+                    yield return (cell, () => list.NotifyRowTapped(row, cell));
+                    continue;
+                }
+                var group = rows.GetGroup(row);
+                yield return (group.HeaderContent, () => { });
+                for (var j = 0; j < group.Count; j++)
+                {
+                    var (inGroup, cell) = (j, group[j]);
+                    yield return (cell, () => list.NotifyRowTapped(row, inGroup, cell));
+                }
+            }
+        }
+
         static void Describe(Element element, int depth, List<string> lines)
         {
             if (element is VisualElement visual && !visual.IsVisible)
@@ -199,6 +247,9 @@ namespace AndroidHost
                 case SearchBar search:
                     lines.Add(pad + $"search \"{search.Placeholder}\": {search.Text}");
                     return;
+                case ProgressBar bar:
+                    lines.Add(pad + $"progress: {bar.Progress:P0}");
+                    return;
                 case Switch sw:
                     lines.Add(pad + $"switch: {(sw.IsToggled ? "on" : "off")}");
                     return;
@@ -207,8 +258,19 @@ namespace AndroidHost
                     return;
                 case ListView list:
                     var index = 0;
-                    foreach (var cell in ((ITemplatedItemsView<Cell>)list).TemplatedItems)
-                        lines.Add(pad + $"row {++index}: {CellText(cell)}");
+                    foreach (var row in Rows(list))
+                        lines.Add(pad + $"row {++index}: {CellText(row.Cell)}");
+                    if (list.Footer is View footer)
+                        Describe(footer, depth + 1, lines);
+                    return;
+                case TK.CustomMap.TKCustomMap map:
+                    lines.Add(pad + $"map ({map.MapType}) around {Place(map.MapRegion?.Center)}, radius {map.MapRegion?.Radius.Meters:0} m");
+                    foreach (var pin in (map.CustomPins ?? new TK.CustomMap.TKCustomMapPin[0]).Where(p => p.IsVisible))
+                        lines.Add(pad + "  marker " + PinText(pin));
+                    foreach (var circle in map.Circles ?? new TK.CustomMap.Overlays.TKCircle[0])
+                        lines.Add(pad + $"  zone {circle.Radius:0} m around {Place(circle.Center)} ({circle.StrokeColor.ToHex()})");
+                    foreach (var line in map.Polylines ?? new TK.CustomMap.Overlays.TKPolyline[0])
+                        lines.Add(pad + $"  line {string.Join(" to ", line.LineCoordinates.Select(c => Place(c)))} ({line.Color.ToHex()})");
                     return;
                 case ItemsView items:
                     var n = 0;
@@ -243,15 +305,26 @@ namespace AndroidHost
                 case ImageButton imageButton:
                     targets.Add(new Target { Text = ImageText(imageButton.Source), Tap = () => ((IButtonController)imageButton).SendClicked() });
                     return;
+                case Switch sw:
+                    targets.Add(new Target { Text = "toggle " + Texts(sw.Parent), Tap = () => sw.IsToggled = !sw.IsToggled });
+                    return;
                 case ListView list:
-                    var index = 0;
-                    foreach (var cell in ((ITemplatedItemsView<Cell>)list).TemplatedItems.ToList())
+                    foreach (var (cell, tap) in Rows(list).ToList())
                     {
-                        var i = index++;
-                        targets.Add(new Target { Text = CellText(cell), Tap = () => list.NotifyRowTapped(i, cell) });
+                        var inCell = new List<Target>();
                         if (cell is ViewCell viewCell && viewCell.View != null)
-                            Collect(viewCell.View, targets);
+                            Collect(viewCell.View, inCell);
+                        // A tappable view without text of its own lies over the row (a tap-to-unlock box) and takes its taps.
+                        targets.AddRange(inCell.Where(t => t.Text == "").Select(t => new Target { Text = CellText(cell), Tap = t.Tap }));
+                        targets.Add(new Target { Text = CellText(cell), Tap = tap });
+                        targets.AddRange(inCell.Where(t => t.Text != ""));
                     }
+                    if (list.Footer is View listFooter)
+                        Collect(listFooter, targets);
+                    return;
+                case TK.CustomMap.TKCustomMap map:
+                    foreach (var pin in (map.CustomPins ?? new TK.CustomMap.TKCustomMapPin[0]).Where(p => p.IsVisible).ToList())
+                        targets.Add(new Target { Text = "marker " + PinText(pin), Tap = () => map.TapPin(pin) });
                     return;
                 case SelectableItemsView items:
                     foreach (var item in items.ItemsSource ?? new object[0])
@@ -304,6 +377,8 @@ namespace AndroidHost
                 return targets;
             foreach (var item in ToolbarItems(page))
                 targets.Add(new Target { Text = item.Text ?? "", Tap = () => ((IMenuItemController)item).Activate() });
+            if (page.Parent is TabbedPage tabbed)
+                targets.AddRange(tabbed.Children.Select(t => new Target { Text = "tab " + t.Title, Tap = () => tabbed.CurrentPage = t }));
             Collect(page, targets);
             var flyout = Flyout(Application.Current.MainPage);
             if (flyout != null && flyout != page)

@@ -90,10 +90,22 @@ namespace ForumServer
 
         /// <summary>
         /// The venue's guide configuration, its exhibitions' texts in the device's language (or
-        /// the first one).
+        /// the first one). Asked without a venue: the GPS locations of every venue, each with its
+        /// VenueId.
         /// </summary>
         public JObject Configuration(int? venueId, string localeCode, bool test)
         {
+            if (venueId == null)
+            {
+                var locations = new JArray();
+                foreach (var guide in Venues())
+                    foreach (JObject gps in guide["Configuration"]["GpsLocations"] ?? new JArray())
+                    {
+                        gps["VenueId"] = guide["Id"];
+                        locations.Add(gps);
+                    }
+                return new JObject { ["GpsLocations"] = locations };
+            }
             var venue = Venue(venueId);
             if (venue == null)
                 return null;

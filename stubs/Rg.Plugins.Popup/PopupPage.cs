@@ -42,6 +42,9 @@ namespace Rg.Plugins.Popup.Pages
         /// <summary>Whether a tap on the background closes the popup.</summary>
         protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
 
+        /// <summary>The back button closes a popup unless the page keeps the press (returns true).</summary>
+        protected override bool OnBackButtonPressed() => false;
+
         /// <summary>The screen tells of a tap outside the content; returns whether the popup closed.</summary>
         public bool SendBackgroundClick()
         {

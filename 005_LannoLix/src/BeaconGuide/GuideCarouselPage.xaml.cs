@@ -278,11 +278,11 @@ namespace LannoLix.BeaconGuide
                                             EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_INFO));
 
                                     var dialogResult = await CommonHelpers.DialogUtils.DisplayAlert(dialog, false);
-                                    // A Neutral result opens the content. If the marker's display
+                                    // Open (the negative button) opens the content. If the marker's display
                                     // is already the current one, only the details page is
                                     // selected. Otherwise that display is loaded, with a fresh 10
                                     // s hold so proximity does not immediately replace it.
-                                    if (dialogResult == SelectionType.Neutral)
+                                    if (dialogResult == SelectionType.Negative)
                                     {
                                         RestartDelayContentChangeTimer(10000);
                                         if (ScreenGuideDisplay?.Id == CurrentGuideDisplay?.Id)
@@ -1375,8 +1375,8 @@ namespace LannoLix.BeaconGuide
                                 !GuidePagerViewModel.GuideGameplay.Skipped)
                             {
                                 var result = await CommonHelpers.GameHelper.DisplayGameTaskCancelAlert();
-                                // All returns to the task, Current skips it, and Neutral stops the
-                                // game and updates the content.
+                                // All (Complete) returns to the task, Current (Later) skips it, and
+                                // Pause (the negative button) stops the game and updates the content.
                                 if (result == SelectionType.All)
                                 {
                                     GoToGameTaskPage();
@@ -1386,7 +1386,7 @@ namespace LannoLix.BeaconGuide
                                 {
                                     GuidePagerViewModel.GuideGameplay.Skipped = true;
                                 }
-                                else if (result == SelectionType.Neutral)
+                                else if (result == SelectionType.Negative)
                                 {
                                     GuidePagerViewModel.GuideGameplay.Action = GameActionType.GameStop;
                                     await GuidePagerViewModel.UpdateContentGameplayResult(GuidePagerViewModel.GuideGameplay);

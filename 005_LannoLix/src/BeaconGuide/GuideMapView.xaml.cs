@@ -75,7 +75,7 @@ namespace LannoLix.BeaconGuide
             }
 
             var mapOptions = new MapOptions().SetMapTilesOptions(mapTilesOptions)
-                                            .SetMapSpanRadius(mapData.MapCurrentZoomRadius) // animate to valid start position of user
+                                            .SetMapSpanRadius(mapData.MapCurrentZoomRadius, true) // animate to valid start position of user
                                             .FollowUser(mapData.IsFollowingUser)
                                             .SetMapCallbackCommand(mapData.MapCallbackCommand)
                                             .SetMapChangedCommand(mapData.MapChangedCommand)
@@ -204,7 +204,7 @@ namespace LannoLix.BeaconGuide
             if ( !TKMapHelper.IsValidGeoPosition(mapOptions.MapCenter?.Center) )
             {
                 // check if we have a geo center for new center region
-                if ( TKMapHelper.IsValidGeoPosition(mapData.GeoMapCenter[0], (int)mapData.GeoMapCenter[1]) )
+                if ( TKMapHelper.IsValidGeoPosition(mapData.GeoMapCenter[0], mapData.GeoMapCenter[1]) )
                 {
                     mapOptions.MapCenter = MapSpan.FromCenterAndRadius(new Position(mapData.GeoMapCenter[0], mapData.GeoMapCenter[1]),
                                                                           mapOptions.MapSpanRadius);

@@ -246,7 +246,7 @@ namespace LannoLix.BeaconGuide
 
                     // In card layout the large image moves into a thumbnail sized for the smallest
                     // screen, and the background falls back to the venue image.
-                    if (Constants.OnGuideUseCardLayoutKey.GetBoolValue())
+                    if (LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseCardLayoutKey).GetBoolValue())
                     {
                         gamePage.PageBackgroundImage = hasGameplay ? DisplayedContent.DisplayImage : BackgroundImage;
                         gameImage = GuideContentHelper.UpdateImageUrlSizeParams(ScreenInfo.SmallestScreenSize(), gameImage);
@@ -651,7 +651,7 @@ namespace LannoLix.BeaconGuide
                     ContentErrorImage = content.ErrorImage,
                 };
 
-                if (Constants.OnGuideUseCardLayoutKey.GetBoolValue())
+                if (LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseCardLayoutKey).GetBoolValue())
                 {
                     backPage.PageBackgroundImage = BackgroundImage;
                     if (hasBgImage)

@@ -113,13 +113,8 @@ namespace AltBeaconOrg.BoundBeacon
         {
         }
 
-        /// <summary>Throws when the phone has no usable Bluetooth LE (the radio is off).</summary>
-        public bool CheckAvailability()
-        {
-            if (!StandIn.DeviceState.IsBluetoothOn)
-                throw new BleNotAvailableException("Bluetooth LE not supported by this device");
-            return true;
-        }
+        /// <summary>Whether the radio is on; a phone without Bluetooth LE would throw, the host's phone has it.</summary>
+        public bool CheckAvailability() => StandIn.DeviceState.IsBluetoothOn;
 
         public bool IsBound(IBeaconConsumer consumer) => consumers.Contains(consumer);
 

@@ -16,6 +16,14 @@ namespace LannoLix.Tests.Support
     /// </summary>
     public sealed class GuideServer : IDisposable
     {
+        /// <summary>
+        /// One proxy for the whole test run: the app's HttpClient takes the default proxy once, so
+        /// each server points this one at itself.
+        /// </summary>
+        static readonly WebProxy proxy = new WebProxy();
+
+        static readonly WebProxy Proxy = new WebProxy();
+
         Process process;
 
         public int Port { get; }
@@ -45,7 +53,8 @@ namespace LannoLix.Tests.Support
         {
             var server = new GuideServer();
             server.Restart();
-            HttpClient.DefaultProxy = new WebProxy(server.BaseUrl);
+            proxy.Address = new Uri(server.BaseUrl);
+            HttpClient.DefaultProxy = proxy;
             return server;
         }
 

@@ -81,11 +81,11 @@ namespace LannoLix.Common.Helpers
 				// A non-blank ExplicitMessage is used for all three transitions instead of the
 				// shared messages.
 				var EnterText = !string.IsNullOrWhiteSpace(ExplicitMessage) ? ExplicitMessage : EnterMessage;
-				if (EnterText.Contains("{0}")) EnterText = string.Format(EnterMessage, Name);
+				if (EnterText.Contains("{0}")) EnterText = string.Format(EnterText, Name);
 				var StayText = !string.IsNullOrWhiteSpace(ExplicitMessage) ? ExplicitMessage : StayMessage;
-				if (StayText.Contains("{0}")) StayText = string.Format(StayMessage, Name);
+				if (StayText.Contains("{0}")) StayText = string.Format(StayText, Name);
 				var ExitText = !string.IsNullOrWhiteSpace(ExplicitMessage) ? ExplicitMessage : ExitMessage;
-				if (ExitText.Contains("{0}")) ExitText = string.Format(ExitMessage, Name);
+				if (ExitText.Contains("{0}")) ExitText = string.Format(ExitText, Name);
 
 				// Every branch below keeps all three NotifyOn flags true, so the listener hears
 				// every transition. Only which transition shows a notification changes.
@@ -355,6 +355,7 @@ namespace LannoLix.Common.Helpers
 				};
 				Events.Add(ev);
 			}
+			HandleGeofenceResult(result);
 		}
 		#endregion
 

@@ -222,7 +222,8 @@ namespace LannoLix.Common
 
         /// <summary>
         /// Sets the language and audience from the configuration (throws when it has no
-        /// languages), the single guide choice, and then the configuration itself.
+        /// languages), the single guide choice, and then the configuration itself, whose
+        /// resources (games, geofences) are then loaded.
         /// </summary>
         internal static void ApplyGuideConfiguration(Configuration config)
         {
@@ -234,6 +235,8 @@ namespace LannoLix.Common
                 ? config.RouteExhbitions?.FirstOrDefault() ?? (config.FreeExhbitions.Count() == 1 ? config.FreeExhbitions.First() : null)
                 : null;
             GuideConfiguration = config;
+            if (config != null)
+                InitMainAppConfig();
         }
 
         /// <summary>

@@ -82,7 +82,12 @@ namespace LannoLix.Common
                 return;
             if (exhibition != null)
                 SelectedGuideExhibition = exhibition;
+            // The guide's map: the venue's map for the exhibition (the only one, or none).
+            await DisplayMapHelper.UpdateDisplayeMaps(null, ContentLanguage?.Id, ContentAudience?.Id, (exhibition ?? SelectedGuideExhibition)?.Id, true);
             await NavigateToPageAsync(parent, new GuideCarouselPage(venue, guidesPageInfo, guideAction, exhibition ?? SelectedGuideExhibition), null, true, true, false);
+            // The guide opens on the detail's stack, under a modal guide landing page: close it.
+            if (parent?.Navigation.ModalStack.LastOrDefault() is Pages.SingleGuidePage)
+                await parent.Navigation.PopModalAsync(false);
         }
 
         /// <summary>
@@ -277,12 +282,20 @@ namespace LannoLix.Common
                             await FetchGuideConfiguration(venueId, CancellationToken.None, "nearby venue");
                         if (!ChangeAppConfig(venueId))
                             return;
+                        // The menu puts the venue's first page on the detail stack (RootPage waits
+                        // 270 ms in it); the guide opens on that page, not under it.
+                        await Task.Delay(500);
                     }
 
                     if (notification != null && Settings.GetBoolValue(Constants.SETTINGS_KEY_OPEN_GUIDE_ON_NOTIFICATION, true))
                         await DisplayContentHelper.ShowGuidePage(notification.NotificationType == NotificationType.Beacon ? Constants.GUIDE_ACTION_BEACON : Constants.GUIDE_ACTION_GEO);
                     else if (GuideConfiguration?.GpsLocations?.FirstOrDefault(g => g.Id == Settings.NearbyDisplayId) is GpsLocation gps)
-                        DisplayContentHelper.ShowContentPopup(new GuideDisplay(gps), ContentLanguage, ContentAudience);
+                    {
+                        // The popup shows the display's item: it is loaded first.
+                        var display = new GuideDisplay(gps);
+                        if (await BeaconGuide.Helpers.GuideContentHelper.GetExhibitionItemContent(display, ContentLanguage.Id, ContentAudience?.Id) != null)
+                            DisplayContentHelper.ShowContentPopup(display, ContentLanguage, ContentAudience);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -358,8 +371,16 @@ namespace LannoLix.Common
         {
             if (RootConfiguration == null)
                 ApplyAppConfiguration(await LoadLocalAppConfiguration());
-            var venue = AppConfigHelper.GetVenueConfigFromVenueMajor(region?.Major);
-            if (venue == null && region?.Major != null)
+            // The background region takes any major: the beacons heard now tell the venue entered,
+            // and the venue kept as nearby is the one left.
+            var major = region?.Major;
+            if (major == null && entering && region != null)
+            {
+                await CrossBeaconManager.Instance.Initialize();
+                major = (await CrossBeaconManager.Instance.FetchNearbyBeacons(region, true)).OrderByDescending(b => b.Rssi).FirstOrDefault()?.Major;
+            }
+            var venue = major == null && !entering ? AppConfigHelper.GetVenueConfigFromVenueId(Settings.NearbyVenueId) : AppConfigHelper.GetVenueConfigFromVenueMajor(major);
+            if (venue == null && major != null)
                 return false;
 
             CrossPlatformNotifications.Current?.Cancel(Constants.NOTIFICATION_ID_BEACON, NotificationType.Beacon);

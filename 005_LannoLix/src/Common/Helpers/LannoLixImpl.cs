@@ -183,12 +183,6 @@ namespace LannoLix.Common
         {
             if (AppInstance == null || CurrentAppConfig == null)
                 return;
-            if (AppInstance.MainPage is RootPage rootPage)
-            {
-                rootPage.InitNewConfig(CurrentAppConfig);
-                rootPage.UpdateMasterDetailsPages(CurrentAppConfig);
-                return;
-            }
             if (AppInstance.MainPage is OnboardingPage && !introDone)
                 return;
             if (!Settings.GetBoolValue(Constants.IsAppIntroShown))
@@ -200,6 +194,12 @@ namespace LannoLix.Common
                     AppInstance.MainPage = new OnboardingPage(OnboardingConfigHelper.GetOnboardingConfigFromIntroConfig(intro));
                     return;
                 }
+            }
+            if (AppInstance.MainPage is RootPage rootPage)
+            {
+                rootPage.InitNewConfig(CurrentAppConfig);
+                rootPage.UpdateMasterDetailsPages(CurrentAppConfig);
+                return;
             }
             AppInstance.MainPage = new RootPage(CurrentAppConfig);
         }

@@ -123,10 +123,9 @@ namespace LannoLix.Common.Pages
                     {
                         // show options dialog for content audience
                         bool rebuildView = await GuideContentHelper.ShowAllContentAudienceDialog();
-                        // The rebuild updates only the button bar, and always as non-modal, which
-                        // drops the close button on modal pages.
+                        // The rebuild updates only the button bar.
                         if (rebuildView)
-                            SetupButtonOptions(ViewModel, isModalPage: false);
+                            SetupButtonOptions(ViewModel, IsModalPage);
                     }
                     break;
 
@@ -159,7 +158,7 @@ namespace LannoLix.Common.Pages
                         // show options dialog for content language
                         bool rebuildView = await GuideContentHelper.ShowAllContentLanguagesDialog();
                         if (rebuildView)
-                            SetupButtonOptions(ViewModel, isModalPage: false);
+                            SetupButtonOptions(ViewModel, IsModalPage);
                     }
                     break;
 

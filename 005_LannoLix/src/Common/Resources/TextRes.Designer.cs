@@ -1239,7 +1239,7 @@ namespace LannoLix.Common.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to An error was encountered..
+        ///   Looks up a localized string similar to Loading.
         /// </summary>
         public static string Page_Loading {
             get {

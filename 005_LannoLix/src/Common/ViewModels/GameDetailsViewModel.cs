@@ -45,6 +45,23 @@ namespace LannoLix.Common.ViewModels
             };
             ListHeaderLabel1 = TextRes.Label_Tasks;
             UpdateGameModel(game);
+            var positionManager = DependencyService.Get<Services.IPositionManager>();
+            if (positionManager != null) positionManager.DistancesChanged += OnDistancesChanged;
+        }
+
+        /// <summary>
+        /// The guide's distances to the displays: each task shows "nearby" when one of its
+        /// displays is close.
+        /// </summary>
+        void OnDistancesChanged(object sender, Services.DisplayDistancesChangedEventArgs args)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                foreach (var task in Items.SelectMany(s => s))
+                    foreach (var distance in args.Distances ?? Enumerable.Empty<LannoLix.Models.DisplayDistance>())
+                        if (task.GameTask.Displays?.Any(d => d.Id == distance.Display?.Id) == true)
+                            task.SetNearbyLabelFromDistanceInMeters(distance.Distance.Average);
+            });
         }
 
         public Game Game { get; private set; }
@@ -84,10 +101,18 @@ namespace LannoLix.Common.ViewModels
         }
 
         /// <summary>
-        /// Takes the game again from the app's games (a result may have changed it) and rebuilds
-        /// the card and the task list.
+        /// Reloads the game from the server (a task result may have changed it), then rebuilds the
+        /// card and the task list.
         /// </summary>
         public void UpdateGameTasks()
+        {
+            LoadItemsCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// Takes the game again from the app's games and rebuilds the card and the task list.
+        /// </summary>
+        void ShowGameTasks()
         {
             var game = LannoLixImpl.GamesList?.FirstOrDefault(g => g.Id == Game.Id) ?? Game;
             if (LannoLixImpl.ActiveGame?.Id == Game.Id) game = LannoLixImpl.ActiveGame;
@@ -107,7 +132,7 @@ namespace LannoLix.Common.ViewModels
                 var toggleGameResult = await GuideContentHelper.ToogleGamePlay(Game);
                 if (toggleGameResult is Game game)
                     Game = game;
-                UpdateGameTasks();
+                ShowGameTasks();
                 IsBusy = false;
             }
             callBack?.Invoke(cmd);
@@ -135,7 +160,7 @@ namespace LannoLix.Common.ViewModels
             {
                 LannoLixImpl.ShowDebugMessage(e.Message, Constants.DEBUG_FLAGS.API);
             }
-            UpdateGameTasks();
+            ShowGameTasks();
             if (!Items.Any())
                 PageCallback?.Execute(new EmptyModel(EmptyType.ERROR) { Title = ErrorTitle, Description = ErrorMessage, ButtonText = TextRes.Label_TryAgain, ButtonCommand = LoadItemsCommand });
             IsBusy = false;

@@ -51,6 +51,8 @@ namespace LannoLix.Portable.Helpers
                 Uuid = beacon.Uuid,
                 Major = beacon.Major,
                 Minor = beacon.Minor,
+                Accuracy = beacon.Accuracy,
+                MacAddress = beacon.MacAddress,
                 DateCreated = DateTime.UtcNow,
                 ProximityIndex = (beacon.Proximity == Proximity.Unknown) ? 4 : (int)beacon.Proximity,
                 Type = BeaconPingType.RangedForeground
@@ -199,7 +201,7 @@ namespace LannoLix.Portable.Helpers
                             + "&minor=" + beacon.Minor.ToString();
             }
 
-            return (BaseUrl + beaconLink);
+            return (BaseUrl + "?" + beaconLink);
         }
     }
 }

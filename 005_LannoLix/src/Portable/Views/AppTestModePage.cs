@@ -52,6 +52,7 @@ namespace LannoLix.Portable.Views
                     Title = "All requests includes test param",
                     Description = "Query param: ..&test=true"
                 });
+                testApiSec.Add(new SettingsItem { Title = "Developer options", ItemTapAction = Open_Developer_Page_Action });
 
             var testBeaconSec = new SettingsSection { LongName = "Beacon Info", SectionTextColor = AppTestColor };
             ViewModel.SettingsData.Add(testBeaconSec);

@@ -132,7 +132,7 @@ namespace LannoLix.Portable.Views
                     Gameplay.Task.HintIsUsed = true;
                     // The page is told about the hint only when it was first requested here, not
                     // when it is shown again.
-                    if (sendHintUsed) RemoteCallback("HintIsUsed");
+                    if (sendHintUsed) RemoteCallback("HintIsUsed()");
                 }
 
                 dialogModel = DialogUtils.CreateAlertDialog(title, message);
@@ -256,8 +256,8 @@ namespace LannoLix.Portable.Views
                     break;
                 case 1001:
                     // A task that was already skipped is cancelled with no prompt. Otherwise
-                    // Confirm cancels the task, Action1 stops the game, and any other answer
-                    // leaves the task open.
+                    // Confirm (Later) cancels the task, Pause (the negative button) stops the
+                    // game, and any other answer leaves the task open.
                     var cancelResult = Gameplay.Skipped ? SelectionType.Confirm : SelectionType.Skip;
                     if (!Gameplay.Skipped)
                         cancelResult = await GameHelper.DisplayGameTaskCancelAlert();
@@ -267,7 +267,7 @@ namespace LannoLix.Portable.Views
                         Gameplay.Skipped = true;
                         UpdateGameStatus(GameActionType.GameTaskPageCanceled);
                     }
-                    else if (cancelResult == SelectionType.Action1)
+                    else if (cancelResult == SelectionType.Negative)
                     {
                         UpdateGameStatus(GameActionType.GameStop);
                     }
@@ -542,7 +542,7 @@ namespace LannoLix.Portable.Views
         {
             // Tells the page that native callbacks are ready, using result code 4000 and an empty
             // argument.
-            RemoteCallback($"doOnWebClient({4000},{""})");
+            RemoteCallback("doOnWebClient(4000,\"\")");
         }
         private void OnNavigationError (Object sender, int e)
         {

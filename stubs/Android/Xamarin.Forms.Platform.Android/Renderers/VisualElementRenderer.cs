@@ -152,6 +152,41 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        static readonly ConditionalWeakTable<Cell, ListView> appeared = new ConditionalWeakTable<Cell, ListView>();
+
+        /// <summary>The rows of a list appear once each, as the list's adapter raises it when it makes their views.</summary>
+        static void ShowRows(ListView list)
+        {
+            var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            var cells = list.IsGroupingEnabled ? Enumerable.Range(0, rows.Count).SelectMany(g => rows.GetGroup(g)) : rows;
+            foreach (var cell in cells.ToList())
+            {
+                if (appeared.TryGetValue(cell, out _))
+                    continue;
+                appeared.Add(cell, list);
+                list.SendCellAppearing(cell);
+            }
+        }
+
+        static readonly ConditionalWeakTable<CarouselView, object> scrolled = new ConditionalWeakTable<CarouselView, object>();
+
+        /// <summary>A carousel scrolls to the page asked for and its position and current item follow, as its renderer does.</summary>
+        static void FollowScrolls(CarouselView carousel)
+        {
+            if (scrolled.TryGetValue(carousel, out _))
+                return;
+            scrolled.Add(carousel, null);
+            carousel.ScrollToRequested += (sender, e) =>
+            {
+                var items = carousel.ItemsSource as System.Collections.IList;
+                var index = e.Mode == ScrollToMode.Position ? e.Index : items?.IndexOf(e.Item) ?? -1;
+                if (index < 0 || items == null || index >= items.Count)
+                    return;
+                carousel.Position = index;
+                carousel.CurrentItem = items[index];
+            };
+        }
+
         public static IVisualElementRenderer GetRenderer(VisualElement element) => renderers.TryGetValue(element, out var renderer) ? renderer : null;
 
         static Dictionary<Type, Type> exported;
@@ -163,8 +198,8 @@ namespace Xamarin.Forms.Platform.Android
                 exported = AppDomain.CurrentDomain.GetAssemblies()
                     .Where(a => !a.IsDynamic)
                     .SelectMany(a => a.GetCustomAttributes<ExportRendererAttribute>())
-                    .GroupBy(a => a.Target)
-                    .ToDictionary(g => g.Key, g => g.Last().Handler);
+                    .GroupBy(a => a.Handler)
+                    .ToDictionary(g => g.Key, g => g.Last().Target);
             }
             if (exported.Count == 0 || root == null)
                 return;
@@ -175,6 +210,10 @@ namespace Xamarin.Forms.Platform.Android
                 var element = pending.Pop();
                 foreach (var child in ((IElementController)element).LogicalChildren)
                     pending.Push(child);
+                if (element is ListView list)
+                    ShowRows(list);
+                if (element is CarouselView carousel)
+                    FollowScrolls(carousel);
                 if (!(element is VisualElement visual) || renderers.TryGetValue(visual, out _))
                     continue;
                 var type = visual.GetType();

@@ -178,16 +178,16 @@ namespace LannoLix.Common.BeaconGuide.Helpers
             if (Settings.GetBoolValue(toogleGamePlayDialogKey, true))
                 result = await DialogUtils.DisplayAlert(dialog);
 
-            // Only a Neutral answer runs the game action. The action label is passed as the
-            // dialog's first button.
-            if (result == SelectionType.Neutral)
+            // Neutral (dialog switched off) or the action button, passed as the dialog's first
+            // (positive) button, runs the game action; Cancel or dismissing shows it again.
+            if (result == SelectionType.Neutral || result == SelectionType.Positive)
             {
                 if (startGame)
                     toggleGameResult = await GameHelper.StartGame(game);
                 else
                     toggleGameResult = await GameHelper.StopGame(game);
             }
-            else if (result == SelectionType.Positive || result == SelectionType.Dismissed)
+            else if (result == SelectionType.Negative || result == SelectionType.Dismissed)
             {
                 Settings.SetBoolValue(dialog.PopupKey, true);
                 return null;

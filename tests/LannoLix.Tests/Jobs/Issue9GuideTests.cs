@@ -1,0 +1,212 @@
+using System;
+using System.IO;
+using System.Linq;
+using AndroidHost;
+using LannoLix.BeaconGuide;
+using LannoLix.Portable;
+using LannoLix.Tests.Support;
+using Xamarin.Forms;
+using Xunit;
+
+namespace LannoLix.Tests.Jobs
+{
+    [Collection("MainLoop")]
+    public class Issue9GuideTests
+    {
+        const string Uuid = "921ebaaa-52ab-4fe5-bf00-aac13806630b";
+
+        /// <summary>Starts the app, opens the Maritime Museum's guides list, picks a guide and starts it.</summary>
+        static Host OpenGuide(string guide)
+        {
+            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-issue9g-" + Guid.NewGuid().ToString("N"));
+            AltBeaconOrg.BoundBeacon.BeaconsInRange.Clear();
+            StandIn.DeviceState.IsBluetoothOn = true;
+            StandIn.DeviceState.IsLocationServiceOn = true;
+            var host = Host.Start(background: false);
+            host.Settle();
+            for (var i = 0; i < 20 && !Screen.Show(host).Contains("Maritime"); i++)
+                host.Wait(500);
+            host.Do(() => Screen.Tap("Maritime"));
+            host.Do(() => Screen.Tap(guide));
+            host.Do(() => Screen.Tap("Start"));
+            return host;
+        }
+
+        static GuideCarouselPage Guide =>
+            ((FlyoutPage)Application.Current.MainPage).Detail.Navigation.NavigationStack.OfType<GuideCarouselPage>().LastOrDefault();
+
+        static string[] Pages => Guide.ItemsSource.Cast<GuideViewItem>().Select(i => i.ViewType.ToString()).ToArray();
+
+        static void Beacon(Host host, int minor, int rssi) => host.Do(() => AltBeaconOrg.BoundBeacon.BeaconsInRange.Put(Uuid, 100, minor, rssi));
+
+        /// <summary>Display 11 in range; the guide shows its content once the first-launch hold (10 s) is over.</summary>
+        static Host ShowSchooner()
+        {
+            var host = OpenGuide("Explore");
+            Beacon(host, 1, -60);
+            host.Wait(11000);
+            return host;
+        }
+
+        [Fact]
+        public void GuideOpensFromTheModalLandingPageWithTheVenuesStartPages()
+        {
+            using var server = GuideServer.Start();
+            var host = OpenGuide("Explore");
+
+            Assert.NotNull(Guide);
+            Assert.Empty(Application.Current.MainPage.Navigation.ModalStack);
+            Assert.Equal(new[] { "Map", "Explore" }, Pages);
+            Assert.StartsWith("== page GuideContentPage", Screen.Show(host));
+        }
+
+        [Fact]
+        public void NearestConfiguredBeaconGivesTheContentAndAnUnknownOneChangesNothing()
+        {
+            using var server = GuideServer.Start();
+            var host = ShowSchooner();
+            Assert.Equal("The schooner", Guide.Title);
+            Assert.Equal(new[] { "Main", "Detail", "Game", "Map", "Explore" }, Pages);
+
+            Beacon(host, 9, -40);
+            host.Wait(3000);
+            Assert.Equal("The schooner", Guide.Title);
+
+            Beacon(host, 1, -90);
+            Beacon(host, 2, -50);
+            host.Wait(3000);
+            Assert.Equal("Harbour film", Guide.Title);
+            Assert.Contains("Harbour film", Screen.Show(host));
+        }
+
+        [Fact]
+        public void WithoutBeaconsTheGpsDisplayWhoseRadiusHoldsTheUserBecomesTheContent()
+        {
+            using var server = GuideServer.Start();
+            var host = OpenGuide("Harbour walk");
+            host.Do(() => StandIn.DeviceState.SetLocation(59.9105, 10.7262));
+            host.Wait(11000);
+
+            Assert.Equal("Lighthouse view", Guide.Title);
+            Assert.Equal("Video_360", Guide.ItemsSource.Cast<GuideViewItem>().First(i => i.ViewType == GuideViewType.Detail).ContentType.ToString());
+        }
+
+        [Fact]
+        public void HtmlDetailSendsOnlyLinksOffTheServerToTheBrowser()
+        {
+            using var server = GuideServer.Start();
+            var host = ShowSchooner();
+            host.Do(() => Screen.Tap("Open"));
+            var web = Screen.TopPage(Application.Current.MainPage).Descendants().OfType<Xam.Plugin.WebView.Abstractions.FormsWebView>().Single();
+            Assert.Contains("<h1>The schooner</h1>", web.Source);
+
+            var site = LannoLix.Common.LannoLixImpl.RootConfiguration.BaseUrl;
+            host.Do(() => web.FollowLink(site + "files/more.html"));
+            host.Do(() => web.FollowLink("https://example.org/schooner"));
+
+            Assert.Equal(site + "files/more.html", web.CurrentUrl);
+            Assert.Contains(new Uri("https://example.org/schooner"), Xamarin.Essentials.Browser.OpenedUris);
+            Assert.DoesNotContain(new Uri(site + "files/more.html"), Xamarin.Essentials.Browser.OpenedUris);
+        }
+
+        [Fact]
+        public void AudioDetailForTheChosenAudienceStartsPlayingOnTheMediaPlayer()
+        {
+            using var server = GuideServer.Start();
+            var host = OpenGuide("Explore");
+            host.Do(() => Guide.CurrentPage = Guide.Children.Last());
+            host.Do(() => Screen.Tap("Audiences"));
+            host.Do(() => Screen.Tap("Children"));
+            Beacon(host, 1, -60);
+            host.Wait(11000);
+            Assert.Equal("The schooner for kids", Guide.Title);
+
+            host.Do(() => Screen.Tap("Open"));
+            host.Wait(1500);
+            var player = Screen.TopPage(Application.Current.MainPage).Descendants().OfType<LannoLix.Portable.Helpers.AudioPlayer>().Single();
+            Assert.Equal(LannoLix.Portable.Helpers.AudioPlayer.StatePlaying, player.PlaybackState);
+            Assert.EndsWith("files/schooner.mp3", player.Url);
+            Assert.True(player.Progress > 0);
+        }
+
+        [Fact]
+        public void Video360DetailAutoStartsInItsWebPageAndAnswersThePagesCodes()
+        {
+            using var server = GuideServer.Start();
+            var host = OpenGuide("Harbour walk");
+            host.Do(() => StandIn.DeviceState.SetLocation(59.9105, 10.7262));
+            host.Wait(11000);
+            host.Do(() => Screen.Tap("Open"));
+            var web = Screen.TopPage(Application.Current.MainPage).Descendants().OfType<Xam.Plugin.WebView.Abstractions.FormsWebView>().Single();
+            Assert.Contains("startPlayback()", web.InjectedJavascript);
+
+            host.Do(() => Screen.Script("{\"action\":\"doOnDevice\",\"data\":{\"StatusCode\":400}}"));
+
+            Assert.Contains("== popup DialogPopupPage", Screen.Show(host));
+        }
+
+        [Fact]
+        public void PagesNavigateAndBackReturnsToTheFirstPageThenLeaves()
+        {
+            using var server = GuideServer.Start();
+            var host = ShowSchooner();
+            host.Do(() => Screen.Tap("Open"));
+            Assert.Equal(1, Guide.Children.IndexOf(Guide.CurrentPage));
+            host.Do(() => Screen.Tap("Next"));
+            Assert.Equal(2, Guide.Children.IndexOf(Guide.CurrentPage));
+
+            host.Back();
+            Assert.Equal(0, Guide.Children.IndexOf(Guide.CurrentPage));
+            host.Back();
+            Assert.Null(Guide);
+        }
+
+        [Fact]
+        public void ContentWithoutTheChosenLanguageFallsBackToEnglishAndOffersTheChange()
+        {
+            using var server = GuideServer.Start();
+            var guide = Path.Combine(server.DataFolder, "guide-1.json");
+            var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(guide));
+            json["Items"][0]["Contents"].Where(c => (int)c["Id"] == 112).Single().Remove();
+            File.WriteAllText(guide, json.ToString());
+            var host = OpenGuide("Explore");
+            host.Do(() => Guide.CurrentPage = Guide.Children.Last());
+            host.Do(() => Screen.Tap("Languages"));
+            host.Do(() => Screen.Tap("Norsk"));
+
+            // The snackbar stays 5 s: a watcher notes it while the guide runs.
+            string snackbar = null;
+            var done = false;
+            var watcher = System.Threading.Tasks.Task.Run(async () =>
+            {
+                while (!done && snackbar == null)
+                {
+                    snackbar = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.OfType<global::Popups.Pages.SnackBarPopupPage>().Select(p => (p.BindingContext as global::Popups.ViewModels.PopupSnackBarViewModel)?.Message).FirstOrDefault();
+                    await System.Threading.Tasks.Task.Delay(20);
+                }
+            });
+            Beacon(host, 1, -60);
+            host.Wait(11000);
+            done = true;
+            watcher.Wait();
+
+            Assert.Equal("The schooner", Guide.Title);
+            Assert.EndsWith(": English", snackbar);
+        }
+
+        [Fact]
+        public void SharingTheContentShowsTheLinkTheServerStored()
+        {
+            using var server = GuideServer.Start();
+            var host = ShowSchooner();
+            host.Do(() => Screen.Tap("Open"));
+            host.Do(() => Screen.Tap("Share"));
+            host.Wait(1000);
+
+            var url = Plugin.Share.CrossShare.Shared.Last().Url;
+            Assert.StartsWith(server.BaseUrl + "api/Client/GetSharedContent?id=", url);
+            using var client = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { UseProxy = false });
+            Assert.Contains("She sailed the coast", client.GetStringAsync(url).Result);
+        }
+    }
+}
