@@ -39,6 +39,7 @@ namespace LannoLix.Models
             Content = GuideContentHelper.GetGuideDisplayContent(item, language?.Id ?? 0, audience?.Id);
             Title = Content?.Title;
             Description = Content?.Description;
+            RequireEarphones = Content?.RequireEarphones == true;
             Symbol = item?.Symbol;
             ExhibitionItemId = item?.Id;
             SupportedContentLanguageIds = item?.Contents?.Select(c => c.LanguageId).Distinct().ToArray() ?? new int[0];

@@ -1,5 +1,7 @@
 // Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: the activity that hosts the
 // Forms application; it makes the app current, starts it and shows its main page on the screen.
+// When it pauses the pages on screen disappear, when it stops the app sleeps, and coming back
+// resumes the app and lets the pages appear again.
 using System.ComponentModel;
 using Android.App;
 
@@ -23,6 +25,38 @@ namespace Xamarin.Forms.Platform.Android
             application.SendStart();
             ShowMainPage();
         }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+            paused = true;
+            RendererHost.Show(null, this);
+        }
+
+        protected override void OnStop()
+        {
+            base.OnStop();
+            stopped = true;
+            formsApplication?.SendSleep();
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            if (stopped)
+                formsApplication?.SendResume();
+            stopped = false;
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            if (paused && formsApplication?.MainPage != null)
+                RendererHost.Show(formsApplication.MainPage, this);
+            paused = false;
+        }
+
+        bool paused, stopped;
 
         /// <summary>The back button goes to the Forms page first; the activity closes only when no page handles it.</summary>
         public override void OnBackPressed()

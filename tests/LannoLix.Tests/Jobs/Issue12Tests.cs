@@ -192,15 +192,25 @@ namespace LannoLix.Tests.Jobs
         }
 
         [Fact]
-        public void PluggingAndUnpluggingAHeadsetSetsTheAppsHeadsetState()
+        public void UnpluggingTheHeadsetBlocksAVideoThatRequiresEarphonesAndPluggingItInFreesIt()
         {
             using var server = StartServer();
             var host = StartApp();
+            host.Do(() => Screen.Tap("Maritime"));
+            host.Do(() => Screen.Tap("Explore"));
+            host.Do(() => Screen.Tap("Start"));
+            host.Do(() => BeaconsInRange.Put(Uuid, 100, 2, -60));
+            host.Wait(11000);
+            host.Do(() => Screen.Tap("Open"));
+            const string block = "plugged in your EarPhones";
 
             host.Do(() => StandIn.DeviceState.SetHeadset(true));
             Assert.True(LannoLixImpl.IsAudioHeadsetConnected);
             host.Do(() => StandIn.DeviceState.SetHeadset(false));
             Assert.False(LannoLixImpl.IsAudioHeadsetConnected);
+            Assert.Contains(block, Screen.Show(host));
+            host.Do(() => StandIn.DeviceState.SetHeadset(true));
+            Assert.DoesNotContain(block, Screen.Show(host));
         }
 
         [Fact]

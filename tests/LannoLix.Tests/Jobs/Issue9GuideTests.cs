@@ -110,7 +110,7 @@ namespace LannoLix.Tests.Jobs
         }
 
         [Fact]
-        public void AudioDetailForTheChosenAudienceStartsPlayingOnTheMediaPlayer()
+        public void AudioDetailForTheChosenAudiencePlaysOnTheMediaPlayerAndPausesWithTheApp()
         {
             using var server = GuideServer.Start();
             var host = OpenGuide("Explore");
@@ -127,6 +127,9 @@ namespace LannoLix.Tests.Jobs
             Assert.Equal(LannoLix.Portable.Helpers.AudioPlayer.StatePlaying, player.PlaybackState);
             Assert.EndsWith("files/schooner.mp3", player.Url);
             Assert.True(player.Progress > 0);
+
+            host.Pause();
+            Assert.NotEqual(LannoLix.Portable.Helpers.AudioPlayer.StatePlaying, player.PlaybackState);
         }
 
         [Fact]
@@ -139,6 +142,7 @@ namespace LannoLix.Tests.Jobs
             host.Do(() => Screen.Tap("Open"));
             var web = Screen.TopPage(Application.Current.MainPage).Descendants().OfType<Xam.Plugin.WebView.Abstractions.FormsWebView>().Single();
             Assert.Contains("startPlayback()", web.InjectedJavascript);
+            Assert.Contains("doOnWebClient(4000,\"\")", web.InjectedJavascript);
 
             host.Do(() => Screen.Script("{\"action\":\"doOnDevice\",\"data\":{\"StatusCode\":400}}"));
 

@@ -18,6 +18,7 @@ namespace Forum.Models.Guide
 
         public string Title { get; set; }
         public string Description { get; set; }
+        public bool RequireEarphones { get; set; }
 
         /// <summary>
         /// The game tasks placed on this content; empty while they are not loaded.

@@ -252,7 +252,7 @@ namespace LannoLix.Portable.Views
             if (Browser.CheckiOSSensorPermission)
                 RemoteCallback("requestSensorPermission()");
 
-            RemoteCallback(string.Format("doOnWebClient({0},{1})", 4000, ""));
+            RemoteCallback(string.Format("doOnWebClient({0},{1})", 4000, "\"\""));
 
             // Set after the startup scripts are queued; StartPlayback checks this flag.
             Video360ContentLoaded = true;
