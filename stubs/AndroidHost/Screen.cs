@@ -247,6 +247,10 @@ namespace AndroidHost
                 case SearchBar search:
                     lines.Add(pad + $"search \"{search.Placeholder}\": {search.Text}");
                     return;
+                case ActivityIndicator spinner:
+                    if (spinner.IsRunning)
+                        lines.Add(pad + "(a spinner turns)");
+                    return;
                 case ProgressBar bar:
                     lines.Add(pad + $"progress: {bar.Progress:P0}");
                     return;

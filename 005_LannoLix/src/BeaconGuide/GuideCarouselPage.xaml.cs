@@ -1369,7 +1369,7 @@ namespace LannoLix.BeaconGuide
                         // check if no gameplay was made before, don't interrupt active games with dialog
                         else if (PreviousPageViewItem.ViewType == GuideViewType.Game &&
                                 GuidePagerViewModel.GuideGameplay != null && PreviousPageViewItem.GameData != null &&
-                                ContentItem.ViewType > GuideViewType.Map)
+                                ContentItem.ViewType > GuideViewType.Game)
                         {
                             if (!GuidePagerViewModel.GuideGameplay.Task.IsSolved &&
                                 !GuidePagerViewModel.GuideGameplay.Skipped)

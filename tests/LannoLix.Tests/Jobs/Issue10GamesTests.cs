@@ -64,10 +64,11 @@ namespace LannoLix.Tests.Jobs
         static LannoLix.BeaconGuide.GuideCarouselPage Guide =>
             ((FlyoutPage)Application.Current.MainPage).Detail.Navigation.NavigationStack.OfType<LannoLix.BeaconGuide.GuideCarouselPage>().LastOrDefault();
 
-        [Fact]
-        public void GuideContentWithATaskGetsTheGamePageThatStartsTheGame()
+        static int GamePage() => Guide.ItemsSource.Cast<LannoLix.Portable.GuideViewItem>().ToList().FindIndex(i => i.ViewType == LannoLix.Portable.GuideViewType.Game);
+
+        /// <summary>The Maritime Museum's guide shows the schooner, whose content has a task; its game page starts the game.</summary>
+        static Host StartGameInTheGuide()
         {
-            using var server = GuideServer.Start();
             var host = StartIn("Maritime");
             AltBeaconOrg.BoundBeacon.BeaconsInRange.Clear();
             host.Do(() => Screen.Tap("Explore"));
@@ -75,22 +76,46 @@ namespace LannoLix.Tests.Jobs
             host.Do(() => Screen.Tap("Start"));
             host.Do(() => AltBeaconOrg.BoundBeacon.BeaconsInRange.Put("921ebaaa-52ab-4fe5-bf00-aac13806630b", 100, 1, -60));
             host.Wait(11000);
-            int GamePage() => Guide.ItemsSource.Cast<LannoLix.Portable.GuideViewItem>().ToList().FindIndex(i => i.ViewType == LannoLix.Portable.GuideViewType.Game);
 
             // The game page offers the game once: seen from the details, it is not offered again.
             host.Do(() => Guide.CurrentPage = Guide.Children[1]);
             host.Do(() => Guide.CurrentPage = Guide.Children[GamePage()]);
-            var screen = Screen.Show(host);
-            Assert.Contains("The harbour quiz", screen);
+            Assert.Contains("The harbour quiz", Screen.Show(host));
             Assert.False(LannoLix.Common.Helpers.GameHelper.ShowDialogToPlayGame(LannoLixImpl.GamesList.First()));
             host.Do(() => Screen.Tap("Start"));
             Assert.Equal(11, LannoLixImpl.ActiveGame?.Id);
-
             host.Do(() => Guide.CurrentPage = Guide.Children[GamePage()]);
+            return host;
+        }
+
+        [Fact]
+        public void GuideContentWithATaskGetsTheGamePageThatStartsTheGame()
+        {
+            using var server = GuideServer.Start();
+            var host = StartGameInTheGuide();
+
             Js(host, Answer(111, "1890"));
             Js(host, "{\"StatusCode\":1002}");
             Assert.Equal(1, LannoLixImpl.ActiveGame.SolvedTasksCount);
             Assert.Equal(10, LannoLixImpl.ActiveGame.Result);
+        }
+
+        [Fact]
+        public void LeavingAnUnsolvedTaskInTheGuideOffersToGoBackSkipItOrStopTheGame()
+        {
+            using var server = GuideServer.Start();
+            var host = StartGameInTheGuide();
+
+            host.Do(() => Guide.CurrentPage = Guide.Children[GamePage() + 1]);
+            Assert.Contains("[Complete]", Screen.Show(host));
+            host.Do(() => Screen.Tap("Complete"));
+            Assert.Equal(GamePage(), Guide.Children.IndexOf(Guide.CurrentPage));
+
+            host.Do(() => Guide.CurrentPage = Guide.Children[GamePage() + 1]);
+            host.Do(() => Screen.Tap("Pause"));
+            Assert.Contains("Pause: Harbour quiz", Screen.Show(host));
+            host.Do(() => Screen.Tap("Pause"));
+            Assert.Null(LannoLixImpl.ActiveGame);
         }
 
         [Fact]
@@ -187,6 +212,47 @@ namespace LannoLix.Tests.Jobs
             Js(host, "{\"StatusCode\":1001}");
             host.Do(() => Screen.Tap("Later"));
             Assert.IsType<LannoLix.Common.BeaconGuide.Pages.ExhibitionContentPage>(Top);
+        }
+
+        [Fact]
+        public void TheTaskPagesStatusCodesTurnTheSpinnerAndShowTheErrorDialogs()
+        {
+            using var server = GuideServer.Start();
+            var host = OpenTask("Sculpture park");
+
+            Js(host, "{\"StatusCode\":100}");
+            Assert.Contains("(a spinner turns)", Screen.Show(host));
+            Js(host, "{\"StatusCode\":200}");
+            Assert.DoesNotContain("(a spinner turns)", Screen.Show(host));
+
+            Js(host, "{\"StatusCode\":500}");
+            host.Do(() => Screen.Tap("Try Again"));
+            Assert.IsType<HtmlGamePage>(Top);
+
+            Js(host, "{\"StatusCode\":400}");
+            Assert.Contains("An error was encountered.", Screen.Show(host));
+            host.Do(() => Screen.Tap("Ok"));
+            Assert.Contains("Gameplay failed!", Screen.Show(host));
+            host.Do(() => Screen.Tap("Ok"));
+            Assert.Null(LannoLixImpl.ActiveGame);
+            Assert.Contains("\"IsActive\":false", ServerGames(server, 2));
+        }
+
+        [Fact]
+        public void SolvingTheLastTaskCompletesTheGameWithItsDialog()
+        {
+            using var server = GuideServer.Start();
+            var guide = Path.Combine(server.DataFolder, "guide-2.json");
+            var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(guide));
+            json["Games"][0]["GameTasks"] = new Newtonsoft.Json.Linq.JArray(json["Games"][0]["GameTasks"].Where(t => (int)t["Id"] == 213));
+            File.WriteAllText(guide, json.ToString());
+            var host = OpenTask("Sculpture park");
+
+            Js(host, Answer(213, "bronze"));
+            Js(host, "{\"StatusCode\":1005}");
+            Assert.Contains("Congratulations!", Screen.Show(host));
+            host.Do(() => Screen.Tap("Done"));
+            Assert.Null(LannoLixImpl.ActiveGame);
         }
     }
 }
