@@ -233,6 +233,39 @@ namespace LannoLix.Tests.Jobs
             Assert.Equal(1, chooser.Calls);
         }
 
+        [Fact]
+        public void LowMemoryClearsTheImageCacheOnlyAtTheLevelsNamed()
+        {
+            using var server = StartServer();
+            var host = StartApp();
+            var cache = (System.Collections.ICollection)typeof(FFImageLoading.ImageService).GetField("Cache", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(FFImageLoading.ImageService.Instance);
+            LannoLix.Common.BeaconGuide.Helpers.GuideContentHelper.PreLoadImagesFromUrl(server.BaseUrl + "files/image.png");
+            for (var i = 0; i < 20 && cache.Count == 0; i++)
+                host.Wait(100);
+
+            host.Application.OnTrimMemory(Android.Content.TrimMemory.UiHidden);
+            Assert.NotEmpty(cache);
+            host.Application.OnTrimMemory(Android.Content.TrimMemory.RunningLow);
+            Assert.Empty(cache);
+        }
+
+        [Fact]
+        public void TheFullScreenAppHidesTheNavigationBarAgainOnlyWhenItWasJustShown()
+        {
+            using var server = StartServer();
+            var host = StartApp();
+            var decor = host.Activity.Window.DecorView;
+            const Android.Views.StatusBarVisibility statusBarHidden = (Android.Views.StatusBarVisibility)Android.Views.SystemUiFlags.Fullscreen;
+            host.Do(() => host.Activity.OnWindowFocusChanged(true));
+            Assert.True(decor.SystemUiVisibility.HasFlag(Android.Views.StatusBarVisibility.HideNavigation | statusBarHidden));
+
+            host.Do(() => decor.SystemUiVisibility &= ~statusBarHidden);
+            Assert.False(decor.SystemUiVisibility.HasFlag(statusBarHidden));
+
+            host.Do(() => decor.SystemUiVisibility &= ~Android.Views.StatusBarVisibility.HideNavigation);
+            Assert.True(decor.SystemUiVisibility.HasFlag(Android.Views.StatusBarVisibility.HideNavigation | statusBarHidden));
+        }
+
         class ChooserCallback : Java.Lang.Object, Android.Webkit.IValueCallback
         {
             public int Calls { get; private set; }
