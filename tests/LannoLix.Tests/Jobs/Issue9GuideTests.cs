@@ -110,7 +110,7 @@ namespace LannoLix.Tests.Jobs
         }
 
         [Fact]
-        public void AudioDetailForTheChosenAudiencePlaysOnTheMediaPlayerAndPausesWithTheApp()
+        public void AudioDetailForTheChosenAudiencePlaysSeeksAndPausesWithTheApp()
         {
             using var server = GuideServer.Start();
             var host = OpenGuide("Explore");
@@ -127,6 +127,10 @@ namespace LannoLix.Tests.Jobs
             Assert.Equal(LannoLix.Portable.Helpers.AudioPlayer.StatePlaying, player.PlaybackState);
             Assert.EndsWith("files/schooner.mp3", player.Url);
             Assert.True(player.Progress > 0);
+
+            var slider = Screen.TopPage(Application.Current.MainPage).Descendants().OfType<Slider>().Single();
+            host.Do(() => slider.Value = 0.5);
+            Assert.InRange(player.Progress, 0.5m, 0.7m);
 
             host.Pause();
             Assert.NotEqual(LannoLix.Portable.Helpers.AudioPlayer.StatePlaying, player.PlaybackState);
