@@ -260,7 +260,7 @@ namespace LannoLix.BeaconGuide
 
                     // prev page
                     var prevAction = new TapAction(TextRes.Label_Action_Item_Back, EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_PREVIOUS_PAGE), "TapActionNavPrevPage");
-                    gamePage.SetContentAction(0, prevAction.SetIconMargin(0).SetColor(AppConfigResources.ColorAccent));
+                    gamePage.SetContentAction(0, prevAction.SetIconMargin(left: 0).SetColor(AppConfigResources.ColorAccent));
 
                     var hasGameActivated = false;
                     if (GuideGameplay != null)
@@ -281,7 +281,7 @@ namespace LannoLix.BeaconGuide
                             actionGameTask = new TapAction(TextRes.Label_Game_Result, EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_GAME_TASK_DONE), "TapActionGameTaskResult", GridLength.Star, true);
                         }
 
-                        actionGameTask.SetIconMargin(0);
+                        actionGameTask.SetIconMargin(left: 0);
                         // Slot 2 is kept free for the back page's own actions, so with a back page
                         // the task button moves to slot 1.
                         gamePage.SetContentAction(DisplayedContent.HasBackPage ? 2 : 1, actionGameTask);
@@ -290,7 +290,7 @@ namespace LannoLix.BeaconGuide
                     {
                         // Show game selection popups
                         var actionStartGame = new TapAction(TextRes.Label_Action_Start, EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_GAME_PLAY), "TapActionGameSelectionDialog", GridLength.Star, true);
-                        actionStartGame.SetIconMargin(0);
+                        actionStartGame.SetIconMargin(left: 0);
                         gamePage.SetContentAction(2, actionStartGame);
 
                         // Without active gameplay, moving forward first checks the game selection.
@@ -306,7 +306,7 @@ namespace LannoLix.BeaconGuide
                         if (GuideGameplay != null)
                         {
                             actionGameDetails = new TapAction(TextRes.Label_Action_Item_Open_Game_Overview, EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_GAME_DETAILS), "TapActionNavGoToGamePage", GridLength.Star, true);
-                            actionGameDetails.SetIconMargin(0);
+                            actionGameDetails.SetIconMargin(left: 0);
                         }
                         gamePage.SetContentAction(3, actionGameDetails);
                     }
@@ -314,7 +314,7 @@ namespace LannoLix.BeaconGuide
                     // next page
                     var nextAction = new TapAction(DisplayedContent.HasBackPage ? TextRes.Label_Action_Item_Next : TextRes.Label_Action_Item_Explore,
                         EmbeddedResources.GetEmbeddedImage(DisplayedContent.HasBackPage ? EmbeddedResources.SHARED_ICON_NEXT : GuideHasMapPage() ? EmbeddedResources.SHARED_ICON_MAP : EmbeddedResources.SHARED_ICON_EXPLORING), "TapActionNavNextPage");
-                    gamePage.SetContentAction(4, nextAction.SetIconMargin(4).SetColor(AppConfigResources.ColorAccent));
+                    gamePage.SetContentAction(4, nextAction.SetIconMargin(left: 4).SetColor(AppConfigResources.ColorAccent));
 
 
                     if (LannoLixImpl.IsAppInTestMode && !Constants.OnAppTestModeGamePlayEmbedded.GetBoolValue(true)) hasGameActivated = false;
@@ -373,7 +373,7 @@ namespace LannoLix.BeaconGuide
 
             var actionOpenGuide = new TapAction(TextRes.Label_Action_Open, EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_NEXT), "TapActionNavNextPage");
             actionOpenGuide.Animate = true;
-            introPage.SetContentAction(4, actionOpenGuide.SetIconMargin(0).SetColor(AppConfigResources.ColorAccent));
+            introPage.SetContentAction(4, actionOpenGuide.SetIconMargin(left: 0).SetColor(AppConfigResources.ColorAccent));
             AddGuideViewPage(introPage);
 
             var detailsPage = new GuideViewItem
@@ -398,7 +398,7 @@ namespace LannoLix.BeaconGuide
 
             var actionPrev = new TapAction(TextRes.Label_Action_Item_Back, EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_PREVIOUS_PAGE), "TapActionNavPrevPage");
             actionOpenGuide = new TapAction(TextRes.Label_Action_Item_Explore, EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_EXPLORING), "TapActionNavNextPage");
-            detailsPage.SetContentAction(0, actionPrev.SetIconMargin(0).SetColor(AppConfigResources.ColorAccent));
+            detailsPage.SetContentAction(0, actionPrev.SetIconMargin(left: 0).SetColor(AppConfigResources.ColorAccent));
             detailsPage.SetContentAction(4, actionOpenGuide.SetColor(AppConfigResources.ColorAccent));
             AddGuideViewPage(detailsPage);
         }
@@ -591,7 +591,7 @@ namespace LannoLix.BeaconGuide
             };
 
             var actionOpenCarousel = new TapAction(TextRes.Label_Action_Open, EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_NEXT), "TapActionNavNextPage", GridLength.Auto, true)
-                .SetIconMargin(0).SetColor(AppConfigResources.ColorAccent);
+                .SetIconMargin(left: 0).SetColor(AppConfigResources.ColorAccent);
             actionOpenCarousel.Animate = true; // open carousel button is animated
             contentPage.SetContentAction(4, actionOpenCarousel);
 
@@ -665,12 +665,12 @@ namespace LannoLix.BeaconGuide
 
                 var actionPrevPage = new TapAction(TextRes.Label_Action_Item_Back, EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_PREVIOUS_PAGE), "TapActionNavPrevPage");
                 var actionExplore = new TapAction(TextRes.Label_Action_Item_Explore, EmbeddedResources.GetEmbeddedImage(GuideHasMapPage() ? EmbeddedResources.SHARED_ICON_MAP : EmbeddedResources.SHARED_ICON_EXPLORING), "TapActionNavNextPage");
-                backPage.SetContentAction(0, actionPrevPage.SetIconMargin(0).SetColor(AppConfigResources.ColorAccent));
+                backPage.SetContentAction(0, actionPrevPage.SetIconMargin(left: 0).SetColor(AppConfigResources.ColorAccent));
                 var actionGameDetails = new TapAction();
                 if (LannoLixImpl.ActiveGame != null)
                 {
                     actionGameDetails = new TapAction(TextRes.Label_Action_Item_Open_Game_Overview, EmbeddedResources.GetEmbeddedImage(EmbeddedResources.SHARED_ICON_GAME_DETAILS), "TapActionNavGoToGamePage", GridLength.Star, true);
-                    actionGameDetails.SetIconMargin(0);
+                    actionGameDetails.SetIconMargin(left: 0);
                 }
                 backPage.SetContentAction(2, actionGameDetails);
                 backPage.SetContentAction(4, actionExplore.SetColor(AppConfigResources.ColorAccent));

@@ -156,13 +156,13 @@ namespace LannoLix.Portable
 
         /// <summary>
         /// The per-side margin (left, top, right, bottom) is used only when top, right and bottom
-        /// are all given. Otherwise margin applies to all sides. For example, SetIconMargin(4, 2)
+        /// are all given. Otherwise left applies to all sides. For example, SetIconMargin(4, 2)
         /// gives 4 on every side.
         /// </summary>
-        public TapAction SetIconMargin(int margin, int top = int.MinValue, int right = int.MinValue, int bottom = int.MinValue)
+        public TapAction SetIconMargin(int left, int top = int.MinValue, int right = int.MinValue, int bottom = int.MinValue)
         {
-            if (top > int.MinValue && right > int.MinValue && bottom > int.MinValue) IconMargin = new Thickness(margin, top, right, bottom);
-            else IconMargin = new Thickness(margin);
+            if (top > int.MinValue && right > int.MinValue && bottom > int.MinValue) IconMargin = new Thickness(left, top, right, bottom);
+            else IconMargin = new Thickness(left);
             return this;
         }
 
