@@ -88,8 +88,11 @@ namespace LannoLix.Tests.Jobs
         {
             using var server = GuideServer.Start();
             var status = Path.Combine(server.DataFolder, "appstatus.json");
-            File.WriteAllText(status, File.ReadAllText(status).Replace("\"MinimumAppVersion\": 1", "\"MinimumAppVersion\": 2"));
-            var host = StartApp();
+            File.WriteAllText(status, File.ReadAllText(status).Replace("\"Version\": 1", "\"Version\": 4"));
+            Assert.StartsWith("== page VenuesListPage", Screen.Show(StartApp()));
+            // The app (version code 1) is below the minimum on every start, whatever revision its stored configuration has.
+            File.WriteAllText(status, File.ReadAllText(status).Replace("\"MinimumAppVersion\": 1", "\"MinimumAppVersion\": 3"));
+            var host = StartApp(StandIn.DeviceState.DataFolder);
             Assert.StartsWith("== page LandingPage \"Update\"", Screen.Show(host));
 
             host.Do(() => Screen.Tap("Settings"));
@@ -99,6 +102,25 @@ namespace LannoLix.Tests.Jobs
 
             host.Do(() => Screen.Tap("StreamImageSource"));
             Assert.Equal(server.BaseUrl + "installapp", Xamarin.Essentials.Browser.OpenedUris.Last().ToString());
+        }
+
+        [Fact]
+        public void TheVenueChosenLastIsShownOnTheNextStartFromTheStoredConfiguration()
+        {
+            using var server = GuideServer.Start();
+            // The server's Art Gallery is venue 3, which the embedded configuration does not hold.
+            foreach (var file in new[] { "venues.json", "app.json" })
+            {
+                var path = Path.Combine(server.DataFolder, file);
+                File.WriteAllText(path, File.ReadAllText(path).Replace("\"Id\": 2, \"CustomerId\"", "\"Id\": 3, \"CustomerId\"").Replace("\"VenueId\": 2", "\"VenueId\": 3"));
+            }
+            File.Move(Path.Combine(server.DataFolder, "guide-2.json"), Path.Combine(server.DataFolder, "guide-3.json"));
+            var host = StartApp();
+            host.Do(() => Screen.Tap("Art Gallery"));
+            Assert.Equal(3, LannoLixImpl.CurrentAppConfig.Id);
+
+            Assert.Contains("== menu MenuPage \"Art Gallery\"", Screen.Show(StartApp(StandIn.DeviceState.DataFolder)));
+            Assert.Equal(3, LannoLixImpl.CurrentAppConfig.Id);
         }
 
         [Fact]

@@ -61,6 +61,47 @@ namespace LannoLix.Tests.Jobs
         }
 
         [Fact]
+        public void AVenueWhoseOnlyGuideIsTheFreeExhibitionOpensTheFreeGuide()
+        {
+            using var server = GuideServer.Start();
+            var path = Path.Combine(server.DataFolder, "guide-1.json");
+            var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(path));
+            json["Exhibitions"].Where(e => (bool?)e["Route"] == true).ToList().ForEach(e => e.Remove());
+            json["Maps"] = new Newtonsoft.Json.Linq.JArray();
+            File.WriteAllText(path, json.ToString());
+            // The venue shows the only guide's landing page at once.
+            var host = OpenGuide("Start guide");
+
+            Assert.NotNull(Guide);
+            Assert.Null(LannoLix.Common.LannoLixImpl.SelectedGuideExhibition);
+            Assert.Equal(new[] { "Explore" }, Pages);
+        }
+
+        [Fact]
+        public void ARouteWhoseMapCannotBeLoadedOpensOnlyOnceTryAgainGetsItAndTheFreeGuideIsNoRoute()
+        {
+            using var server = GuideServer.Start();
+            var host = OpenGuide("Harbour walk");
+            host.Back();
+            server.Stop();
+            host.Do(() => Screen.Tap("Harbour walk"));
+            host.Do(() => Screen.Tap("Start"));
+            Assert.Null(Guide);
+            Assert.Contains("[Try Again]", Screen.Show(host));
+
+            server.Restart();
+            host.Do(() => Screen.Tap("Try again"));
+            Assert.NotNull(Guide);
+            Assert.NotNull(LannoLix.Common.LannoLixImpl.SelectedGuideExhibition);
+
+            host.Back();
+            host.Do(() => Screen.Tap("Explore"));
+            host.Do(() => Screen.Tap("Start"));
+            Assert.NotNull(Guide);
+            Assert.Null(LannoLix.Common.LannoLixImpl.SelectedGuideExhibition);
+        }
+
+        [Fact]
         public void NearestConfiguredBeaconGivesTheContentAndAnUnknownOneChangesNothing()
         {
             using var server = GuideServer.Start();

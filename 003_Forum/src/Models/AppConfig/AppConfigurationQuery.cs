@@ -3,8 +3,8 @@ using System;
 namespace Forum.Models.AppConfig
 {
     /// <summary>
-    /// Asks for the app configuration of a package; Version and LastModified describe the copy the
-    /// app already has.
+    /// Asks for the app configuration of a package; Version is the app's version code, LastModified
+    /// that of the copy the app already has.
     /// </summary>
     public class AppConfigurationQuery : ApiRequestBase
     {

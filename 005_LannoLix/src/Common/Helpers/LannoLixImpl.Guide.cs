@@ -222,7 +222,7 @@ namespace LannoLix.Common
 
         /// <summary>
         /// Sets the language and audience from the configuration (throws when it has no
-        /// languages), the single guide choice, and then the configuration itself, whose
+        /// languages), the route when it is the single guide choice (else none), and then the configuration itself, whose
         /// resources (games, geofences) are then loaded.
         /// </summary>
         internal static void ApplyGuideConfiguration(Configuration config)
@@ -231,9 +231,7 @@ namespace LannoLix.Common
             ContentAudience = null;
             if (config != null)
                 AppConfigHelper.SetLanguagesAndAudienceFromConfig(config, TextRes.ResourceManager);
-            SelectedGuideExhibition = IsThereOnlyOneGuideSelection(config)
-                ? config.RouteExhbitions?.FirstOrDefault() ?? (config.FreeExhbitions.Count() == 1 ? config.FreeExhbitions.First() : null)
-                : null;
+            SelectedGuideExhibition = IsThereOnlyOneGuideSelection(config) ? config.RouteExhbitions?.FirstOrDefault() : null;
             GuideConfiguration = config;
             if (config != null)
                 InitMainAppConfig();

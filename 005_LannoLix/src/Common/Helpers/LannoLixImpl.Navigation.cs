@@ -80,11 +80,19 @@ namespace LannoLix.Common
         {
             if (!(CurrentAppConfig is VenueConfiguration venue))
                 return;
-            if (exhibition != null)
-                SelectedGuideExhibition = exhibition;
+            // The route chosen, or none for the free guide.
+            SelectedGuideExhibition = exhibition;
             // The guide's map: the venue's map for the exhibition (the only one, or none).
-            await DisplayMapHelper.UpdateDisplayeMaps(null, ContentLanguage?.Id, ContentAudience?.Id, (exhibition ?? SelectedGuideExhibition)?.Id, true);
-            await NavigateToPageAsync(parent, new GuideCarouselPage(venue, guidesPageInfo, guideAction, exhibition ?? SelectedGuideExhibition), null, true, true, false);
+            var maps = await DisplayMapHelper.UpdateDisplayeMaps(null, ContentLanguage?.Id, ContentAudience?.Id, exhibition?.Id, true);
+            // A route is guided on its own map: without it the guide is not opened, and the user may try again.
+            if (exhibition != null && maps?.Count != 1)
+            {
+                var result = await DisplayStatusDialogAsync(new ForumWebApiResponse { AppStatus = maps == null ? LannoLixStatus.NotReachable : LannoLixStatus.RequestFailed });
+                if (result.Retry)
+                    await OpenGuide(parent, guidesPageInfo, guideAction, exhibition);
+                return;
+            }
+            await NavigateToPageAsync(parent, new GuideCarouselPage(venue, guidesPageInfo, guideAction, exhibition), null, true, true, false);
             // The guide opens on the detail's stack, under a modal guide landing page: close it.
             if (parent?.Navigation.ModalStack.LastOrDefault() is Pages.SingleGuidePage)
                 await parent.Navigation.PopModalAsync(false);

@@ -122,7 +122,7 @@ namespace LannoLix.Common
             SubscribeMessages();
 
             app.MainPage = new LoadingPage(null);
-            if (ApplyAppConfiguration(DeserializeAppConfiguration(GetEmbeddedJsonAppSetup())))
+            if (ApplyAppConfiguration(Task.Run(LoadLocalAppConfiguration).Result))
                 ShowMainPage();
             else
                 app.MainPage = new LoadingPage(null, loadApp: true);
@@ -234,7 +234,9 @@ namespace LannoLix.Common
 
                 if (RootConfiguration != null)
                 {
-                    var response = await GetWebApiManager().GetAppConfigurationAsync(RootConfiguration.Version, force ? null : RootConfiguration.LastModified);
+                    // The server compares the app's own version code with the oldest it supports.
+                    var appVersion = int.TryParse(Xamarin.Essentials.AppInfo.BuildString, out var versionCode) ? versionCode : (int?)null;
+                    var response = await GetWebApiManager().GetAppConfigurationAsync(appVersion, force ? null : RootConfiguration.LastModified);
                     var remote = response.Success ? DeserializeAppConfiguration(response.Data as string) : null;
                     if (remote != null && ApplyAppConfiguration(remote))
                     {
