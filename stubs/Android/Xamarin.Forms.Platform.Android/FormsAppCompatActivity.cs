@@ -3,6 +3,7 @@
 // When it pauses the pages on screen disappear, when it stops the app sleeps, and coming back
 // resumes the app and lets the pages appear again.
 using System.ComponentModel;
+using System.Linq;
 using Android.App;
 
 namespace Xamarin.Forms.Platform.Android
@@ -58,10 +59,22 @@ namespace Xamarin.Forms.Platform.Android
 
         bool paused, stopped;
 
-        /// <summary>The back button goes to the Forms page first; the activity closes only when no page handles it.</summary>
+        /// <summary>
+        /// The back button goes to the Forms pages first: the top modal page, popped when it does not
+        /// handle it, else the main page; the activity closes only when no page handles it.
+        /// </summary>
         public override void OnBackPressed()
         {
-            if (formsApplication?.MainPage?.SendBackButtonPressed() != true)
+            var mainPage = formsApplication?.MainPage;
+            var modal = mainPage?.Navigation.ModalStack.LastOrDefault();
+            if (modal != null)
+            {
+                if (!modal.SendBackButtonPressed())
+                {
+                    mainPage.Navigation.PopModalAsync();
+                }
+            }
+            else if (mainPage?.SendBackButtonPressed() != true)
             {
                 base.OnBackPressed();
             }

@@ -95,6 +95,11 @@ namespace LannoLix.Tests.Jobs
             Assert.Contains("page SingleGuidePage", screen);
             Assert.Contains("Start guide", screen);
             Assert.Contains("page ExhibitionGuidesPage", Tap(host, "Back"));
+
+            // Android's back button closes the modal landing page too.
+            Tap(host, "Harbour walk");
+            host.Back();
+            Assert.StartsWith("== page ExhibitionGuidesPage", Screen.Show(host));
         }
 
         [Fact]
