@@ -111,7 +111,7 @@ namespace LannoLix.BeaconGuide
             {
                 var ContentLoadDelay = 5000;
                 if (!Settings.GetBoolValue(LannoLixImpl.ConfigPreferenceKey(Constants.GUIDE_ACTION_INIT), false) ||
-                    Settings.GetBoolValue(LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideShowIntroKey), false))
+                    Settings.GetBoolValue(LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideShowIntroKey), venueConfig.GuideShowOnboarding))
                 {
                     ContentLoadDelay = 10000;
                     Settings.SetBoolValue(LannoLixImpl.ConfigPreferenceKey(Constants.GUIDE_ACTION_INIT), true);

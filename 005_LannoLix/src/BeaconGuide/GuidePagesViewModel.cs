@@ -41,7 +41,7 @@ namespace LannoLix.BeaconGuide
 
         Color BackgroundColor
         {
-            get { return LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseDarkThemeKey).GetBoolValue() ? Color.Black : Color.White; }
+            get { return LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseDarkThemeKey).GetBoolValue(VenueConfig.GuideShowDarkTheme) ? Color.Black : Color.White; }
         }
 
         string BackgroundImage { get; set; }
@@ -74,7 +74,7 @@ namespace LannoLix.BeaconGuide
         {
             ClearCarouselViewContent();
 
-            if (LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideShowIntroKey).GetBoolValue())
+            if (LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideShowIntroKey).GetBoolValue(VenueConfig.GuideShowOnboarding))
             {
                 CreateIntroPages();
                 AddExplorePages();
@@ -246,7 +246,7 @@ namespace LannoLix.BeaconGuide
 
                     // In card layout the large image moves into a thumbnail sized for the smallest
                     // screen, and the background falls back to the venue image.
-                    if (LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseCardLayoutKey).GetBoolValue())
+                    if (LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseCardLayoutKey).GetBoolValue(VenueConfig.GuideUseCardLayout))
                     {
                         gamePage.PageBackgroundImage = hasGameplay ? DisplayedContent.DisplayImage : BackgroundImage;
                         gameImage = GuideContentHelper.UpdateImageUrlSizeParams(ScreenInfo.SmallestScreenSize(), gameImage);
@@ -596,7 +596,7 @@ namespace LannoLix.BeaconGuide
             contentPage.SetContentAction(4, actionOpenCarousel);
 
             // card layout showing small image
-            if (LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseCardLayoutKey).GetBoolValue())
+            if (LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseCardLayoutKey).GetBoolValue(VenueConfig.GuideUseCardLayout))
             {
                 // Card layout resizes the display image for the smallest screen and shows it as a
                 // thumbnail over the venue background.
@@ -651,7 +651,7 @@ namespace LannoLix.BeaconGuide
                     ContentErrorImage = content.ErrorImage,
                 };
 
-                if (LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseCardLayoutKey).GetBoolValue())
+                if (LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseCardLayoutKey).GetBoolValue(VenueConfig.GuideUseCardLayout))
                 {
                     backPage.PageBackgroundImage = BackgroundImage;
                     if (hasBgImage)

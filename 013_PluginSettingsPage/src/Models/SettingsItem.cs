@@ -94,9 +94,13 @@ namespace Plugin.SettingsPage.Models
             get { return IsStored ? GetValue(Key, Default) : value; }
             set
             {
+                // Only a change is stored: the switch's binding hands the shown value back when the row appears.
                 if (IsStored)
                 {
-                    SetValue(Key, value);
+                    if (!Equals(value, GetValue(Key, Default)))
+                    {
+                        SetValue(Key, value);
+                    }
                 }
                 else
                 {

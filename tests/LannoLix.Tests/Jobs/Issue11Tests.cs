@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using AndroidHost;
 using LannoLix.Common;
+using LannoLix.Portable;
 using LannoLix.Portable.Views;
 using LannoLix.Tests.Support;
 using Rg.Plugins.Popup.Services;
@@ -24,7 +25,8 @@ namespace LannoLix.Tests.Jobs
             {
                 var guide = Path.Combine(server.DataFolder, "guide-1.json");
                 File.WriteAllText(guide, File.ReadAllText(guide).Replace("{ \"Id\": 11, \"Texts\"",
-                    "{ \"Id\": 12, \"Test\": true, \"Texts\": [ { \"LanguageId\": 1, \"ShortTitle\": \"Draft page\", \"LongTitle\": \"Draft page\", \"Html\": \"<p>Draft</p>\" } ] }, { \"Id\": 11, \"Texts\""));
+                    "{ \"Id\": 12, \"Test\": true, \"Texts\": [ { \"LanguageId\": 1, \"ShortTitle\": \"Draft page\", \"LongTitle\": \"Draft page\", \"Html\": \"<p>Draft</p>\" } ] }, { \"Id\": 11, \"Texts\"")
+                    .Replace("\"Id\": 12, \"Route\": true", "\"Id\": 12, \"Test\": true, \"Route\": true"));
             }
             StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-issue11-" + Guid.NewGuid().ToString("N"));
             if (testMode)
@@ -76,6 +78,7 @@ namespace LannoLix.Tests.Jobs
             host.Wait(2000);
             Assert.True(LannoLixImpl.IsAppInTestMode);
             Assert.Contains("Draft page", Screen.Show(host));
+            Assert.Contains(LannoLixImpl.GuideConfiguration.RouteExhbitions, e => e.Id == 12);
 
             host.Do(() => Screen.Tap("Settings"));
             host.Do(() => Screen.Tap("App Version"));
@@ -100,7 +103,7 @@ namespace LannoLix.Tests.Jobs
         public void TestModePageClearsTheLanguageAndTurnsTestModeOff()
         {
             using var server = GuideServer.Start();
-            var host = StartInVenue(server, testMode: true);
+            var host = StartInVenue(server, testMode: true, testPage: true);
             host.Do(() => Screen.Tap("Settings"));
             host.Do(() => Screen.Tap("App Version"));
             Assert.Contains("Clear content language | English", Screen.Show(host));
@@ -115,7 +118,40 @@ namespace LannoLix.Tests.Jobs
             host.Wait(2000);
             Assert.False(LannoLixImpl.IsAppInTestMode);
             Assert.DoesNotContain("== page AppTestModePage", Screen.Show(host));
+            Assert.Empty(LannoLixImpl.GuideConfiguration.RouteExhbitions);
         }
+
+        [Fact]
+        public void TheVenuesGuideLookIsTheGuidesAndTheSettingsPagesUntilTheVisitorChangesASwitch()
+        {
+            using var server = GuideServer.Start();
+            // The Maritime Museum shows the guide's intro, with the title bar and in card layout.
+            var host = StartInVenue(server);
+            host.Do(() => Screen.Tap("Explore"));
+            host.Do(() => Screen.Tap("Start"));
+            Assert.Equal(GuideViewType.Main, Guide.ItemsSource.Cast<GuideViewItem>().First().ViewType);
+            Assert.False(Guide.IgnoresContainerArea);
+
+            host.Back();
+            host.Do(() => Screen.Tap("Settings"));
+            var screen = Screen.Show(host);
+            Assert.Contains("Layout | Modify how content is displayed within this app.. | switch: on", screen);
+            Assert.Contains("Theme | Switch between dark and light within this app... | switch: off", screen);
+            Assert.Contains("Intro | Help and Feedback | switch: on", screen);
+            var settings = Path.Combine(StandIn.DeviceState.DataFolder, "settings.json");
+            Assert.DoesNotContain("OnGuideUseCardLayoutKey1", File.ReadAllText(settings));
+
+            host.Do(() => Screen.Tap("toggle Intro"));
+            Assert.Contains("\"OnGuideShowIntroKey1\": \"False\"", File.ReadAllText(settings));
+            host.Back();
+            host.Do(() => Screen.Tap("Guide"));
+            host.Do(() => Screen.Tap("Explore"));
+            host.Do(() => Screen.Tap("Start"));
+            Assert.NotEqual(GuideViewType.Main, Guide.ItemsSource.Cast<GuideViewItem>().First().ViewType);
+        }
+
+        static LannoLix.BeaconGuide.GuideCarouselPage Guide =>
+            ((Xamarin.Forms.FlyoutPage)Xamarin.Forms.Application.Current.MainPage).Detail.Navigation.NavigationStack.OfType<LannoLix.BeaconGuide.GuideCarouselPage>().LastOrDefault();
 
         [Fact]
         public void ClearingTheLanguageWhileAGameRunsAsksFirstAndCancelKeepsIt()

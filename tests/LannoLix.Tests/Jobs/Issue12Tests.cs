@@ -138,6 +138,27 @@ namespace LannoLix.Tests.Jobs
         }
 
         [Fact]
+        public void ANotificationTappedWhenTheAppWasNotRunningStartsItOnTheVenuesGuide()
+        {
+            using var server = StartServer(singleGuide: true);
+            StartApp();
+            // A new process, as Android starts one for the region: the launcher with --background.
+            var output = new DirectoryInfo(AppContext.BaseDirectory);
+            var launcher = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet",
+                $"\"{Path.Combine(GuideServer.Root, "stubs", "AndroidHost", "bin", output.Parent.Name, output.Name, "AndroidHost.dll")}\" --background --server {server.Port}")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                Environment = { ["LANNOLIX_DATA"] = StandIn.DeviceState.DataFolder },
+            });
+            launcher.StandardInput.Write($"beacon {Uuid} 100 1 -60\nwait 6000\ntap-notification {Constants.NOTIFICATION_ID_BEACON}\nwait 3000\nquit\n");
+            var screen = launcher.StandardOutput.ReadToEnd();
+            launcher.WaitForExit();
+
+            Assert.StartsWith("> wait 3000\n== page GuideContentPage", screen.Substring(screen.LastIndexOf("> wait 3000")));
+        }
+
+        [Fact]
         public void WithOpenGuideOffTappingTheNotificationShowsTheContentPopup()
         {
             using var server = StartServer();
@@ -263,6 +284,11 @@ namespace LannoLix.Tests.Jobs
             Assert.False(decor.SystemUiVisibility.HasFlag(statusBarHidden));
 
             host.Do(() => decor.SystemUiVisibility &= ~Android.Views.StatusBarVisibility.HideNavigation);
+            Assert.True(decor.SystemUiVisibility.HasFlag(Android.Views.StatusBarVisibility.HideNavigation | statusBarHidden));
+
+            // Full screen is the app's: inside a venue too.
+            host.Do(() => Screen.Tap("Maritime"));
+            host.Do(() => decor.SystemUiVisibility &= ~(Android.Views.StatusBarVisibility.HideNavigation | statusBarHidden));
             Assert.True(decor.SystemUiVisibility.HasFlag(Android.Views.StatusBarVisibility.HideNavigation | statusBarHidden));
         }
 

@@ -58,7 +58,7 @@ namespace LannoLix.Tests.Support
             return server;
         }
 
-        static string Root
+        internal static string Root
         {
             get
             {

@@ -130,7 +130,7 @@ namespace LannoLix.Common
         public static void OnSystemUiVisibilityChanged()
         {
             var appDependency = DependencyService.Get<IAppDependencyService>();
-            if (CurrentAppConfig?.FullScreenApp == true && appDependency != null)
+            if (RootConfiguration?.FullScreenApp == true && appDependency != null)
             {
                 appDependency.HideStatusBar();
                 appDependency.HideNavigationBar();
@@ -290,10 +290,10 @@ namespace LannoLix.Common
                             await FetchGuideConfiguration(venueId, CancellationToken.None, "nearby venue");
                         if (!ChangeAppConfig(venueId))
                             return;
-                        // The menu puts the venue's first page on the detail stack (RootPage waits
-                        // 270 ms in it); the guide opens on that page, not under it.
-                        await Task.Delay(500);
                     }
+                    // After a venue change or the app's start the menu puts the venue's first page on
+                    // the detail stack (RootPage waits 270 ms in it); the guide opens on that page, not under it.
+                    await Task.Delay(500);
 
                     if (notification != null && Settings.GetBoolValue(Constants.SETTINGS_KEY_OPEN_GUIDE_ON_NOTIFICATION, true))
                         await DisplayContentHelper.ShowGuidePage(notification.NotificationType == NotificationType.Beacon ? Constants.GUIDE_ACTION_BEACON : Constants.GUIDE_ACTION_GEO);

@@ -165,13 +165,14 @@ namespace LannoLix.Common
             });
             // The intro opened from the menu is done: back to the menu.
             MessagingCenter.Subscribe<OnboardingPage>(messageSubscriber, Constants.MenuPage, page => ShowMenu(true));
-            // A tapped notification: open what it points at.
+            // A tapped notification: open what it points at, now or once the app has started (the menu checks then).
             MessagingCenter.Subscribe<CrossPlatformNotificationResponse>(messageSubscriber, "CrossPlatformNotificationResponse", response =>
             {
                 if (response?.ExtraInfo != null && response.ExtraInfo.TryGetValue(Constants.DISPLAY_ID, out var displayId) && int.TryParse(displayId, out var id))
                     Settings.NearbyDisplayId = id;
                 CheckNearbyContent = true;
-                LoadNearbyVenueAndCheckLastNotificationAction();
+                if (IsAppInitializePageLoaded)
+                    LoadNearbyVenueAndCheckLastNotificationAction();
             });
         }
 
@@ -264,14 +265,17 @@ namespace LannoLix.Common
         }
 
         /// <summary>
-        /// Reloads the app configuration from the server, or applies the given JSON (developer
-        /// page), and rebuilds the pages.
+        /// Reloads the app configuration and the venue's guide configuration from the server, or
+        /// applies the given JSON (developer page), and rebuilds the pages.
         /// </summary>
         public static async Task UpdateCurrentAppConfiguration(CancellationToken token = default(CancellationToken), string json = null)
         {
             if (json == null)
             {
                 await LoadAppConfiguration(true);
+                // Test mode changes what the server shows: the venue's guide configuration is loaded again too.
+                if (CurrentAppConfig is VenueConfiguration venue)
+                    await LoadGuideConfiguration(venue.Id, token, nameof(UpdateCurrentAppConfiguration));
                 return;
             }
             if (ApplyAppConfiguration(DeserializeAppConfiguration(json)) && !token.IsCancellationRequested)

@@ -95,7 +95,7 @@ namespace LannoLix.Portable.Views
 				{
 					// These keys go through ConfigPreferenceKey, while the notification keys above
 					// are stored under fixed global names.
-					var guideCardLayoutItem = new SettingsItem (CrossSettings.Current, LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseCardLayoutKey), true)
+					var guideCardLayoutItem = new SettingsItem (CrossSettings.Current, LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseCardLayoutKey), venueConfig.GuideUseCardLayout)
 					{
 						Title = TextRes.Settings_Item_Title_Guide_Layout,
 						Description = TextRes.Settings_Item_Description_Guide_Layout,
@@ -107,7 +107,7 @@ namespace LannoLix.Portable.Views
 
 				if(venueConfig.SettingsShowGuideUseDarkThemeOption)
 				{
-					var guideUseThemeItem = new SettingsItem (CrossSettings.Current, LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseDarkThemeKey), true)
+					var guideUseThemeItem = new SettingsItem (CrossSettings.Current, LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideUseDarkThemeKey), venueConfig.GuideShowDarkTheme)
 					{
 						Title = TextRes.Settings_Item_Title_Guide_Theme,
 						Description = TextRes.Settings_Item_Description_Guide_Theme,
@@ -119,7 +119,7 @@ namespace LannoLix.Portable.Views
 
 				if(venueConfig.SettingsShowGuideHideTitlebarOption)
 				{
-					var guideUseTitlebarItem = new SettingsItem (CrossSettings.Current, LannoLixImpl.ConfigPreferenceKey(Constants.IsFullScreenGuide), true)
+					var guideUseTitlebarItem = new SettingsItem (CrossSettings.Current, LannoLixImpl.ConfigPreferenceKey(Constants.IsFullScreenGuide), venueConfig.GuideHidePageTitleBar)
 					{
 						Title = TextRes.Settings_Item_Title_Guide_NavigationBar,
 						Description = TextRes.Settings_Item_Description_Guide_NavigationBar,
@@ -135,7 +135,7 @@ namespace LannoLix.Portable.Views
 
 				if(venueConfig.SettingsShowGuideOnboardingOption)
 				{
-					var onboardGuideItem = new SettingsItem (CrossSettings.Current, LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideShowIntroKey), true)
+					var onboardGuideItem = new SettingsItem (CrossSettings.Current, LannoLixImpl.ConfigPreferenceKey(Constants.OnGuideShowIntroKey), venueConfig.GuideShowOnboarding)
 					{
 						Title = TextRes.Settings_Item_Title_Guide_ShowIntro,
 						Description = TextRes.Settings_Item_Description_Guide_Help,

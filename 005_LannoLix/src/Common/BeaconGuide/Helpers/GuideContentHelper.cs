@@ -592,11 +592,11 @@ namespace LannoLix.Common.BeaconGuide.Helpers
         }
 
         /// <summary>
-        /// Defaults to true, so the guide is full screen unless the preference is set otherwise.
+        /// Defaults to the venue's GuideHidePageTitleBar (true without a venue), until the preference is set.
         /// </summary>
         public static bool CheckIfGuidHasTitleBarDisabled()
         {
-            return Settings.GetBoolValue(LannoLixImpl.ConfigPreferenceKey(Constants.IsFullScreenGuide), true);
+            return Settings.GetBoolValue(LannoLixImpl.ConfigPreferenceKey(Constants.IsFullScreenGuide), (LannoLixImpl.CurrentAppConfig as VenueConfiguration)?.GuideHidePageTitleBar ?? true);
         }
 
         /// <summary>
