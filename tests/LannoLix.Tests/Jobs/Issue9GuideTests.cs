@@ -19,6 +19,9 @@ namespace LannoLix.Tests.Jobs
         static Host OpenGuide(string guide)
         {
             StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-issue9g-" + Guid.NewGuid().ToString("N"));
+            // A returning visitor, who has seen the venue's guide intro and keeps the guide full screen.
+            Directory.CreateDirectory(StandIn.DeviceState.DataFolder);
+            File.WriteAllText(Path.Combine(StandIn.DeviceState.DataFolder, "settings.json"), "{ \"OnGuideShowIntroKey1\": \"False\", \"IsFullscreenGuide1\": \"True\" }");
             AltBeaconOrg.BoundBeacon.BeaconsInRange.Clear();
             StandIn.DeviceState.IsBluetoothOn = true;
             StandIn.DeviceState.IsLocationServiceOn = true;

@@ -31,6 +31,9 @@ namespace LannoLix.Tests.Jobs
         static Host OpenGuideMap()
         {
             StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-issue9m-" + Guid.NewGuid().ToString("N"));
+            // A returning visitor: the venue's guide intro has been shown before.
+            Directory.CreateDirectory(StandIn.DeviceState.DataFolder);
+            File.WriteAllText(Path.Combine(StandIn.DeviceState.DataFolder, "settings.json"), "{ \"OnGuideShowIntroKey1\": \"False\" }");
             BeaconsInRange.Clear();
             // Popups are one stack for the process: those an earlier test left are closed.
             Xamarin.Forms.Platform.Android.MainLoop.Invoke(() =>
