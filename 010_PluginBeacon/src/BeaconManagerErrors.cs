@@ -9,7 +9,7 @@ namespace Plugin.Beacon
         NoBeaconsRangedInRegion = 0,
         NoBeaoconsMonitored = 1,
         RangingError = 2,
-        MonitoredRegionCount = 3,
+        MonitoredRegionCount = RangingError,
         DidEnterRegion = 4
     }
 }

@@ -80,7 +80,7 @@ namespace LannoLix.Tests.Jobs
         }
 
         [Fact]
-        public void WithoutBeaconsTheGpsDisplayWhoseRadiusHoldsTheUserBecomesTheContent()
+        public void WithoutBeaconsOrAfterTheyGoTheGpsDisplayWhoseRadiusHoldsTheUserBecomesTheContent()
         {
             using var server = GuideServer.Start();
             var host = OpenGuide("Harbour walk");
@@ -89,6 +89,16 @@ namespace LannoLix.Tests.Jobs
 
             Assert.Equal("Lighthouse view", Guide.Title);
             Assert.Equal("Video_360", Guide.ItemsSource.Cast<GuideViewItem>().First(i => i.ViewType == GuideViewType.Detail).ContentType.ToString());
+
+            // A beacon takes over; once it has gone for the empty passes' count, the next GPS fix gives the display again.
+            Beacon(host, 2, -60);
+            host.Wait(3000);
+            Assert.Equal("Harbour film", Guide.Title);
+            host.Do(() => AltBeaconOrg.BoundBeacon.BeaconsInRange.Clear());
+            host.Wait(12000);
+            host.Do(() => StandIn.DeviceState.SetLocation(59.9105, 10.7262));
+            host.Wait(2000);
+            Assert.Equal("Lighthouse view", Guide.Title);
         }
 
         [Fact]
