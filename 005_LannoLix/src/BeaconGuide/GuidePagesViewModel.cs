@@ -617,6 +617,9 @@ namespace LannoLix.BeaconGuide
                 ViewType = GuideViewType.Detail,
                 PageType = GuidePageType.Durable,
                 DisplayContent = content,
+                PageBackgroundImage = content.DisplayImage,
+                ContentTitle = content.Title,
+                ContentDescription = content.Description,
             };
 
             // The details page gets an action bar when the native title bar is hidden, and

@@ -120,6 +120,20 @@ namespace LannoLix.Tests.Jobs
         }
 
         [Fact]
+        public void ImageDetailShowsTheContentsImageAndTexts()
+        {
+            using var server = GuideServer.Start();
+            var guide = Path.Combine(server.DataFolder, "guide-1.json");
+            File.WriteAllText(guide, File.ReadAllText(guide).Replace("\"Id\": 111, \"Type\": \"Html\"", "\"Id\": 111, \"Type\": \"Image\""));
+            var host = ShowSchooner();
+            host.Do(() => Screen.Tap("Open"));
+
+            var screen = Screen.Show(host);
+            Assert.Contains("image: " + server.BaseUrl + "files/image.png", screen);
+            Assert.Contains("The schooner\n  Built in 1890", screen);
+        }
+
+        [Fact]
         public void AudioDetailForTheChosenAudiencePlaysSeeksAndPausesWithTheApp()
         {
             using var server = GuideServer.Start();
