@@ -129,7 +129,7 @@ namespace ForumServer
 
         /// <summary>
         /// A game as the client plays it: active or not, its tasks with their state, the result so
-        /// far and whether it is the best any client has.
+        /// far (in percent of the tasks' points) and whether it is the best any client has.
         /// </summary>
         private JObject Game(JObject venue, JObject source, int? languageId, string clientId)
         {
@@ -139,7 +139,8 @@ namespace ForumServer
             if (venue != null)
                 game["GameTasks"] = new JArray(source["GameTasks"].Select(t => Task(venue, source, (JObject)t, languageId, clientId)));
             var states = source["GameTasks"].Select(t => play.Tasks.TryGetValue((int)t["Id"], out var s) ? s : default).ToList();
-            var result = states.Sum(s => s.Result);
+            var total = source["GameTasks"].Sum(t => (int?)t["MaxResult"] ?? 0);
+            var result = total == 0 ? 0 : (int)Math.Round(100.0 * states.Sum(s => s.Result) / total);
             bestResults.TryGetValue(gameId, out var best);
             bestResults[gameId] = Math.Max(best, result);
             game["IsActive"] = play.ActiveGameId == gameId;

@@ -97,7 +97,7 @@ namespace LannoLix.Tests.Jobs
             Js(host, Answer(111, "1890"));
             Js(host, "{\"StatusCode\":1002}");
             Assert.Equal(1, LannoLixImpl.ActiveGame.SolvedTasksCount);
-            Assert.Equal(10, LannoLixImpl.ActiveGame.Result);
+            Assert.Equal(33, LannoLixImpl.ActiveGame.Result);
         }
 
         [Fact]
@@ -133,13 +133,18 @@ namespace LannoLix.Tests.Jobs
             File.WriteAllText(guide, json.ToString());
 
             var host = StartIn("Maritime");
+            // Played on another device of the visitor: 10 of the hunt's 30 points.
+            using (var client = new HttpClient(new HttpClientHandler { UseProxy = false }))
+                foreach (var (api, data) in new[] { ("StartGame", "\"GameId\":12"), ("SetGameTaskResult", "\"TaskId\":121,\"Answer\":\"1890\"") })
+                    client.PostAsync(server.BaseUrl + "api/Client/" + api, new StringContent("{\"ClientId\":\"" + LannoLix.Util.Helpers.Settings.DeviceId + "\"," + data + "}",
+                        System.Text.Encoding.UTF8, "application/json")).Wait();
             host.Do(() => Screen.Tap("Games"));
             host.Do(() => Screen.Tap("Adults"));
             var screen = Screen.Show(host);
 
             Assert.StartsWith("== page GameItemsListPage", screen);
             Assert.Contains("Harbour quiz | Three questions on the way. | 0/3", screen);
-            Assert.Contains("Lighthouse hunt", screen);
+            Assert.Contains("Lighthouse hunt | Three questions on the way. | 1/3 | Game Progress | 33%", screen);
         }
 
         [Fact]
