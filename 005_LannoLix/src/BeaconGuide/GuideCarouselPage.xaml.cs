@@ -719,8 +719,8 @@ namespace LannoLix.BeaconGuide
 
         private void ReloadGamePage(bool reloadContent)
         {
-            // Set before reloading so the PositionSelected raised by the rebuilt carousel returns
-            // to the game page.
+            // Set before reloading so the PositionSelected raised by the rebuilt carousel goes no
+            // further; its pages are new objects, so the new game page is selected afterwards.
             NavigateToPageItem =
                 GuidePagerViewModel.ContentItems.FirstOrDefault(x => x.ViewType == GuideViewType.Game);
 
@@ -734,7 +734,10 @@ namespace LannoLix.BeaconGuide
                 SetAndLoadGuideDisplayExhibition(tmpDisplay);
             }
             else
+            {
                 GuidePagerViewModel.ReloadCarouselViewContent();
+                SelectedItem = GuidePagerViewModel.ContentItems.FirstOrDefault(x => x.ViewType == GuideViewType.Game);
+            }
         }
 
         /// <summary>

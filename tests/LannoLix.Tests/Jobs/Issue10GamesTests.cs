@@ -84,7 +84,7 @@ namespace LannoLix.Tests.Jobs
             Assert.False(LannoLix.Common.Helpers.GameHelper.ShowDialogToPlayGame(LannoLixImpl.GamesList.First()));
             host.Do(() => Screen.Tap("Start"));
             Assert.Equal(11, LannoLixImpl.ActiveGame?.Id);
-            host.Do(() => Guide.CurrentPage = Guide.Children[GamePage()]);
+            Assert.Equal(GamePage(), Guide.Children.IndexOf(Guide.CurrentPage));
             return host;
         }
 
