@@ -148,6 +148,25 @@ namespace LannoLix.Tests.Jobs
         }
 
         [Fact]
+        public void GameDetailsShowATaskNearbyWhileTheGuideRangesItsBeacon()
+        {
+            using var server = GuideServer.Start();
+            var host = StartIn("Maritime");
+            // The guide keeps ranging behind other pages with background playback (a stored setting).
+            LannoLix.Util.Helpers.Settings.SetBoolValue("GuideBackgroundPlaybackKey", true);
+            AltBeaconOrg.BoundBeacon.BeaconsInRange.Clear();
+            host.Do(() => Screen.Tap("Explore"));
+            host.Do(() => Screen.Tap("Adults"));
+            host.Do(() => Screen.Tap("Start"));
+            host.Do(() => AltBeaconOrg.BoundBeacon.BeaconsInRange.Put("921ebaaa-52ab-4fe5-bf00-aac13806630b", 100, 1, -55));
+            host.Do(() => Screen.Tap("Games"));
+            host.Wait(2000);
+
+            Assert.StartsWith("== page GameDetailsPage", Screen.Show(host));
+            Assert.Contains("The schooner | Game Over: 0/10 | Yes", Screen.Show(host));
+        }
+
+        [Fact]
         public void GameDetailsStartAndStopAskFirstAndDoNotShowAgainIsKept()
         {
             using var server = GuideServer.Start();

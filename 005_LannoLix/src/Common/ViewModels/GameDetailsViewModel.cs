@@ -47,11 +47,12 @@ namespace LannoLix.Common.ViewModels
             UpdateGameModel(game);
             var positionManager = DependencyService.Get<Services.IPositionManager>();
             if (positionManager != null) positionManager.DistancesChanged += OnDistancesChanged;
+            Plugin.Beacon.CrossBeaconManager.Instance.Ranged += OnRanged;
         }
 
         /// <summary>
-        /// The guide's distances to the displays: each task shows "nearby" when one of its
-        /// displays is close.
+        /// The guide's distances in metres to the GPS displays: each task shows "nearby" when one
+        /// of its displays is close.
         /// </summary>
         void OnDistancesChanged(object sender, Services.DisplayDistancesChangedEventArgs args)
         {
@@ -59,8 +60,22 @@ namespace LannoLix.Common.ViewModels
             {
                 foreach (var task in Items.SelectMany(s => s))
                     foreach (var distance in args.Distances ?? Enumerable.Empty<LannoLix.Models.DisplayDistance>())
-                        if (task.GameTask.Displays?.Any(d => d.Id == distance.Display?.Id) == true)
+                        if (distance.Display?.Type == LannoLix.Models.DisplayType.gps && task.GameTask.Displays?.Any(d => d.Id == distance.Display.Id) == true)
                             task.SetNearbyLabelFromDistanceInMeters(distance.Distance.Average);
+            });
+        }
+
+        /// <summary>
+        /// The guide's ranged beacons: each task placed at a beacon shows "nearby" from the
+        /// beacon's proximity.
+        /// </summary>
+        void OnRanged(object sender, IEnumerable<Plugin.Beacon.IBeacon> beacons)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                foreach (var task in Items.SelectMany(s => s))
+                    foreach (var display in task.GameTask.Displays ?? new List<GameTaskDisplay>())
+                        task.SetNearbyLabelFromProximity(GuideContentHelper.GetUserProximityToIBeaconDisplay(beacons, display.Id));
             });
         }
 
