@@ -84,7 +84,7 @@ namespace LannoLix.Tests.Jobs
             Assert.False(LannoLix.Common.Helpers.GameHelper.ShowDialogToPlayGame(LannoLixImpl.GamesList.First()));
             host.Do(() => Screen.Tap("Start"));
             Assert.Equal(11, LannoLixImpl.ActiveGame?.Id);
-            host.Do(() => Guide.CurrentPage = Guide.Children[GamePage()]);
+            Assert.Equal(GamePage(), Guide.Children.IndexOf(Guide.CurrentPage));
             return host;
         }
 
@@ -97,7 +97,7 @@ namespace LannoLix.Tests.Jobs
             Js(host, Answer(111, "1890"));
             Js(host, "{\"StatusCode\":1002}");
             Assert.Equal(1, LannoLixImpl.ActiveGame.SolvedTasksCount);
-            Assert.Equal(10, LannoLixImpl.ActiveGame.Result);
+            Assert.Equal(33, LannoLixImpl.ActiveGame.Result);
         }
 
         [Fact]
@@ -133,13 +133,37 @@ namespace LannoLix.Tests.Jobs
             File.WriteAllText(guide, json.ToString());
 
             var host = StartIn("Maritime");
+            // Played on another device of the visitor: 10 of the hunt's 30 points.
+            using (var client = new HttpClient(new HttpClientHandler { UseProxy = false }))
+                foreach (var (api, data) in new[] { ("StartGame", "\"GameId\":12"), ("SetGameTaskResult", "\"TaskId\":121,\"Answer\":\"1890\"") })
+                    client.PostAsync(server.BaseUrl + "api/Client/" + api, new StringContent("{\"ClientId\":\"" + LannoLix.Util.Helpers.Settings.DeviceId + "\"," + data + "}",
+                        System.Text.Encoding.UTF8, "application/json")).Wait();
             host.Do(() => Screen.Tap("Games"));
             host.Do(() => Screen.Tap("Adults"));
             var screen = Screen.Show(host);
 
             Assert.StartsWith("== page GameItemsListPage", screen);
             Assert.Contains("Harbour quiz | Three questions on the way. | 0/3", screen);
-            Assert.Contains("Lighthouse hunt", screen);
+            Assert.Contains("Lighthouse hunt | Three questions on the way. | 1/3 | Game Progress | 33%", screen);
+        }
+
+        [Fact]
+        public void GameDetailsShowATaskNearbyWhileTheGuideRangesItsBeacon()
+        {
+            using var server = GuideServer.Start();
+            var host = StartIn("Maritime");
+            // The guide keeps ranging behind other pages with background playback (a stored setting).
+            LannoLix.Util.Helpers.Settings.SetBoolValue("GuideBackgroundPlaybackKey", true);
+            AltBeaconOrg.BoundBeacon.BeaconsInRange.Clear();
+            host.Do(() => Screen.Tap("Explore"));
+            host.Do(() => Screen.Tap("Adults"));
+            host.Do(() => Screen.Tap("Start"));
+            host.Do(() => AltBeaconOrg.BoundBeacon.BeaconsInRange.Put("921ebaaa-52ab-4fe5-bf00-aac13806630b", 100, 1, -55));
+            host.Do(() => Screen.Tap("Games"));
+            host.Wait(2000);
+
+            Assert.StartsWith("== page GameDetailsPage", Screen.Show(host));
+            Assert.Contains("The schooner | Game Over: 0/10 | Yes", Screen.Show(host));
         }
 
         [Fact]

@@ -124,7 +124,7 @@ namespace LannoLix.Tests.Jobs
         }
 
         [Fact]
-        public void WithoutBeaconsTheGpsDisplayWhoseRadiusHoldsTheUserBecomesTheContent()
+        public void WithoutBeaconsOrAfterTheyGoTheGpsDisplayWhoseRadiusHoldsTheUserBecomesTheContent()
         {
             using var server = GuideServer.Start();
             var host = OpenGuide("Harbour walk");
@@ -133,6 +133,16 @@ namespace LannoLix.Tests.Jobs
 
             Assert.Equal("Lighthouse view", Guide.Title);
             Assert.Equal("Video_360", Guide.ItemsSource.Cast<GuideViewItem>().First(i => i.ViewType == GuideViewType.Detail).ContentType.ToString());
+
+            // A beacon takes over; once it has gone for the empty passes' count, the next GPS fix gives the display again.
+            Beacon(host, 2, -60);
+            host.Wait(3000);
+            Assert.Equal("Harbour film", Guide.Title);
+            host.Do(() => AltBeaconOrg.BoundBeacon.BeaconsInRange.Clear());
+            host.Wait(12000);
+            host.Do(() => StandIn.DeviceState.SetLocation(59.9105, 10.7262));
+            host.Wait(2000);
+            Assert.Equal("Lighthouse view", Guide.Title);
         }
 
         [Fact]
@@ -151,6 +161,20 @@ namespace LannoLix.Tests.Jobs
             Assert.Equal(site + "files/more.html", web.CurrentUrl);
             Assert.Contains(new Uri("https://example.org/schooner"), Xamarin.Essentials.Browser.OpenedUris);
             Assert.DoesNotContain(new Uri(site + "files/more.html"), Xamarin.Essentials.Browser.OpenedUris);
+        }
+
+        [Fact]
+        public void ImageDetailShowsTheContentsImageAndTexts()
+        {
+            using var server = GuideServer.Start();
+            var guide = Path.Combine(server.DataFolder, "guide-1.json");
+            File.WriteAllText(guide, File.ReadAllText(guide).Replace("\"Id\": 111, \"Type\": \"Html\"", "\"Id\": 111, \"Type\": \"Image\""));
+            var host = ShowSchooner();
+            host.Do(() => Screen.Tap("Open"));
+
+            var screen = Screen.Show(host);
+            Assert.Contains("image: " + server.BaseUrl + "files/image.png", screen);
+            Assert.Contains("The schooner\n  Built in 1890", screen);
         }
 
         [Fact]
