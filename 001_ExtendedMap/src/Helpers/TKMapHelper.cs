@@ -132,6 +132,7 @@ namespace ExtendedMap.Helpers
 
 			while ( center == null ) 
 			{
+				positions.Clear();
 				switch (type)
 				{
 				case MapCenterType.Map:
