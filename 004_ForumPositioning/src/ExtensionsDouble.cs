@@ -46,8 +46,8 @@ namespace Forum.Positioning
             var eps = Math.Min(Math.Abs(x), error);
             // Decimals needed to show eps, e.g. eps 0.004 gives ceil(2.4) = 3; a zero eps gives
             // +infinity, and the clamp on the next line keeps it at 15 at most.
-            var rndNum = (int)Math.Ceiling(-Math.Log10(eps));
-            var nDecimal = Math.Min(15, Math.Max(0, rndNum));
+            var rndNum = Math.Ceiling(-Math.Log10(eps));
+            var nDecimal = (int)Math.Min(15, Math.Max(0, rndNum));
             // Digits before the decimal point, e.g. x = 250 gives 3; a negative or zero x yields
             // NaN or -infinity, which Max turns into 0.
             var integerStuff = (int)Math.Max(0, Math.Ceiling(Math.Log10(x)));
@@ -117,9 +117,9 @@ namespace Forum.Positioning
             // For tiny |x| the first-order term x is returned, rescaled to the requested base.
             if (ax <= 1.5e-8)
                 return newBase != Math.E ? x * Math.Log(Math.E, newBase) : x;
-            // lb is |x| after the rounding of forming 1 + |x|; dividing by it cancels that
+            // lb is x after the rounding of forming 1 + x; dividing by it cancels that
             // rounding error.
-            double lb = 1 + ax - 1;
+            double lb = 1 + x - 1;
             result = x * (Math.Log(lb + 1, newBase) / lb);
             return result;
         }
@@ -175,16 +175,20 @@ namespace Forum.Positioning
         public static int Log2Floor(this int v)
         {
             int r = (((65535 - v) >> 31) & 16);
-            return r | Log2Floor((short)(v >> r));
+            v >>= r;
+            int shift = (((255 - v) >> 31) & 8);
+            return r | shift | Log2Floor((byte)(v >> shift));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static int Log2Floor(this long v)
         {
-            // Adds 32 when v exceeds the 32-bit unsigned range; the low 32 bits then go to the int
-            // overload.
+            // Adds 32 when v exceeds the 32-bit unsigned range; the remaining bits are split once
+            // more at 16 before going to the int overload.
             int r = (int)(((4294967295L - v) >> 63) & 32);
-            return r | Log2Floor((int)(v >> r));
+            v >>= r;
+            int shift = (int)(((65535L - v) >> 63) & 16);
+            return r | shift | Log2Floor((int)(v >> shift));
         }
 
 
