@@ -291,9 +291,9 @@ namespace Forum.Positioning
         public static double EuclideanDistance(this double[] a, double[] b, int dimensions = 0, int startIndex = 0)
         {
             var l = Math.Min(a.Length, b.Length);
-            // A non-positive dimensions means use the common length.
+            // A non-positive dimensions means use the common length from startIndex onward.
             if (!(dimensions > 0))
-                dimensions += l;
+                dimensions += l - startIndex;
 
             double dist = 0;
 
@@ -312,9 +312,9 @@ namespace Forum.Positioning
             // Maps 0 to n and keeps 1..n unchanged, e.g. n = 3: 0 gives 3, 2 gives 2; n = 0
             // divides by zero.
             howMany = (howMany - 1 + n) % n + 1;
-            double[] result = reUseA ? a : new double[howMany];
-            // With a nonzero startIndex and no reUseA, the new array is only howMany long, so
-            // index i can run past its end.
+            double[] result = reUseA ? a : new double[howMany + startIndex];
+            // Without reUseA, the new array is howMany + startIndex long, so index i stays within
+            // it.
             for (int i = startIndex; i < howMany + startIndex; i++)
                 result[i] = Math.Max(a[i], b[i]);
 
@@ -325,7 +325,7 @@ namespace Forum.Positioning
         {
             var n = Math.Min(a.Length, b.Length);
             howMany = (howMany - 1 + n) % n + 1;
-            double[] result = reUseA ? a : new double[howMany];
+            double[] result = reUseA ? a : new double[howMany + startIndex];
             for (int i = startIndex; i < howMany + startIndex; i++)
                 result[i] = Math.Min(a[i], b[i]);
             return result;
