@@ -50,7 +50,7 @@ namespace Forum.Positioning
 
         public double DCount(double add, double min = 0)
         {
-            return Math.Max(Math.Min(this.Count + add, 1/this.weight), min);
+            return Math.Max(Math.Min(this.Count, 1/this.weight) + add, min);
         }
 
         public double DCount()
