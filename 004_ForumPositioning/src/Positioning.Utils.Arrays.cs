@@ -637,8 +637,8 @@ namespace Forum.Positioning
 		public static void ApplyOrder<T>(this IList<int> order, IList<T> a, ref T[] buffer)
 		{
 			var n = Math.Min(a.Count, order.Count);
-			if (buffer == null || buffer.Length < n)
-				buffer = new T[n];
+			if (buffer == null || buffer.Length < a.Count)
+				buffer = new T[a.Count];
 
 			a.CopyTo(buffer, 0);
 
