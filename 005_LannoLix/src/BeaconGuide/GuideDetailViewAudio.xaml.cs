@@ -186,6 +186,7 @@ namespace LannoLix.BeaconGuide
 					// StatePaused, not StateStopped.
 					audioPlayer.Progress = 0;
 					audioPlayer.SeekTo = 0;
+					guideContent.Progress = 0;
 					audioPlayer.PlaybackState = AudioPlayer.StatePaused;
 					mediaState.Text = TextRes.Media_Status_Stopped;
 					ViewModel.UpdatePlaybackButton(PlaybackButtonImage, TextRes.Label_Action_Item_Play,
