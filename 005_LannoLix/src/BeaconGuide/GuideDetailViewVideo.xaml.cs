@@ -168,6 +168,8 @@ namespace LannoLix.BeaconGuide
 
         public void GuideContentShown()
         {
+            if (ViewModel == null) return;
+
             // Removing the handler before adding it keeps a single subscription when the guide is
             // shown repeatedly, so one headset change runs the handler only once.
             Settings.IsAudioHeadsetConnectedChanged -= Settings_IsAudioHeadsetConnectedChanged;
