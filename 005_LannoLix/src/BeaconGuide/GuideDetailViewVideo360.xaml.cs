@@ -75,7 +75,7 @@ namespace LannoLix.BeaconGuide
 				break;
 			case "TapActionMediaFullscreen":
 				// V360 modals itself into fullscreen, so autostart needs to be temporarily unset just in case
-				if (!Is360VideoPlayerViewEmbedded && IsAutoStart)
+				if (Is360VideoPlayerViewEmbedded && IsAutoStart)
 					IsAutoStart = false;
 				break;
 			}
