@@ -46,7 +46,7 @@ namespace LannoLix.BeaconGuide
         /// <summary>
         /// The map options are built in the base call, before this body runs.
         /// </summary>
-        public GuideMapView (GuideViewItem guideViewItem) : base( CreateMapOptions(guideViewItem.MapData), false )
+        public GuideMapView (GuideViewItem guideViewItem) : base( CreateMapOptions((guideViewItem ?? new GuideViewItem()).MapData), false )
         {
             if( guideViewItem == null ) guideViewItem = new GuideViewItem();
 
