@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Forum.Models.Guide;
@@ -36,7 +37,7 @@ namespace LannoLix.Common.Data.Queries
                 {
                     // "R" formatting keeps the full double precision, and values are not
                     // URL-escaped.
-                    result.Append("&distances=" + item.ToString("R"));
+                    result.Append("&distances=" + item.ToString("R", CultureInfo.InvariantCulture));
                 }
             }
 
