@@ -183,12 +183,15 @@ namespace LannoLix.Tests.Jobs
         public void InTheBackgroundAVenuesBeaconShowsItsWelcomeAndGoingOutOfRangeItsGoodbye()
         {
             using var server = StartServer();
+            // The gallery's major uses the upper half of the unsigned 16-bit range.
+            var venues = Path.Combine(server.DataFolder, "venues.json");
+            File.WriteAllText(venues, File.ReadAllText(venues).Replace("\"BeaconMajor\": 200", "\"BeaconMajor\": 40000"));
             StartApp();
             // A process that Android starts for the region has no activity.
             Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity = null;
             var host = StartApp(background: true);
 
-            host.Do(() => BeaconsInRange.Put(Uuid, 200, 1, -60));
+            host.Do(() => BeaconsInRange.Put(Uuid, 40000, 1, -60));
             host.Wait(6000);
             Assert.Equal("Welcome to Art Gallery", Tray(Constants.NOTIFICATION_ID_BEACON)?.Notification.Text);
             Assert.Equal(2, Settings.NearbyVenueId);

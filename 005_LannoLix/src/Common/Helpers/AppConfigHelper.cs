@@ -103,8 +103,8 @@ namespace LannoLix.Common.Helpers
                 GuideContentHelper.PreLoadImagesFromUrl(lang.Symbol?.Url, Constants.FFIMAGE_LOAD_MAX_RETRY_SHORT, Constants.PARAM_LIST_ITEM_ICON_SIZE);
             }
 
-            // This loop assumes Audiences is non-null; the earlier null check only guards the
-            // selection step.
+            // Audiences are optional, so the preload is skipped when none are configured.
+            if (guideClientConfiguration.Audiences != null)
             foreach (var aud in guideClientConfiguration.Audiences)
             {
                 GuideContentHelper.PreLoadImagesFromUrl(aud.Symbol?.Url, Constants.FFIMAGE_LOAD_MAX_RETRY_SHORT, Constants.PARAM_LIST_ITEM_ICON_SIZE);
@@ -567,19 +567,19 @@ namespace LannoLix.Common.Helpers
         public static VenueConfiguration GetVenueConfigFromVenueMajor(int? major)
         {
             // Same rules as the id lookup: a single venue matches any major, a null or zero major
-            // yields null, and values outside the short range throw.
+            // yields null, and the full unsigned 16-bit major range is accepted.
             if (LannoLixImpl.RootConfiguration?.VenueConfigurations?.Count == 1)
             {
                 return LannoLixImpl.RootConfiguration?.VenueConfigurations?.FirstOrDefault();
             }
 
-            short venueBeaconMajor = Convert.ToInt16(major);
+            int venueBeaconMajor = Convert.ToInt32(major);
             if (venueBeaconMajor == 0)
             {
                 return null;
             }
 
-            return LannoLixImpl.RootConfiguration?.VenueConfigurations?.FirstOrDefault(x => Convert.ToInt16(x.BeaconMajor) == venueBeaconMajor);
+            return LannoLixImpl.RootConfiguration?.VenueConfigurations?.FirstOrDefault(x => Convert.ToInt32(x.BeaconMajor) == venueBeaconMajor);
         }
 
         /// <summary>
@@ -597,9 +597,8 @@ namespace LannoLix.Common.Helpers
 
             if (venueCfg != null)
             {
-                // Localization is dereferenced without a null check here, unlike the checks below,
-                // so a venue without a localization throws at this point.
-                name = venueCfg?.Localization.Name;
+                // A venue without a localization yields a null name here.
+                name = venueCfg?.Localization?.Name;
 
                 if (isEntering)
                 {
