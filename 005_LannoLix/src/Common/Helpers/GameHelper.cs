@@ -514,7 +514,7 @@ namespace LannoLix.Common.Helpers
             //Game detail page info
             var pageConfig = new Forum.Models.AppConfig.PageConfig()
             {
-                PageTitle = game.ShortTitle ?? game.LongTitle ?? string.Empty, //requires other Games page
+                PageTitle = game?.ShortTitle ?? game?.LongTitle ?? string.Empty, //requires other Games page
                 PageIcon = "",//not supported yet
                 PageInfoTitle = game?.LongTitle,
                 PageInfoDescription = game?.Description,
@@ -548,7 +548,7 @@ namespace LannoLix.Common.Helpers
                         if (!playGames.ContainsKey(gt.GameId))
                         {
                             //Find Game and check if active or dialog not shown before
-                            var game = LannoLixImpl.GamesList.FirstOrDefault(g => g.Id == gt.GameId);
+                            var game = LannoLixImpl.GamesList?.FirstOrDefault(g => g.Id == gt.GameId);
                             // A task counts if its game is the active one or if the user has not
                             // yet agreed to play that game.
                             if(game != null && (game.Id == LannoLixImpl.ActiveGame?.Id || ShowDialogToPlayGame(game)))
