@@ -45,7 +45,7 @@ namespace LannoLix.Common.Models
             { 
                 // Without a key, writes are dropped. An unchanged value skips both the write and
                 // the notification.
-                if (string.IsNullOrWhiteSpace(Key) || GetValue(Key, Default).Equals(value)) 
+                if (string.IsNullOrWhiteSpace(Key) || object.Equals(GetValue(Key, Default), value)) 
                     return;
 
                 SetValue(Key, value);
