@@ -120,9 +120,12 @@ namespace LannoLix.Common.Pages
                                 // The config is switched only after the guide load has finished.
                                 LannoLixImpl.ChangeAppConfig(nearestVenue.Id);
                             }
+                            else
+                                LannoLixImpl.LoadNearbyVenueAndCheckLastNotificationTask = null;
                         }
                         catch (Exception exNearby)
                         {
+                            LannoLixImpl.LoadNearbyVenueAndCheckLastNotificationTask = null;
                             LannoLixImpl.ShowDebugMessage($"Get nearest venue: {exNearby.Message}", DEBUG_FLAGS.APP_CONFIG | DEBUG_FLAGS.APP_ERROR, false);
                         }
                     }
