@@ -127,6 +127,11 @@ namespace LannoLix.Tests.Jobs
         public void WithoutBeaconsOrAfterTheyGoTheGpsDisplayWhoseRadiusHoldsTheUserBecomesTheContent()
         {
             using var server = GuideServer.Start();
+            // A second display's fence overlaps the lighthouse's, 22 m north of it.
+            var guide = Path.Combine(server.DataFolder, "guide-1.json");
+            File.WriteAllText(guide, File.ReadAllText(guide)
+                .Replace("\"DisplayedItemId\": 13 } ]", "\"DisplayedItemId\": 13 }, { \"Id\": 14, \"Name\": \"Pier\", \"Latitude\": 59.9107, \"Longitude\": 10.7262, \"RadiusInMeter\": 30, \"DisplayedItemId\": 12 } ]")
+                .Replace("\"Order\": 3 } ]", "\"Order\": 3 }, { \"DisplayId\": 14, \"X\": 10.7262, \"Y\": 59.9107, \"Order\": 4 } ]"));
             var host = OpenGuide("Harbour walk");
             host.Do(() => StandIn.DeviceState.SetLocation(59.9105, 10.7262));
             host.Wait(11000);
@@ -143,6 +148,12 @@ namespace LannoLix.Tests.Jobs
             host.Do(() => StandIn.DeviceState.SetLocation(59.9105, 10.7262));
             host.Wait(2000);
             Assert.Equal("Lighthouse view", Guide.Title);
+
+            // Still inside the lighthouse's fence but nearer the pier's: after the 5 s hold the pier's display takes over.
+            host.Wait(6000);
+            host.Do(() => StandIn.DeviceState.SetLocation(59.9107, 10.7262));
+            host.Wait(2000);
+            Assert.Equal("Harbour film", Guide.Title);
         }
 
         [Fact]

@@ -567,11 +567,13 @@ namespace LannoLix.Common.Services
                 if (isInFence)
                 {
                     // Among fences that contain the user, the closest wins; ties go to the later
-                    // fence. Its timestamp and accuracy are stamped here.
+                    // fence. Its accuracy is stamped here, and its timestamp when it is not
+                    // already the current nearest fence.
                     if (nearest == null || distance.TotalMeters <= nearest.Center.GetDistanceTo(positionCoordinates).TotalMeters)
                     {
                         nearest = fence;
-                        nearest.Timestamp = DateTimeOffset.UtcNow;
+                        if (nearest != NearestGeoFenceRegion)
+                            nearest.Timestamp = DateTimeOffset.UtcNow;
                         nearest.Accuracy = position.Accuracy;
                     }
                 }
@@ -850,8 +852,8 @@ namespace LannoLix.Common.Services
 
         public bool IsLocationServiceEnabled()
         {
-            // Either enabled or available counts as on.
-            if (CrossGeolocator.Current.IsGeolocationEnabled || CrossGeolocator.Current.IsGeolocationAvailable)
+            // Counts as on only when both enabled and available.
+            if (CrossGeolocator.Current.IsGeolocationEnabled && CrossGeolocator.Current.IsGeolocationAvailable)
             {
                 OnStatusChanged(PositionManagerStatusType.GeolocationEnabled, "IsLocationServiceEnabled");
                 return true;
