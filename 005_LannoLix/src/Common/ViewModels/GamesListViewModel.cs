@@ -140,7 +140,7 @@ namespace LannoLix.Common.ViewModels
             }
             if (e.PropertyName.Equals("GamesList"))
             {
-                LoadItemsCommand.Execute(null);
+                Device.BeginInvokeOnMainThread(() => LoadItemsCommand.Execute(null));
             }
         }
 
