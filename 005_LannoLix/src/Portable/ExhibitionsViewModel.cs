@@ -172,7 +172,7 @@ namespace LannoLix.Portable
                                if (! ExhibitionId.HasValue)
                                {
                                    var parsedItems = await ParseExhibitionsResponse(response);
-                                   if (parsedItems.Any()) foreach (var d in parsedItems) Items.Add(d);
+                                   if (parsedItems.Any()) await Device.InvokeOnMainThreadAsync(() => { foreach (var d in parsedItems) Items.Add(d); });
                                }
                                else
                                {
@@ -183,9 +183,9 @@ namespace LannoLix.Portable
                                    {
                                        // The page takes on the exhibition's config, for example
                                        // its title, before its items are shown.
-                                       SetPageInfo(AppConfigHelper.CreateExhibitionPageConfig(exhibition, PageInfo, true));
+                                       await Device.InvokeOnMainThreadAsync(() => SetPageInfo(AppConfigHelper.CreateExhibitionPageConfig(exhibition, PageInfo, true)));
                                        var parsedItems = await ParseExhibitionItemsResponse(exhibition.Items);
-                                       if (parsedItems.Any()) foreach (var d in parsedItems) Items.Add(d);
+                                       if (parsedItems.Any()) await Device.InvokeOnMainThreadAsync(() => { foreach (var d in parsedItems) Items.Add(d); });
                                    }
                                }
 
