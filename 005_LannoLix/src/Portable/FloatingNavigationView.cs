@@ -179,7 +179,7 @@ namespace LannoLix.Portable
                     AnimateFloatingActionButton(ViewModel.FabNavAction1, FabNavAction1, true),
                     AnimateFloatingActionButton(ViewModel.FabClosePageAction, FabClosePageAction, true),
                     AnimateFloatingActionButton(ViewModel.FabToggleActionbar, FabToggleActionbar, true),
-                    Task.Run(() =>
+                    Device.InvokeOnMainThreadAsync(() =>
                     {
                         if (ViewModel.ShowPageActionBar)
                         {
@@ -331,7 +331,7 @@ namespace LannoLix.Portable
         public async void TogglePageActionBar(bool? force = null)
         {
             // dont toggle if currently toggling or toggling is not enabled
-            if (isTogglingActionBar || !ViewModel.ShowPageActionBarToggle)
+            if (isTogglingActionBar || ViewModel == null || !ViewModel.ShowPageActionBarToggle)
                 return;
 
             // Marks the start toggle as done so OnSizeAllocated does not toggle again on later
