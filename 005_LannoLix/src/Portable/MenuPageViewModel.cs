@@ -259,7 +259,7 @@ namespace LannoLix.Portable
                     var rssFeedContent = currentLocalization?.RssFeedPages[i];
                     // Only absolute http or https URLs are accepted. The "http" prefix also
                     // matches https. The host name becomes the item's subtitle.
-                    if(!string.IsNullOrEmpty(rssFeedContent?.ContentUrl) && rssFeedContent.ContentUrl.StartsWith("http")) AddMenuItem(new MenuItem(menuItemId++, PageContentType.Feed, rssFeedContent, new Uri(rssFeedContent.ContentUrl).Host));
+                    if(!string.IsNullOrEmpty(rssFeedContent?.ContentUrl) && rssFeedContent.ContentUrl.StartsWith("http") && Uri.TryCreate(rssFeedContent.ContentUrl, UriKind.Absolute, out Uri rssUri)) AddMenuItem(new MenuItem(menuItemId++, PageContentType.Feed, rssFeedContent, rssUri.Host));
                 }
 
             if (currentLocalization?.TwitterFeedPages != null)
@@ -290,7 +290,7 @@ namespace LannoLix.Portable
                 for (int i = 0; i < (currentLocalization?.PodcastFeedPages.Count); i++)
                 {
                     var podcastFeedContent = currentLocalization?.PodcastFeedPages[i];
-                    if (!string.IsNullOrEmpty(podcastFeedContent?.ContentUrl) && podcastFeedContent.ContentUrl.StartsWith("http")) AddMenuItem(new MenuItem(menuItemId++, PageContentType.Podcast, podcastFeedContent, new Uri(podcastFeedContent.ContentUrl).Host));
+                    if (!string.IsNullOrEmpty(podcastFeedContent?.ContentUrl) && podcastFeedContent.ContentUrl.StartsWith("http") && Uri.TryCreate(podcastFeedContent.ContentUrl, UriKind.Absolute, out Uri podcastUri)) AddMenuItem(new MenuItem(menuItemId++, PageContentType.Podcast, podcastFeedContent, podcastUri.Host));
                 }
 
             if (currentLocalization?.IntroPage != null)
