@@ -90,7 +90,7 @@ namespace LannoLix.Portable.Pages
                     if (string.IsNullOrWhiteSpace(html))
                         html = string.Empty;
 
-                    Browser.ContentType = WebViewContentType.LocalFile;
+                    Browser.ContentType = WebViewContentType.StringData;
                     Browser.BaseUrl = LannoLixImpl.RootConfiguration?.BaseUrl;
                     Browser.Source = html;
                 }
