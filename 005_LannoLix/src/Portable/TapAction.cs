@@ -54,6 +54,7 @@ namespace LannoLix.Portable
         public Thickness IconMargin { get; set; } = new Thickness(4);
 
         private Color color = Color.Transparent;
+        private Color baseColor = Color.Transparent;
         /// <summary>
         /// Stored with its alpha already scaled by the current Opacity. For example, at Opacity 0.5
         /// an opaque colour is stored with alpha 0.5.
@@ -66,6 +67,7 @@ namespace LannoLix.Portable
             }
             set
             {
+                baseColor = value;
                 color = value.MultiplyAlpha(Opacity);
             }
         }
@@ -120,7 +122,7 @@ namespace LannoLix.Portable
                 if (val >= 0 && val <= 1)
                 {
                     opacity = val;
-                    Color = Color.MultiplyAlpha(opacity);
+                    color = baseColor.MultiplyAlpha(opacity);
                 }
             }
         }
