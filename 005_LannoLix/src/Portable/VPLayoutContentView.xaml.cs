@@ -58,6 +58,7 @@ namespace LannoLix.Portable
 			{
             // The width and height stored from the last real allocation are used; they are zero
             // until OnSizeAllocated has run.
+            if (width <= 0 || height <= 0) return;
             RevalidateLayout(width, height);
 			}
 			
