@@ -307,6 +307,7 @@ namespace LannoLix.Portable.Views
 						LannoLixImpl.ConfigPreferenceKey("AudienceSelectedImageKey").Equals (item?.Key))
 					{
 						await HandleOnTapped (item);
+						return;
 					} 
 					else if ("TestModeToggledKey".Equals (item?.Key)) {
 						var value = item.Value;
