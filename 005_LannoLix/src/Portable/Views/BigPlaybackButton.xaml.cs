@@ -29,14 +29,23 @@ namespace LannoLix.Portable.Views
             BindableProperty.Create("IsPlaying", typeof(bool), typeof(BigPlaybackButton), false, defaultBindingMode: BindingMode.TwoWay, propertyChanged: IsPlayingPropertyChanged);
 
         /// <summary>
-        /// Runs only when the stored value actually changes, and every change calls TogglePlayback,
-        /// which sends the page a play or pause action.
+        /// Runs only when the stored value actually changes, and every change updates the button
+        /// to reflect the new state without sending the page a play or pause action.
         /// </summary>
         private static void IsPlayingPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             if (bindable is BigPlaybackButton self && newValue is bool value)
             {
-                self.TogglePlayback();
+                if (value)
+                {
+                    self.InputTransparent = true;
+                    self.HideViews();
+                }
+                else
+                {
+                    self.InputTransparent = false;
+                    self.AnimateViews();
+                }
             }
         }
 
