@@ -45,10 +45,9 @@ namespace LannoLix.Portable.Views
 			{
 				result = await popup.GetResult ();
 				// The popup may already have been dismissed by the user or by Close. Popping only
-				// when the stack is non-empty avoids popping from an empty stack, but it pops the
-				// top page, which need not be this one.
-				if (PopupNavigation.Instance?.PopupStack != null && PopupNavigation.Instance.PopupStack.Count > 0)
-					await PopupNavigation.Instance.PopAsync (true);
+				// when the stack still holds this popup avoids removing an unrelated page.
+				if (PopupNavigation.Instance?.PopupStack != null && PopupNavigation.Instance.PopupStack.Contains(popup))
+					await PopupNavigation.Instance.RemovePageAsync (popup, true);
 			}
 			catch(OperationCanceledException) { }
 			catch(Exception) { }
