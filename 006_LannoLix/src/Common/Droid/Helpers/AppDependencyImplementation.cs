@@ -180,11 +180,9 @@ namespace LannoLix.Common.Droid.Helpers
             // guessed.
             if (context == null)
                 return DeviceOrientations.Undefined;
-            global::Android.Views.IWindowManager windowManager = context.GetSystemService(Context.WindowService).JavaCast<global::Android.Views.IWindowManager>();
-            SurfaceOrientation rotation = windowManager.DefaultDisplay.Rotation;
-            // Rotation is measured from the display's natural orientation, so on a device whose
-            // natural orientation is landscape, 90 and 270 actually mean portrait.
-            if (rotation == SurfaceOrientation.Rotation90 || rotation == SurfaceOrientation.Rotation270)
+            // Rotation is measured from the display's natural orientation, so the configuration
+            // orientation is used, which already accounts for it.
+            if (context.Resources.Configuration.Orientation == Android.Content.Res.Orientation.Landscape)
                 return DeviceOrientations.Landscape;
             else
                 return DeviceOrientations.Portrait;

@@ -23,6 +23,12 @@ namespace Android.Content.Res
 
         public DisplayMetrics DisplayMetrics => Views.Display.Metrics();
 
+        /// <summary>The orientation follows the stand-in display's size.</summary>
+        public Configuration Configuration => new Configuration
+        {
+            Orientation = DisplayMetrics.WidthPixels > DisplayMetrics.HeightPixels ? Orientation.Landscape : Orientation.Portrait
+        };
+
         public class NotFoundException : Exception
         {
             public NotFoundException(string message) : base(message)
@@ -79,5 +85,18 @@ namespace Android.Content.Res
             var field = ResourceClass(kind)?.GetField(name.Replace('.', '_'));
             return field == null ? 0 : (int)field.GetValue(null);
         }
+    }
+
+    public class Configuration : Java.Lang.Object
+    {
+        public Orientation Orientation { get; set; }
+    }
+
+    public enum Orientation
+    {
+        Undefined = 0,
+        Portrait = 1,
+        Landscape = 2,
+        Square = 3
     }
 }
