@@ -85,6 +85,7 @@ namespace LannoLix.Portable.Droid.Renderer
                             }
                             timer.Stop();
                             Player.Progress = 0.0m;
+                            player.SeekTo(0);
                             break;
                         
                     }
@@ -98,7 +99,7 @@ namespace LannoLix.Portable.Droid.Renderer
         void InitPlayer()
         {
             if (player != null)
-                player.Pause();
+                player.Reset();
             // PrepareAsync returns at once. Playback state is applied later by the Prepared
             // handler.
             player.SetDataSource(global::Android.App.Application.Context, Android.Net.Uri.Parse(Player.Url));
@@ -138,17 +139,28 @@ namespace LannoLix.Portable.Droid.Renderer
             int total = player.CurrentPosition;
             int totalpos = player.Duration;
              // Progress is a fraction of the duration. At 30000 ms of 120000 ms, it is 0.25.
-             Player.Progress = (decimal)total / (decimal)totalpos;
+            if (totalpos <= 0)
+                return;
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (Player != null)
+                    Player.Progress = (decimal)total / (decimal)totalpos;
+            });
         }
 
 
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
-            player.Stop();
-            player.Release();
-            player.Dispose();
-            timer.Stop();
+            timer?.Stop();
+            if (player != null)
+            {
+                if (player.IsPlaying)
+                    player.Stop();
+                player.Release();
+                player.Dispose();
+                player = null;
+            }
         }
     }
 }
