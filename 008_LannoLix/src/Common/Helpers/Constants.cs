@@ -107,7 +107,7 @@ namespace LannoLix.Common.Helpers
         * Page extra context keys
         */
         public static readonly string IsAppIntroShown = "IsAppIntroShown";
-        public static readonly string IsUserLoggedIn = "IsAppIntroShown";
+        public static readonly string IsUserLoggedIn = "IsUserLoggedIn";
         public static readonly string IsFullScreenGuide = "IsFullscreenGuide";
         public static readonly string IsAppInTestMode = "IsAppInTestModeKey";
         /// <summary>
