@@ -166,7 +166,7 @@ namespace LannoLix.Util.Controls
             // are updated.
             if (IsCheckboxEnabled)
             {
-                Checked = !Checked;
+                Checked = !(Checked ?? false);
                 Clicked?.Invoke(this, new EventArgs());
             }
         }
