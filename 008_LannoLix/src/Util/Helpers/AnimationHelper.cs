@@ -23,9 +23,9 @@ namespace LannoLix.Util.Helpers
 
             try
             {
-                // Task.Run makes the returned task finish only when the whole animation sequence
-                // has finished.
-                return Task.Run(async () =>
+                // Running on the main thread, the returned task finishes only when the whole
+                // animation sequence has finished.
+                return Device.InvokeOnMainThreadAsync(async () =>
                 {
                     switch (type)
                     {
