@@ -175,9 +175,12 @@ namespace Plugin.Beacon
             // The first 20 hex characters of the UUID, dashes removed, form a second region aimed
             // at Eddystone frames that share that prefix, so TLM reports are ranged alongside the
             // iBeacons.
-            var uuid = region.Uuid.Replace("-", "").Substring(0, 20);
-            var batteryRegion = new BeaconRegion(region.Identifier + "-battery", uuid);
-            beaconManager.StartRangingBeaconsInRegion(ToNative(batteryRegion));
+            if (region.Uuid != null)
+            {
+                var uuid = region.Uuid.Replace("-", "").Substring(0, 20);
+                var batteryRegion = new BeaconRegion(region.Identifier + "-battery", uuid);
+                beaconManager.StartRangingBeaconsInRegion(ToNative(batteryRegion));
+            }
         }
 
         protected override void StopRangingNative(BeaconRegion region)
@@ -211,7 +214,7 @@ namespace Plugin.Beacon
             else if (region.Major > 0)
                 native = new Region(region.Identifier, Identifier.Parse(region.Uuid), Identifier.FromInt(region.Major.Value), null);
             else
-                native = new Region(region.Identifier, Identifier.Parse(region.Uuid ?? "0000000-0000-0000-0000-000000000000"), null, null);
+                native = new Region(region.Identifier, Identifier.Parse(region.Uuid ?? "00000000-0000-0000-0000-000000000000"), null, null);
             return native;
         }
 
