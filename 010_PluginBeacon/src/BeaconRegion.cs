@@ -80,7 +80,7 @@ namespace Plugin.Beacon
         /// </summary>
         public override int GetHashCode()
         {
-            var hash = Uuid.GetHashCode() + Identifier.GetHashCode();
+            var hash = StringComparer.OrdinalIgnoreCase.GetHashCode(Uuid) + Identifier.GetHashCode();
             if (Major != null)
                 hash += Major.Value.GetHashCode();
 
