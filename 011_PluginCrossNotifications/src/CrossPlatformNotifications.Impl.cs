@@ -282,10 +282,17 @@ namespace Plugin.CrossNotifications
             //If a stack is specified, we want to create a artifial back stack (used for notifications)
             if (notification.StackActivity)
             {
-                var stackBuilder = TaskStackBuilder.Create(AndroidApp.Context);
-                stackBuilder.AddNextIntent(jIntent);
+                var launchIntent = CreateLaunchIntent(ActionType.Tapped.ToString());
+                if (launchIntent != null)
+                {
+                    launchIntent.SetAction(ActionType.Tapped.ToString());
+                    launchIntent.PutExtra(GrossPlatformNotificationStore.NotificationExtraInfoKey, serializedBaseNotification);
 
-                pIntent = stackBuilder.GetPendingIntent(notification.Id, (int) PendingIntentFlags.UpdateCurrent);
+                    var stackBuilder = TaskStackBuilder.Create(AndroidApp.Context);
+                    stackBuilder.AddNextIntent(launchIntent);
+
+                    pIntent = stackBuilder.GetPendingIntent(notification.Id, (int) PendingIntentFlags.UpdateCurrent);
+                }
             }
 
             builder.SetContentIntent(pIntent);
@@ -493,7 +500,7 @@ namespace Plugin.CrossNotifications
                         }
 
                         // cancel notifications if true. we do this here as we need the entire notification object from before (in case of inputs it contains title, etc) 
-                        if (!baseNotification.IsAutoCancel || (baseNotification.LastTriggeredAction != ActionType.Tapped))
+                        if (baseNotification.IsAutoCancel)
                         {
                             var notificationManager = NotificationManagerCompat.From(AndroidApp.Context);
                             notificationManager.Cancel(baseNotification.NotificationType.ToString(), baseNotification.Id);
