@@ -64,7 +64,7 @@ namespace Plugin.CrossNotifications
                 }
 
                 // cancel notifications if true. we do this here as we need the entire notification object from before (in case of inputs it contains title, etc) 
-                if (!baseNotification.IsAutoCancel || (baseNotification.LastTriggeredAction != ActionType.Tapped))
+                if (baseNotification.IsAutoCancel)
                 {
                     var notificationManager = NotificationManagerCompat.From(AndroidApp.Context);
                     notificationManager.Cancel(baseNotification.Id);
