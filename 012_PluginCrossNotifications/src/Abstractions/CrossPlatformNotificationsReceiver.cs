@@ -36,7 +36,7 @@ namespace Plugin.CrossNotifications.Abstractions
         {
             if (notification == null) throw new ArgumentNullException("notification");
             var returnValue = false;
-            foreach (var observer in Observers)
+            foreach (var observer in Observers.ToArray())
             {
                 var temp = observer.NotificationReceived(notification);
                 if (!returnValue) returnValue = temp;
