@@ -29,6 +29,7 @@ namespace Plugin.CrossNotifications.Abstractions
 
             // Reads the item wrapper that WriteXml always writes, so both methods must keep this
             // layout in step.
+            bool itemWasEmpty = reader.IsEmptyElement;
             reader.ReadStartElement("item");
             while (reader.NodeType != System.Xml.XmlNodeType.EndElement)
             {
@@ -46,6 +47,8 @@ namespace Plugin.CrossNotifications.Abstractions
                 reader.MoveToContent();
             }
             reader.ReadEndElement();
+            if (!itemWasEmpty)
+                reader.ReadEndElement();
         }
 
         /// <summary>
