@@ -504,7 +504,7 @@ namespace LannoLix.Portable.Views
             // in the HTML resolve against the configured base URL.
             Device.BeginInvokeOnMainThread(() =>
             {
-                Browser.ContentType = Xam.Plugin.WebView.Abstractions.Enumerations.WebViewContentType.LocalFile;
+                Browser.ContentType = Xam.Plugin.WebView.Abstractions.Enumerations.WebViewContentType.StringData;
                 Browser.BaseUrl = LannoLixImpl.RootConfiguration?.BaseUrl;
                 Browser.Source = html;
             });
