@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using Forum.Models.Guide;
 using Plugin.Beacon;
@@ -196,7 +197,7 @@ namespace LannoLix.Portable.Helpers
                             + "-" + beacon.Major.ToString()
                             + "-" + beacon.Minor.ToString()
                             + "&address=" + beacon.MacAddress
-                            + "&distance=" + beacon.Accuracy.ToString()
+                            + "&distance=" + beacon.Accuracy.ToString(CultureInfo.InvariantCulture)
                             + "&major=" + beacon.Major.ToString()
                             + "&minor=" + beacon.Minor.ToString();
             }
