@@ -18,11 +18,11 @@ using Xunit;
 namespace LannoLix.Tests.Jobs
 {
     /// <summary>
-    /// Issue 7: the shell (menu, venues, landing page, onboarding, language and audience), run
+    /// The shell (menu, venues, landing page, onboarding, language and audience), run
     /// from the app's start against the guide server stand-in.
     /// </summary>
     [Collection("MainLoop")]
-    public class Issue7ShellTests
+    public class ShellTests
     {
         /// <summary>Changes a JSON file of the server's data copy.</summary>
         static void Edit(GuideServer server, string file, Action<JObject> change)
@@ -38,7 +38,7 @@ namespace LannoLix.Tests.Jobs
             // A new process: the app's core has no venue and no configuration load yet.
             typeof(LannoLixImpl).GetProperty(nameof(LannoLixImpl.CurrentAppConfig)).SetValue(null, null);
             typeof(LannoLixImpl).GetProperty(nameof(LannoLixImpl.LoadAppConfigTaskSource)).SetValue(null, null);
-            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-issue7-" + Guid.NewGuid().ToString("N"));
+            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-shell-" + Guid.NewGuid().ToString("N"));
             var host = Host.Start(background: false);
             host.Settle();
             // The server's configuration has come (the first request of a run can be slow).

@@ -10,12 +10,12 @@ using Xunit;
 namespace LannoLix.Tests.Jobs
 {
     [Collection("MainLoop")]
-    public class Issue6Tests
+    public class ConfigurationTests
     {
         /// <summary>A fresh phone (its own data folder), started with the launcher's steps.</summary>
         static Host StartApp(string dataFolder = null)
         {
-            StandIn.DeviceState.DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "lannolix-issue6-" + Guid.NewGuid().ToString("N"));
+            StandIn.DeviceState.DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "lannolix-configuration-" + Guid.NewGuid().ToString("N"));
             // A new process: no configuration is loaded yet.
             foreach (var name in new[] { nameof(LannoLixImpl.RootConfiguration), nameof(LannoLixImpl.CurrentAppConfig), nameof(LannoLixImpl.LoadAppConfigTaskSource) })
                 typeof(LannoLixImpl).GetProperty(name).SetValue(null, null);

@@ -13,9 +13,9 @@ using Xunit;
 
 namespace LannoLix.Tests.Jobs
 {
-    /// <summary>The guide's map, the position reports and the status dialogs of issue 9.</summary>
+    /// <summary>The guide's map, the position reports and the status dialogs.</summary>
     [Collection("MainLoop")]
-    public class Issue9MapTests
+    public class GuideMapTests
     {
         const string Uuid = "921ebaaa-52ab-4fe5-bf00-aac13806630b";
 
@@ -30,7 +30,7 @@ namespace LannoLix.Tests.Jobs
         /// <summary>Starts the app and the Maritime Museum's Explore guide, which opens on its map.</summary>
         static Host OpenGuideMap()
         {
-            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-issue9m-" + Guid.NewGuid().ToString("N"));
+            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-map-" + Guid.NewGuid().ToString("N"));
             // A returning visitor: the venue's guide intro has been shown before.
             Directory.CreateDirectory(StandIn.DeviceState.DataFolder);
             File.WriteAllText(Path.Combine(StandIn.DeviceState.DataFolder, "settings.json"), "{ \"OnGuideShowIntroKey1\": \"False\" }");

@@ -10,13 +10,13 @@ using Xunit;
 
 namespace LannoLix.Tests.Jobs
 {
-    /// <summary>Issue 8: the content pages, each from the program's start against the guide server stand-in.</summary>
+    /// <summary>The content pages, each from the program's start against the guide server stand-in.</summary>
     [Collection("MainLoop")]
-    public class Issue8ContentPagesTests
+    public class ContentPagesTests
     {
         static Host StartApp()
         {
-            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-issue8-" + Guid.NewGuid().ToString("N"));
+            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-content-" + Guid.NewGuid().ToString("N"));
             var host = Host.Start(background: false);
             host.Settle();
             // The app's statics outlive a start in the same test process (the configuration loaded once, the venue

@@ -10,9 +10,9 @@ using Xunit;
 
 namespace LannoLix.Tests.Jobs
 {
-    /// <summary>The Nearby page of issue 9 (a venue menu entry the test adds to the server's data).</summary>
+    /// <summary>The Nearby page (a venue menu entry the test adds to the server's data).</summary>
     [Collection("MainLoop")]
-    public class Issue9NearbyTests
+    public class NearbyTests
     {
         const string Uuid = "921ebaaa-52ab-4fe5-bf00-aac13806630b";
 
@@ -23,7 +23,7 @@ namespace LannoLix.Tests.Jobs
             var app = Path.Combine(server.DataFolder, "app.json");
             File.WriteAllText(app, File.ReadAllText(app).Replace("\"MainMenuTitle\": \"Maritime Museum\"",
                 "\"NearbyDisplayPage\": { \"Title\": \"Nearby\", \"MenuTitle\": \"Nearby\" }, \"MainMenuTitle\": \"Maritime Museum\""));
-            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-issue9n-" + Guid.NewGuid().ToString("N"));
+            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-nearby-" + Guid.NewGuid().ToString("N"));
             Xamarin.Forms.Platform.Android.MainLoop.Invoke(() =>
             {
                 foreach (var popup in PopupNavigation.Instance.PopupStack.ToList())

@@ -11,14 +11,14 @@ using Xunit;
 namespace LannoLix.Tests.Jobs
 {
     [Collection("MainLoop")]
-    public class Issue9GuideTests
+    public class GuideTests
     {
         const string Uuid = "921ebaaa-52ab-4fe5-bf00-aac13806630b";
 
         /// <summary>Starts the app, opens the Maritime Museum's guides list, picks a guide and starts it.</summary>
         static Host OpenGuide(string guide)
         {
-            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-issue9g-" + Guid.NewGuid().ToString("N"));
+            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-guide-" + Guid.NewGuid().ToString("N"));
             // A returning visitor, who has seen the venue's guide intro and keeps the guide full screen.
             Directory.CreateDirectory(StandIn.DeviceState.DataFolder);
             File.WriteAllText(Path.Combine(StandIn.DeviceState.DataFolder, "settings.json"), "{ \"OnGuideShowIntroKey1\": \"False\", \"IsFullscreenGuide1\": \"True\" }");

@@ -14,7 +14,7 @@ using Settings = LannoLix.Util.Helpers.Settings;
 namespace LannoLix.Tests.Jobs
 {
     [Collection("MainLoop")]
-    public class Issue12Tests : IDisposable
+    public class DeviceEventsTests : IDisposable
     {
         const string Uuid = "921ebaaa-52ab-4fe5-bf00-aac13806630b";
 
@@ -47,7 +47,7 @@ namespace LannoLix.Tests.Jobs
                 guide["Exhibitions"].First(e => (int)e["Id"] == 12)["Test"] = true;
                 File.WriteAllText(file, guide.ToString());
             }
-            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-issue12-" + Guid.NewGuid().ToString("N"));
+            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-device-" + Guid.NewGuid().ToString("N"));
             StandIn.DeviceState.SetLocation(59.95, 10.80);
             new NotificationManager().CancelAll();
             return server;

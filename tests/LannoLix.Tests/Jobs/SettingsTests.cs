@@ -13,7 +13,7 @@ using Xunit;
 namespace LannoLix.Tests.Jobs
 {
     [Collection("MainLoop")]
-    public class Issue11Tests
+    public class SettingsTests
     {
         /// <summary>Gives the Maritime Museum a settings page (and, when asked, a static page only test mode sees), starts the app and opens the venue.</summary>
         static Host StartInVenue(GuideServer server, bool testMode = false, bool testPage = false)
@@ -28,7 +28,7 @@ namespace LannoLix.Tests.Jobs
                     "{ \"Id\": 12, \"Test\": true, \"Texts\": [ { \"LanguageId\": 1, \"ShortTitle\": \"Draft page\", \"LongTitle\": \"Draft page\", \"Html\": \"<p>Draft</p>\" } ] }, { \"Id\": 11, \"Texts\"")
                     .Replace("\"Id\": 12, \"Route\": true", "\"Id\": 12, \"Test\": true, \"Route\": true"));
             }
-            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-issue11-" + Guid.NewGuid().ToString("N"));
+            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-settings-" + Guid.NewGuid().ToString("N"));
             if (testMode)
             {
                 Directory.CreateDirectory(StandIn.DeviceState.DataFolder);

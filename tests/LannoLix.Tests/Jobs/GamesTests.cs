@@ -13,11 +13,11 @@ using Xunit;
 namespace LannoLix.Tests.Jobs
 {
     [Collection("MainLoop")]
-    public class Issue10GamesTests
+    public class GamesTests
     {
         static Host StartIn(string venue)
         {
-            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-issue10-" + Guid.NewGuid().ToString("N"));
+            StandIn.DeviceState.DataFolder = Path.Combine(Path.GetTempPath(), "lannolix-games-" + Guid.NewGuid().ToString("N"));
             // A new process: no games kept from an earlier test.
             LannoLixImpl.GamesList = null;
             LannoLixImpl.ActiveGame = null;
