@@ -213,12 +213,12 @@ namespace LannoLix.BeaconGuide
             /* When navigating from base Uri to another website force browser offload and show native browser UI */
             var baseUrl = LannoLixImpl.RootConfiguration?.BaseUrl;
             // Only navigations the plugin has not already sent to the device are checked. A link
-            // whose URI lacks the base URL's authority leaves the app. On iOS, any http(s) link
+            // whose authority is not the base URL's leaves the app. On iOS, any http(s) link
             // leaves it too, even on the same host. With no base URL configured, nothing is forced
             // out here.
             if (!string.IsNullOrWhiteSpace(baseUrl) && !e.OffloadOntoDevice)
                 e.OffloadOntoDevice =
-                   !e.Uri.Contains(new Uri(baseUrl).Authority) ||
+                   !(Uri.TryCreate(e.Uri, UriKind.Absolute, out var navUri) && navUri.Authority.Equals(new Uri(baseUrl).Authority, StringComparison.OrdinalIgnoreCase)) ||
                    (Device.RuntimePlatform.Equals("iOS") && e.Uri.StartsWith("http"));
 
             if (e.OffloadOntoDevice)

@@ -168,9 +168,12 @@ namespace LannoLix.Tests.Jobs
             var site = LannoLix.Common.LannoLixImpl.RootConfiguration.BaseUrl;
             host.Do(() => web.FollowLink(site + "files/more.html"));
             host.Do(() => web.FollowLink("https://example.org/schooner"));
+            // A foreign page that only names the server in its query leaves the app too.
+            host.Do(() => web.FollowLink("https://example.org/share?from=" + site));
 
             Assert.Equal(site + "files/more.html", web.CurrentUrl);
             Assert.Contains(new Uri("https://example.org/schooner"), Xamarin.Essentials.Browser.OpenedUris);
+            Assert.Contains(new Uri("https://example.org/share?from=" + site), Xamarin.Essentials.Browser.OpenedUris);
             Assert.DoesNotContain(new Uri(site + "files/more.html"), Xamarin.Essentials.Browser.OpenedUris);
         }
 

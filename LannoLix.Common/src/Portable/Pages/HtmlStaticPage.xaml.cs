@@ -115,11 +115,11 @@ namespace LannoLix.Portable.Pages
         {
             string baseUrl = LannoLixImpl.RootConfiguration?.BaseUrl;
 
-            // Only a link that does not already leave the app is re-decided: any URI not
-            // containing the configured base authority goes to the device browser, and on iOS
+            // Only a link that does not already leave the app is re-decided: any URI whose
+            // authority is not the configured base authority goes to the device browser, and on iOS
             // every http(s) URI does too. With no base URL configured, nothing is redirected here.
             if (!string.IsNullOrWhiteSpace(baseUrl) && !e.OffloadOntoDevice)
-                e.OffloadOntoDevice = !e.Uri.Contains(new Uri(baseUrl).Authority) || (Device.RuntimePlatform.Equals("iOS") && e.Uri.StartsWith("http"));
+                e.OffloadOntoDevice = !(Uri.TryCreate(e.Uri, UriKind.Absolute, out var navUri) && navUri.Authority.Equals(new Uri(baseUrl).Authority, StringComparison.OrdinalIgnoreCase)) || (Device.RuntimePlatform.Equals("iOS") && e.Uri.StartsWith("http"));
 
             if (e.OffloadOntoDevice)
             {
