@@ -218,7 +218,7 @@ namespace LannoLix.BeaconGuide
             // out here.
             if (!string.IsNullOrWhiteSpace(baseUrl) && !e.OffloadOntoDevice)
                 e.OffloadOntoDevice =
-                   !(Uri.TryCreate(e.Uri, UriKind.Absolute, out var navUri) && navUri.Authority.Equals(new Uri(baseUrl).Authority, StringComparison.OrdinalIgnoreCase)) ||
+                   !LannoLixImpl.IsOnBaseUrlHost(e.Uri, baseUrl) ||
                    (Device.RuntimePlatform.Equals("iOS") && e.Uri.StartsWith("http"));
 
             if (e.OffloadOntoDevice)

@@ -109,6 +109,15 @@ namespace LannoLix.Common
             return true;
         }
 
+        /// <summary>
+        /// Whether the address is an absolute one on the base URL's host and port; the web views
+        /// keep only such links and hand the others to the device.
+        /// </summary>
+        public static bool IsOnBaseUrlHost(string url, string baseUrl)
+        {
+            return Uri.TryCreate(url, UriKind.Absolute, out var uri) && uri.Authority.Equals(new Uri(baseUrl).Authority, StringComparison.OrdinalIgnoreCase);
+        }
+
         public static bool OpenUrlInBrowser(Uri url)
         {
             return OpenUrlInBrowser(url?.ToString());

@@ -119,7 +119,7 @@ namespace LannoLix.Portable.Pages
             // authority is not the configured base authority goes to the device browser, and on iOS
             // every http(s) URI does too. With no base URL configured, nothing is redirected here.
             if (!string.IsNullOrWhiteSpace(baseUrl) && !e.OffloadOntoDevice)
-                e.OffloadOntoDevice = !(Uri.TryCreate(e.Uri, UriKind.Absolute, out var navUri) && navUri.Authority.Equals(new Uri(baseUrl).Authority, StringComparison.OrdinalIgnoreCase)) || (Device.RuntimePlatform.Equals("iOS") && e.Uri.StartsWith("http"));
+                e.OffloadOntoDevice = !LannoLixImpl.IsOnBaseUrlHost(e.Uri, baseUrl) || (Device.RuntimePlatform.Equals("iOS") && e.Uri.StartsWith("http"));
 
             if (e.OffloadOntoDevice)
             {

@@ -520,7 +520,7 @@ namespace LannoLix.Portable.Views
                 // A decision already made to hand off the link is kept. Otherwise links outside
                 // the base URL's host go to the device, and on iOS so do all http(s) links.
                 if (!e.OffloadOntoDevice)
-                    e.OffloadOntoDevice = !(Uri.TryCreate(e.Uri, UriKind.Absolute, out var navUri) && navUri.Authority.Equals(new Uri(baseUrl).Authority, StringComparison.OrdinalIgnoreCase)) || (Device.RuntimePlatform.Equals("iOS") && e.Uri.StartsWith("http"));
+                    e.OffloadOntoDevice = !LannoLixImpl.IsOnBaseUrlHost(e.Uri, baseUrl) || (Device.RuntimePlatform.Equals("iOS") && e.Uri.StartsWith("http"));
             }
 
             if (e.OffloadOntoDevice)
