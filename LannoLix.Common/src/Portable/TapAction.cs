@@ -54,21 +54,19 @@ namespace LannoLix.Portable
         public Thickness IconMargin { get; set; } = new Thickness(4);
 
         private Color color = Color.Transparent;
-        private Color baseColor = Color.Transparent;
         /// <summary>
-        /// Stored with its alpha already scaled by the current Opacity. For example, at Opacity 0.5
-        /// an opaque colour is stored with alpha 0.5.
+        /// Read with its alpha scaled by the current Opacity. For example, at Opacity 0.5 an opaque
+        /// colour reads with alpha 0.5.
         /// </summary>
         public Color Color
         {
             get
             {
-                return color;
+                return color.MultiplyAlpha(Opacity);
             }
             set
             {
-                baseColor = value;
-                color = value.MultiplyAlpha(Opacity);
+                color = value;
             }
         }
         public bool IsVisible { get; set; }
@@ -122,7 +120,6 @@ namespace LannoLix.Portable
                 if (val >= 0 && val <= 1)
                 {
                     opacity = val;
-                    color = baseColor.MultiplyAlpha(opacity);
                 }
             }
         }
