@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace Forum.Admin.Models
 {
     /// <summary>
@@ -10,6 +12,10 @@ namespace Forum.Admin.Models
 
         public string Key { get; set; }
 
+        /// <summary>
+        /// Ignored in JSON, so serializing from AppIntro.IntroItems does not loop.
+        /// </summary>
+        [JsonIgnore]
         public AppIntro AppIntro { get; set; }
         public Image Image { get; set; }
 
