@@ -329,8 +329,9 @@ namespace LannoLix.Common.Droid.Helpers
             // Any exception from the provider query is swallowed and GPS is treated as off.
             try { gpsEnabled = locMan.IsProviderEnabled(LocationManager.GpsProvider); } catch { }
 
+            // The settings page is only opened; the value returned is still the state before it.
             if (!gpsEnabled & turnOn)
-                return this.RequestLocationSettingsPage();
+                this.RequestLocationSettingsPage();
 
             return gpsEnabled;
         }
